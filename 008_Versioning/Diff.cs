@@ -1,0 +1,9 @@
+namespace CalvaRex.Versioning
+{
+    public static class Diff
+    {
+        public static void Main(string[] args)
+        {
+        }
+    }
+}
