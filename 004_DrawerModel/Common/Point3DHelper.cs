@@ -94,7 +94,7 @@ namespace CalvaRex.Common
         public static bool CheckCoplanarity(List<Point3D> points)
         {
             Vector3D n = points.Normal();
-            return points.All(p => Math.Abs(Vector3D.DotProduct(p - points[0], n)) < Eps);
+            return points.All(p => Math.Abs(Vector3D.DotProduct(p - points[0], n)) < 1e-3);
         }
 
         /// <summary>
@@ -162,13 +162,13 @@ namespace CalvaRex.Common
         }
 
         /// <summary>
-        /// Parts of s lying on the polygon: none unless s lies in the polygon plane; the outline
-        /// counts as on it.
+        /// Parts of s lying on the polygon: none unless both ends are within 1 cm of the polygon
+        /// plane; the outline counts as on it.
         /// </summary>
         public static IEnumerable<Segment> GetIntersection3D(this IList<Point3D> polygon, Segment s)
         {
             Vector3D n = polygon.Normal();
-            if (Math.Abs(Vector3D.DotProduct(s.Point1 - polygon[0], n)) > Eps || Math.Abs(Vector3D.DotProduct(s.Point2 - polygon[0], n)) > Eps)
+            if (Math.Abs(Vector3D.DotProduct(s.Point1 - polygon[0], n)) > 0.01 || Math.Abs(Vector3D.DotProduct(s.Point2 - polygon[0], n)) > 0.01)
             {
                 return Enumerable.Empty<Segment>();
             }
