@@ -212,8 +212,6 @@ namespace CalvaRex.Drawer.Model
 
     public abstract class Connection
     {
-        public string Name { get; set; }
-
         /// <summary>
         /// True between storeys, false on the foundation.
         /// </summary>

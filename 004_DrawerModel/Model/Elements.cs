@@ -325,13 +325,11 @@ namespace CalvaRex.Drawer.Model
     }
 
     /// <summary>
-    /// A load spread over an area of a floor, in kN/m².
+    /// A load spread over an area of a floor.
     /// </summary>
     public class LoadArea : BaseElement
     {
         public List<Point3D> Points { get; set; } = new List<Point3D>();
-
-        public double Value { get; set; }
 
         public override Point3D Origin => Points[0];
 
@@ -341,15 +339,13 @@ namespace CalvaRex.Drawer.Model
     }
 
     /// <summary>
-    /// A load along a line of a floor, in kN/m.
+    /// A load along a line of a floor.
     /// </summary>
     public class FloorLinearLoad : BaseElement
     {
         public Point3D Point1 { get; set; }
 
         public Point3D Point2 { get; set; }
-
-        public double Value { get; set; }
 
         public override Point3D Origin => Point1;
 

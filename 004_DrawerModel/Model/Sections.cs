@@ -186,8 +186,6 @@ namespace CalvaRex.Drawer.Model
 
     public enum XlamJointType
     {
-        [Description("Single spline")]
-        SingleSpline,
         [Description("Single with overlap")]
         SingleWithOverlap,
         [Description("Coplanar double")]

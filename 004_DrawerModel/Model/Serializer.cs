@@ -14,7 +14,7 @@ namespace CalvaRex.Drawer.Model
     /// </summary>
     public static class Serializer
     {
-        public const string ProjectEntry = "0.bldg";
+        private const string ProjectEntry = "0.bldg";
 
         internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
