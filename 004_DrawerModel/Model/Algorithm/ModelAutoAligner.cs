@@ -6,8 +6,8 @@ using System.Windows.Media.Media3D;
 namespace CalvaRex.Drawer.Model.Algorithm
 {
     /// <summary>
-    /// Tidies an imported model: element levels in steps of at most LevelTolerance become the
-    /// lowest of them, and a wall end that stops short of, or runs past, the axis of another wall
+    /// Tidies an imported model: each Z within LevelTolerance above a lower one becomes that lower
+    /// level, and a wall end that stops short of, or runs past, the axis of another wall
     /// at the same level is moved onto the crossing of the two axes.
     /// </summary>
     public class ModelAutoAligner
