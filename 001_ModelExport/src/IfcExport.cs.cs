@@ -749,7 +749,7 @@ namespace ModelExport
 
             Action<IfcCartesianPoint, double, double> setPoint = (p, x, y) =>
             {
-                var val = position.Add(x,direction).Add(y,ortho);
+                var val = new Point3D().Add(x,direction).Add(y,ortho);
                 p.SetXY(val.X, val.Y);
             };
 
