@@ -6,6 +6,7 @@ using System.Deployment.Application;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime;
@@ -23,7 +24,7 @@ using CalvaRex.Drawer.Localization;
 using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.ViewModel;
-using Calvarex.Drawer.Main.Licence;
+using Localization = CalvaRex.Drawer.Localization;
 using CalvaRex.Versioning;
 
 namespace Calvarex.Drawer.Main
@@ -122,7 +123,7 @@ namespace Calvarex.Drawer.Main
 
       HelpHandler.Init();
 
-      new Licence.CheckLicence().Check();
+      new CheckLicence().Check();
       Stats.Init();
 
       var viewModel = default(DrawerViewModel);

@@ -135,7 +135,7 @@ namespace Calvarex.Drawer.Main
                 DataContext = project
             };
             // The fire settings are shown only when the licence includes the Fire option bit.
-            win.ShowFire.ProgramSet((CheckLicence.Options & CalvaRexOptions.Fire) > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed, true);
+            win.ShowFire.ProgramSet((CheckLicence.Options & LicenceOptions.Fire) > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed, true);
             win.SetResourceReference(System.Windows.Controls.Control.BackgroundProperty, System.Windows.SystemColors.ControlBrushKey);
             win.ShowDialog();
         }

@@ -309,7 +309,7 @@ namespace Calvarex.Drawer.Main
         /// <summary>
         /// Licence options are bit flags; a nonzero intersection means the option is licensed.
         /// </summary>
-        public bool EnableBillOfQuantities => (CheckLicence.Options & CalvaRexOptions.FoundationExport) > 0;
-        public bool EnableSeismicClassification => (CheckLicence.Options & CalvaRexOptions.SeismicClassification) > 0;
+        public bool EnableBillOfQuantities => (CheckLicence.Options & LicenceOptions.FoundationExport) > 0;
+        public bool EnableSeismicClassification => (CheckLicence.Options & LicenceOptions.SeismicClassification) > 0;
     }
 }

@@ -544,7 +544,7 @@ namespace Calvarex.Drawer.Main
                 // Tests one bit of the licence option flags. If Options holds Fire plus other
                 // flags, the AND keeps only the Fire bit, so the result is nonzero and true.
                 // Without Fire the result is zero and false.
-                return (CheckLicence.Options & CheckLicence.Option.Fire) > 0;
+                return (CheckLicence.Options & LicenceOptions.Fire) > 0;
             }
         }
     }
