@@ -17,10 +17,10 @@ namespace CalvaRex.Drawer.ViewModel
         private readonly Func<T, T> copy;
         private int position;
 
-        public GuiStoryboard(string initialName, T initial, Func<T, T> copy)
+        public GuiStoryboard(T initial, Func<T, T> copy)
         {
             this.copy = copy;
-            actions.Add(new Action(this, initialName, copy(initial)));
+            actions.Add(new Action(this, null, copy(initial)));
         }
 
         public T CurrentState => copy(actions[position].State);

@@ -12,7 +12,7 @@ namespace Drawer.Tests.ViewModel
             public int N;
         }
 
-        private static GuiStoryboard<State> Board() => new GuiStoryboard<State>("start", new State(), s => new State { N = s.N });
+        private static GuiStoryboard<State> Board() => new GuiStoryboard<State>(new State(), s => new State { N = s.N });
 
         [Fact]
         public void UndoAndRedoWalkTheHistoryInOrderOnCopies()
