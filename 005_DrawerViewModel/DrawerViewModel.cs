@@ -187,7 +187,6 @@ namespace CalvaRex.Drawer.ViewModel
 
         public void Dispose()
         {
-            Interpreter.CancelOperation();
             Interpreter.CommandChanged -= OnCommandChanged;
             Disposed = true;
         }
