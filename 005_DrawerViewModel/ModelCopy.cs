@@ -9,9 +9,7 @@ namespace CalvaRex.Drawer.ViewModel
     /// <summary>
     /// Deep copies and content text of model objects, through JSON. Only the stored state is
     /// written: settable or auto-implemented properties, not computed ones, back references to
-    /// the project or analysis results. Shared objects stay shared in the copy. Settable
-    /// properties get new objects, so that defaults such as template sections are never filled
-    /// in place; get-only ones are filled.
+    /// the project or analysis results. Shared objects stay shared in the copy.
     /// </summary>
     internal static class ModelCopy
     {
@@ -43,8 +41,6 @@ namespace CalvaRex.Drawer.ViewModel
                     || info.DeclaringType.GetField($"<{info.Name}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance) != null;
                 if (!stored || property.PropertyType == typeof(Project) || property.PropertyType == typeof(Annotation))
                     property.Ignored = true;
-                else if (property.Writable)
-                    property.ObjectCreationHandling = ObjectCreationHandling.Replace;
                 return property;
             }
         }
