@@ -8,6 +8,7 @@ using CalvaRex.Drawer.Localization.Properties;
 using netDxf;
 using netDxf.Entities;
 using System.Collections.Generic;
+using Point = System.Windows.Point;
 
 namespace ModelExport
 {

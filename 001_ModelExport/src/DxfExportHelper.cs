@@ -50,7 +50,7 @@ namespace ModelExport
             return ((WallSectionXlam)wall.WallSection).Xlam.LayersTotalThickness / 1000;
         }
 
-        public static string TrimNorm(string s)
+        public static string TrimNorm(this string s)
         {
             int idx = -1;
 

@@ -12,6 +12,7 @@ using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
 using Point = System.Windows.Point;
 using Line = CalvaRex.Common.Line;
+using TextAlignment = netDxf.Entities.TextAlignment;
 
 namespace ModelExport
 {

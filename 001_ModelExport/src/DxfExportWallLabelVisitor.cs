@@ -7,6 +7,7 @@ using System.Windows.Media.Media3D;
 using CalvaRex.Common;
 using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
+using Point = System.Windows.Point;
 
 namespace ModelExport
 {

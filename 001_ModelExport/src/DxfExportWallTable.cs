@@ -10,6 +10,7 @@ using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.Model.Algorithm;
 using netDxf;
 using netDxf.Entities;
+using Point = System.Windows.Point;
 
 namespace ModelExport
 {
