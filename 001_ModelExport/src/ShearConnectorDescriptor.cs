@@ -70,13 +70,13 @@ namespace ModelExport
             switch (connection.ShearAnchorType)
             {
                 case ShearAnchorType.RolledStrapTie:
-                    Title = connection.InterFloor ? Strings.DxfBaseRolledStrapTie : Strings.DxfInterfloorRolledStrapTie;
+                    Title = connection.InterFloor ? Strings.DxfInterfloorRolledStrapTie : Strings.DxfBaseRolledStrapTie;
                     break;
                 case ShearAnchorType.AngleBracketOnConcrete:
                     Title = Strings.DxfAngleBracketOnConcrete;
                     break;
                 case ShearAnchorType.AngleBracketOnWood:
-                    Title = connection.InterFloor ? Strings.DxfBaseAngleBracketOnWood : Strings.DxfInterfloorAngleBracketOnWood;
+                    Title = connection.InterFloor ? Strings.DxfInterfloorAngleBracketOnWood : Strings.DxfBaseAngleBracketOnWood;
                     break;
                 case ShearAnchorType.GroundShearPlate:
                 case ShearAnchorType.GroundShearPlateDouble:

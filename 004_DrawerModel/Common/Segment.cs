@@ -29,7 +29,8 @@ namespace CalvaRex.Common
         public double Width { get; set; }
 
         /// <summary>
-        /// Part of the width on the left (Sx) and on the right (Dx) of the axis.
+        /// Parts of the width on each side of the axis: Sx toward (Direction.Y, -Direction.X), on
+        /// the right of Point1→Point2 seen from above, as the DXF plans draw it; Dx on the other side.
         /// </summary>
         public double SxHalfWidth { get; set; }
 
