@@ -61,7 +61,7 @@ namespace netDxf
     /// header variables. Layers, line types, text styles and blocks are taken from the entities
     /// when the drawing is saved.
     /// </summary>
-    public class DxfDocument
+    public partial class DxfDocument
     {
         internal readonly List<EntityObject> Entities = new List<EntityObject>();
 

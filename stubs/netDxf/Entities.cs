@@ -43,7 +43,7 @@ namespace netDxf.Entities
         }
 
         public List<LwPolylineVertex> Vertexes { get; }
-        internal bool Closed { get; }
+        public bool Closed { get; }
     }
 
     public class Circle : EntityObject

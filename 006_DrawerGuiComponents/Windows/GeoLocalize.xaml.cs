@@ -1,0 +1,17 @@
+using CalvaRex.Drawer.ViewModel;
+
+namespace CalvaRex.Drawer.GuiComponents
+{
+    /// <summary>
+    /// The site of the building, from which the automatic loads are taken.
+    /// </summary>
+    public partial class GeoLocalize
+    {
+        public GeoLocalize()
+        {
+            InitializeComponent();
+        }
+
+        public static void ShowInWindow(GeoLocalizeViewModel viewModel) => DialogWindow.WithCommands(new GeoLocalize(), viewModel, "Site").ShowDialog();
+    }
+}
