@@ -55,11 +55,6 @@ namespace CalvaRex.Drawer.Model
     public class NormAndCoefficients
     {
         /// <summary>
-        /// True when the loads come from the site (geolocalized) rather than from the user.
-        /// </summary>
-        public bool AutomaticLoads { get; set; }
-
-        /// <summary>
         /// The site: degrees and metres above sea level.
         /// </summary>
         public double Latitude { get; set; }
@@ -69,24 +64,9 @@ namespace CalvaRex.Drawer.Model
         public double Altitude { get; set; }
 
         /// <summary>
-        /// Distance of the site from the sea (km) and its roughness class (0-3 for A-D), which
-        /// give the wind exposure with automatic loads.
+        /// True when the loads come from the site (geolocalized) rather than from the user.
         /// </summary>
-        public double CoastDistance { get; set; }
-
-        public int RoughnessClass { get; set; } = 3;
-
-        /// <summary>
-        /// Exposure coefficient of the snow load.
-        /// </summary>
-        public double SnowExposure { get; set; } = 1;
-
-        /// <summary>
-        /// Loads by hand: basic wind velocity (m/s) and terrain category (0-4 for 0-IV).
-        /// </summary>
-        public double WindSpeed { get; set; } = 25;
-
-        public int TerrainCategory { get; set; } = 2;
+        public bool AutomaticLoads { get; set; }
     }
 
     public class SeismicInfo
@@ -98,13 +78,6 @@ namespace CalvaRex.Drawer.Model
         public double? AttenuationSLD { get; set; }
 
         public double? AttenuationSLV { get; set; }
-
-        /// <summary>
-        /// Loads by hand: design ground acceleration (g) and ground type (0-4 for A-E).
-        /// </summary>
-        public double Ag { get; set; }
-
-        public int GroundType { get; set; } = 1;
     }
 
     /// <summary>
@@ -175,13 +148,13 @@ namespace CalvaRex.Drawer.Model
             return found;
         }
 
-        public T GetValue<T>(object element, string path) => (T)values[Tuple.Create(element, path)];
-
         /// <summary>
         /// The element's results by path.
         /// </summary>
         public IEnumerable<KeyValuePair<string, object>> GetValues(object element) =>
             values.Where(v => Equals(v.Key.Item1, element)).Select(v => new KeyValuePair<string, object>(v.Key.Item2, v.Value));
+
+        public T GetValue<T>(object element, string path) => (T)values[Tuple.Create(element, path)];
     }
 
     public static class AnnotationPaths

@@ -3,7 +3,7 @@ using CalvaRex.Drawer.ViewModel;
 namespace CalvaRex.Drawer.GuiComponents
 {
     /// <summary>
-    /// The wind exposure and snow exposure of the site.
+    /// The wind and snow loads.
     /// </summary>
     public partial class AtmosphericForces
     {
