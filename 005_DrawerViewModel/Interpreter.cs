@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 
 namespace CalvaRex.Drawer.ViewModel.CommandLine
 {
@@ -20,6 +21,25 @@ namespace CalvaRex.Drawer.ViewModel.CommandLine
                 command = value;
                 CommandChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// The lines the console shows: each line typed, and the interpreter's answers.
+        /// </summary>
+        public ObservableCollection<string> Messages { get; } = new ObservableCollection<string>();
+
+        /// <summary>
+        /// Runs a line typed in the console. An empty line ends the running command; no command
+        /// is known by name yet, so any other line is answered as unknown.
+        /// </summary>
+        public void Execute(string line)
+        {
+            line = line.Trim();
+            Messages.Add("> " + line);
+            if (line.Length == 0)
+                CancelOperation();
+            else
+                Messages.Add("Unknown command: " + line);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@
 // camera, zoom and camera animation, holding only what DrawerView and the program use.
 using System;
 using System.Windows.Controls;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
 
@@ -18,7 +19,8 @@ namespace HelixToolkit.Wpf
             {
                 Camera = new PerspectiveCamera(new Point3D(10, 10, 10), new Vector3D(-10, -10, -10), new Vector3D(0, 0, 1), 45)
             };
-            Content = Viewport;
+            // The transparent border takes the mouse where no model lies, too.
+            Content = new Border { Background = Brushes.Transparent, Child = Viewport };
             CameraController = new CameraController(this);
         }
 
