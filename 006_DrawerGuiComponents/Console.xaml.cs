@@ -15,11 +15,7 @@ namespace CalvaRex.Drawer.GuiComponents
         public Console()
         {
             InitializeComponent();
-            ((INotifyCollectionChanged)output.Items).CollectionChanged += (s, e) =>
-            {
-                if (output.Items.Count > 0)
-                    output.ScrollIntoView(output.Items[output.Items.Count - 1]);
-            };
+            ((INotifyCollectionChanged)output.Items).CollectionChanged += (s, e) => scroll.ScrollToEnd();
         }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)

@@ -7,6 +7,7 @@ namespace CalvaRex.Drawer.ViewCommand
     /// <summary>
     /// Selects with the mouse in the viewport: a click highlights the element under it alone (or
     /// nothing, off the elements); with Ctrl it adds the element to the highlight or takes it out.
+    /// The viewport takes the keyboard focus on a click.
     /// </summary>
     public class GestureManager
     {
@@ -20,6 +21,7 @@ namespace CalvaRex.Drawer.ViewCommand
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            viewport.Focus();
             if (!(viewport.DataContext is DrawerViewModel viewModel))
                 return;
             var item = viewport.FindItem(e.GetPosition(viewport.Viewport));
