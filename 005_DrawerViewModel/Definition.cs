@@ -26,8 +26,24 @@ namespace CalvaRex.Drawer.ViewModel
         /// </summary>
         public void Apply(string actionName, Action<BaseElement> edit)
         {
-            foreach (var element in SelectedElements.ToList())
-                edit(element);
+            SelectedElements.ToList().ForEach(edit);
+            Record(actionName);
+        }
+
+        /// <summary>
+        /// Applies the edit to every element of the project; the action is recorded only when the
+        /// project changed.
+        /// </summary>
+        public void ApplyToAll(string actionName, Action<BaseElement> edit)
+        {
+            var before = owner.GetHashCode();
+            owner.ModelProject.Elements.ForEach(edit);
+            if (owner.GetHashCode() != before)
+                Record(actionName);
+        }
+
+        private void Record(string actionName)
+        {
             owner.Storyboard.AddAction(actionName, owner.ModelProject);
             owner.UpdateAspect();
         }

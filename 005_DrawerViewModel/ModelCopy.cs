@@ -11,7 +11,7 @@ namespace CalvaRex.Drawer.ViewModel
     /// written: settable or auto-implemented properties, not computed ones, back references to
     /// the project or analysis results. Shared objects stay shared in the copy.
     /// </summary>
-    internal static class ModelCopy
+    public static class ModelCopy
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
@@ -23,9 +23,12 @@ namespace CalvaRex.Drawer.ViewModel
 
         public static string ToJson(object value) => JsonConvert.SerializeObject(value, Settings);
 
+        /// <summary>
+        /// A copy of the value's own type, also when T is its base class.
+        /// </summary>
         public static T Copy<T>(T value)
         {
-            var copy = JsonConvert.DeserializeObject<T>(ToJson(value), Settings);
+            var copy = (T)JsonConvert.DeserializeObject(ToJson(value), value.GetType(), Settings);
             if (copy is Project project)
                 project.Elements.ForEach(e => e.Owner = project);
             return copy;

@@ -52,6 +52,20 @@ namespace CalvaRex.Drawer.Model
 
         public bool ShowInFoundation { get; set; } = true;
 
+        /// <summary>
+        /// The loads set on a wall, floor, load area or line; null for none.
+        /// </summary>
+        public Loads Loads { get; set; }
+
+        public string Group { get; set; }
+
+        /// <summary>
+        /// Null when the element is not checked for fire.
+        /// </summary>
+        public FireExposure Fire { get; set; }
+
+        public FireProtection FireProtection { get; set; }
+
         public abstract Point3D Origin { get; }
 
         public virtual double ZLevel => Origin.Z;
@@ -235,6 +249,16 @@ namespace CalvaRex.Drawer.Model
 
         public LinearSection LinearSection { get; set; }
 
+        /// <summary>
+        /// Length (m) between the lateral restraints; null for the whole beam.
+        /// </summary>
+        public double? LateralBucklingLength { get; set; }
+
+        /// <summary>
+        /// Null for the default limits.
+        /// </summary>
+        public DeformationLimits DeformationLimits { get; set; }
+
         public double Length => (Point2 - Point1).Length;
 
         /// <summary>
@@ -275,6 +299,16 @@ namespace CalvaRex.Drawer.Model
         /// Plan direction in degrees of the joists, strips or external xlam layer.
         /// </summary>
         public double Direction { get; set; }
+
+        /// <summary>
+        /// Null for the default limits.
+        /// </summary>
+        public DeformationLimits DeformationLimits { get; set; }
+
+        /// <summary>
+        /// Null for the default limits.
+        /// </summary>
+        public VibrationLimits VibrationLimits { get; set; }
 
         public override Point3D Origin => Points[0];
 
