@@ -10,7 +10,7 @@ namespace CalvaRex.Drawer.GuiComponents
 {
     /// <summary>
     /// The content of a definition dialog. Its DataContext is the Definition of the selected
-    /// elements: once it is set, Load gives the parts their drafts, copies the OK button applies.
+    /// elements: once it is set, Load gives each part a copy to edit (its draft), which OK applies.
     /// </summary>
     public class DefinitionContent : UserControl
     {
