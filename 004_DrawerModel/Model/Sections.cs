@@ -32,7 +32,7 @@ namespace CalvaRex.Drawer.Model
 
         public virtual double Height { get; set; }
 
-        public Material Material { get; set; }
+        public virtual Material Material { get; set; }
 
         public bool LeftPocket { get; set; }
 
@@ -57,6 +57,11 @@ namespace CalvaRex.Drawer.Model
         public override double Base => Profile.ProfileBase;
 
         public override double Height => Profile.ProfileHeigth;
+
+        /// <summary>
+        /// The steel grade, short name before " - EN", for readers that take every section's material.
+        /// </summary>
+        public override Material Material => new Material { Name = Steel.Name, LocalizedName = Steel.Name, LocalizedShortName = Steel.Name.Split('-')[0].Trim() };
     }
 
     public class SteelProfile
