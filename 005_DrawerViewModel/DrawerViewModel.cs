@@ -53,7 +53,9 @@ namespace CalvaRex.Drawer.ViewModel
             ClusteringManager = new ClusteringManager(Items);
             SearchManager = new SearchManager(this);
             Definition = new Definition(this);
+            Analysis = new AnalysisViewModel(this);
             Interpreter.CommandChanged += OnCommandChanged;
+            Storyboard.ActionAdded += OnActionAdded;
         }
 
         /// <summary>
@@ -88,6 +90,8 @@ namespace CalvaRex.Drawer.ViewModel
         /// What the definition dialogs edit: the selected elements.
         /// </summary>
         public Definition Definition { get; }
+
+        public AnalysisViewModel Analysis { get; }
 
         public Property<bool> ShowName { get; } = new Property<bool>(nameof(ShowName), false);
 
@@ -188,8 +192,11 @@ namespace CalvaRex.Drawer.ViewModel
         public void Dispose()
         {
             Interpreter.CommandChanged -= OnCommandChanged;
+            Storyboard.ActionAdded -= OnActionAdded;
             Disposed = true;
         }
+
+        private void OnActionAdded(object sender, EventArgs e) => Analysis.CheckUpToDate();
 
         private void OnCommandChanged(object sender, EventArgs e)
         {

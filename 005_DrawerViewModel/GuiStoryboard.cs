@@ -40,7 +40,10 @@ namespace CalvaRex.Drawer.ViewModel
             actions.RemoveRange(position + 1, actions.Count - position - 1);
             actions.Add(new Action(this, name, copy(state)));
             position = actions.Count - 1;
+            ActionAdded?.Invoke(this, EventArgs.Empty);
         }
+
+        public event EventHandler ActionAdded;
 
         public bool CanUndo() => position > 0;
 

@@ -272,6 +272,11 @@ namespace CalvaRex.Drawer.Model
         public bool IsARoof { get; set; }
 
         /// <summary>
+        /// Null takes 2 kN/m² permanent (1 on a roof) and 2 kN/m² residential use.
+        /// </summary>
+        public FloorLoad Load { get; set; }
+
+        /// <summary>
         /// Plan direction in degrees of the joists, strips or external xlam layer.
         /// </summary>
         public double Direction { get; set; }

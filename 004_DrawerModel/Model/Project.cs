@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;
+using Newtonsoft.Json;
 
 namespace CalvaRex.Drawer.Model
 {
@@ -25,6 +27,10 @@ namespace CalvaRex.Drawer.Model
 
         public SeismicInfo SeismicInfo { get; set; } = new SeismicInfo();
 
+        /// <summary>
+        /// The storeys of the last analysis; not part of the project's content.
+        /// </summary>
+        [JsonIgnore]
         public SeismicModel SeismicModel { get; } = new SeismicModel();
 
         /// <summary>
@@ -58,7 +64,34 @@ namespace CalvaRex.Drawer.Model
         /// True when the loads come from the site (geolocalized) rather than from the user.
         /// </summary>
         public bool AutomaticLoads { get; set; }
+
+        /// <summary>
+        /// EN 1990 partial factors of the permanent and variable loads.
+        /// </summary>
+        public double GammaG { get; set; } = 1.35;
+
+        public double GammaQ { get; set; } = 1.5;
+
+        /// <summary>
+        /// Net wind pressure on the facades, kN/m²; 0 leaves the wind out.
+        /// </summary>
+        public double WindPressure { get; set; } = 0.8;
+
+        /// <summary>
+        /// Snow on the roofs, kN/m² on plan.
+        /// </summary>
+        public double SnowLoad { get; set; } = 1.2;
+
+        /// <summary>
+        /// Fire resistance the elements must keep, minutes.
+        /// </summary>
+        public double FireResistance { get; set; } = 30;
     }
+
+    /// <summary>
+    /// EN 1998-1 ground types.
+    /// </summary>
+    public enum SoilCategory { A, B, C, D, E }
 
     public class SeismicInfo
     {
@@ -69,6 +102,15 @@ namespace CalvaRex.Drawer.Model
         public double? AttenuationSLD { get; set; }
 
         public double? AttenuationSLV { get; set; }
+
+        /// <summary>
+        /// Reference peak ground acceleration, in g; 0 leaves the earthquake out.
+        /// </summary>
+        public double Ag { get; set; } = 0.15;
+
+        public SoilCategory Soil { get; set; } = SoilCategory.B;
+
+        public double BehaviourFactor { get; set; } = 2;
     }
 
     /// <summary>
@@ -79,6 +121,10 @@ namespace CalvaRex.Drawer.Model
         public List<Level> Levels { get; } = new List<Level>();
     }
 
+    /// <summary>
+    /// A storey: its walls and the floors they carry, which move together about the centroid of
+    /// the storey's seismic mass.
+    /// </summary>
     public class Level
     {
         public List<Wall> Walls { get; } = new List<Wall>();
@@ -126,11 +172,11 @@ namespace CalvaRex.Drawer.Model
     }
 
     /// <summary>
-    /// Analysis results stored by element and path.
+    /// Analysis and validation results, stored by key (the project or an element) and path.
     /// </summary>
     public class Annotation
     {
-        private readonly Dictionary<Tuple<object, string>, object> values = new Dictionary<Tuple<object, string>, object>();
+        private readonly ConcurrentDictionary<Tuple<object, string>, object> values = new ConcurrentDictionary<Tuple<object, string>, object>();
 
         public bool TryGetValue<T>(object element, out T value, string path)
         {
@@ -140,14 +186,42 @@ namespace CalvaRex.Drawer.Model
         }
 
         public T GetValue<T>(object element, string path) => (T)values[Tuple.Create(element, path)];
+
+        public void SetValue(object element, string path, object value) => values[Tuple.Create(element, path)] = value;
     }
 
     public static class AnnotationPaths
     {
         /// <summary>
-        /// The project's worst verification level, a Validators.MessageType.
+        /// A Validators.MessageType: the element's, or the project's worst.
         /// </summary>
         public const string ErrorLevel = "ErrorLevel";
+
+        /// <summary>
+        /// The text of the element's problems.
+        /// </summary>
+        public const string Message = "Message";
+
+        /// <summary>
+        /// The checks an element passed, as the view model's *VerificationView values.
+        /// </summary>
+        public const string Verifications = "Verifications";
+
+        /// <summary>
+        /// Combination categories: under the project, its LoadCombinationDescriptors; under a wall,
+        /// pillar, beam or floor, its WallInfo, PillarInfo, BeamInfo or FloorInfo by combination name.
+        /// </summary>
+        public const string UltimateCheck = "UltimateCheck";
+
+        public const string CharacteristicCheck = "CharacteristicCheck";
+
+        public const string QuasiPermanentCheck = "QuasiPermanentCheck";
+
+        public const string SeismicCheck = "SeismicCheck";
+
+        public const string FireCheck = "FireCheck";
+
+        public static readonly string[] Categories = { UltimateCheck, CharacteristicCheck, QuasiPermanentCheck, SeismicCheck, FireCheck };
     }
 
     public enum WallLoadsView { Unselected, Avg, Max, Min, Sum, QvVer0, QvVer1, QvVerPercent }

@@ -1,17 +1,16 @@
 using System.Globalization;
 using System.Reflection;
-using CalvaRex.Drawer.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-namespace CalvaRex.Drawer.ViewModel
+namespace CalvaRex.Drawer.Model
 {
     /// <summary>
     /// Deep copies and content text of model objects, through JSON. Only the stored state is
     /// written: settable or auto-implemented properties, not computed ones, back references to
     /// the project or analysis results. Shared objects stay shared in the copy.
     /// </summary>
-    internal static class ModelCopy
+    public static class ModelCopy
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {

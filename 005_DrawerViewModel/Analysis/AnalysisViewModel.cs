@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using CalvaRex.Common.Gui;
+using CalvaRex.Drawer.Localization.Properties;
+using CalvaRex.Drawer.Model;
+using CalvaRex.Drawer.Model.Algorithm;
+using CalvaRex.Drawer.Model.Algorithm.LoadsCombinations;
+using CalvaRex.Drawer.Model.Validators;
+using CalvaRex.Drawer.ViewModel.Reporting;
+
+namespace CalvaRex.Drawer.ViewModel
+{
+    /// <summary>
+    /// The analysis of a view model's project: what to run, the last results (Annotation) and
+    /// how they are shown. Besides the model's results, each element gets its ErrorLevel (Error
+    /// when a check fails), its passed checks (AnnotationPaths.Verifications, as
+    /// *VerificationView values) and the values the views write, under the *InfoName names.
+    /// </summary>
+    public class AnalysisViewModel
+    {
+        private static readonly string[] Ultimate = { AnnotationPaths.UltimateCheck, AnnotationPaths.SeismicCheck, AnnotationPaths.FireCheck };
+        private readonly DrawerViewModel owner;
+        private string[] loadNames = new string[0];
+        private int analysedHash;
+
+        public AnalysisViewModel(DrawerViewModel owner)
+        {
+            this.owner = owner;
+            StaticVerifyCommand = new RelayCommand(p => Run(p as ParallelOptions ?? new ParallelOptions()), _ => !IsComputing);
+        }
+
+        public Property<bool> HasAnnotations { get; } = new Property<bool>(nameof(HasAnnotations));
+
+        public Property<bool> AreAnnotationsUpToDate { get; } = new Property<bool>(nameof(AreAnnotationsUpToDate));
+
+        public Property<bool> HasHorizontalAnalysis { get; } = new Property<bool>(nameof(HasHorizontalAnalysis));
+
+        /// <summary>
+        /// Horizontal loads by the lateral force method.
+        /// </summary>
+        public Property<bool> ExecuteStaticAnalysis { get; } = new Property<bool>(nameof(ExecuteStaticAnalysis));
+
+        /// <summary>
+        /// Horizontal loads by the modes of the storeys; it takes precedence over the static one.
+        /// </summary>
+        public Property<bool> ExecuteMultiModalAnalysis { get; } = new Property<bool>(nameof(ExecuteMultiModalAnalysis));
+
+        public Property<bool> ExecuteFireAnalysis { get; } = new Property<bool>(nameof(ExecuteFireAnalysis));
+
+        /// <summary>
+        /// Runs the analysis; the parameter, ParallelOptions or null, carries the cancellation.
+        /// </summary>
+        public ICommand StaticVerifyCommand { get; }
+
+        public bool IsComputing { get; private set; }
+
+        public Property<AnalysisCategoryView> View { get; } = new Property<AnalysisCategoryView>(nameof(View), AnalysisCategoryView.Forces);
+
+        /// <summary>
+        /// The modes the dynamic analysis tab lists.
+        /// </summary>
+        public Property<IEnumerable<DynamicMode>> DynamicModes { get; } = new Property<IEnumerable<DynamicMode>>(nameof(DynamicModes), new DynamicMode[0]);
+
+        public Property<DynamicMode> SelectedDynamicMode { get; } = new Property<DynamicMode>(nameof(SelectedDynamicMode));
+
+        /// <summary>
+        /// Each category label and whether all its checks passed; null when it was not computed.
+        /// </summary>
+        public Property<IEnumerable<Tuple<string, bool?>>> CombinationCategories { get; } =
+            new Property<IEnumerable<Tuple<string, bool?>>>(nameof(CombinationCategories), new Tuple<string, bool?>[0]);
+
+        /// <summary>
+        /// A category label, or Strings.Envelopes for the worst of all.
+        /// </summary>
+        public Property<string> SelectedCombinationCategory { get; } = new Property<string>(nameof(SelectedCombinationCategory), Strings.Envelopes);
+
+        public Annotation Annotation { get; private set; }
+
+        /// <summary>
+        /// The loads of the combinations, in the order of their coefficients.
+        /// </summary>
+        public string[] GetLoadNames() => loadNames;
+
+        /// <summary>
+        /// Shows the results again, coloured by their checks.
+        /// </summary>
+        public void RestoreView()
+        {
+            owner.Aspect = ViewAspect.VerificationColoring;
+            View.ForcePropertyChanged();
+        }
+
+        /// <summary>
+        /// After opening a file: results are not stored with the project, so the analysis starts
+        /// empty and the project's own annotation (its validation) is made again.
+        /// </summary>
+        public void ReloadAnalysisAnnotation()
+        {
+            Annotation = null;
+            HasAnnotations.ProgramSet(false);
+            AreAnnotationsUpToDate.ProgramSet(false);
+            new OptimizerValidator { HorizontalAnalysis = DrawerViewModel.HorizontalAnalysis }.Validate(owner.ModelProject);
+        }
+
+        /// <summary>
+        /// The results stay up to date while the project's content is the one analysed.
+        /// </summary>
+        internal void CheckUpToDate() => AreAnnotationsUpToDate.ProgramSet(HasAnnotations.Value && owner.GetHashCode() == analysedHash);
+
+        private void Run(ParallelOptions options)
+        {
+            IsComputing = true;
+            try
+            {
+                var method = ExecuteMultiModalAnalysis.Value ? SeismicMethod.MultiModal : ExecuteStaticAnalysis.Value ? SeismicMethod.LateralForce : SeismicMethod.None;
+                var analysis = new StructuralAnalysis(owner.ModelProject, method, ExecuteFireAnalysis.Value);
+                analysis.Run(options);
+                var failed = new ConcurrentDictionary<string, bool>();
+                Parallel.ForEach(owner.ModelProject.Elements, options, e => WriteChecks(analysis, e, failed));
+                analysis.Annotation.SetValue(owner.ModelProject, AnnotationPaths.ErrorLevel, failed.IsEmpty ? MessageType.Normal : MessageType.Error);
+
+                Annotation = analysis.Annotation;
+                loadNames = analysis.LoadNames;
+                DynamicModes.ProgramSet(analysis.Modes);
+                SelectedDynamicMode.ProgramSet(analysis.Modes.FirstOrDefault());
+                CombinationCategories.ProgramSet(AnnotationPaths.Categories
+                    .Select(c => Tuple.Create(c, analysis.Combinations.ContainsKey(c) ? !failed.ContainsKey(c) : (bool?)null)).ToList());
+                HasHorizontalAnalysis.ProgramSet(method != SeismicMethod.None);
+                HasAnnotations.ProgramSet(true);
+                analysedHash = owner.GetHashCode();
+                AreAnnotationsUpToDate.ProgramSet(true);
+            }
+            finally
+            {
+                IsComputing = false;
+            }
+        }
+
+        private static IEnumerable<(string Category, LoadCombinationDescriptor Combination, T Info)> Results<T>(StructuralAnalysis analysis, BaseElement element) =>
+            analysis.Combinations.SelectMany(c => c.Value.Select(d => (c.Key, d, analysis.Annotation.GetValue<ConcurrentDictionary<string, T>>(element, c.Key)[d.Name])));
+
+        /// <summary>
+        /// Share of a combination's horizontal loads along the axis ("x" or "y").
+        /// </summary>
+        private static double Along(LoadCombinationDescriptor d, string axis) =>
+            d.LoadNames.Select((n, i) => n == "E" + axis || n == "W" + axis ? Math.Abs(d.Coefficients[i]) : 0).Sum();
+
+        private static double Max<T>(IEnumerable<T> items, Func<T, double> value) => items.Select(value).DefaultIfEmpty(0).Max();
+
+        /// <summary>
+        /// Checks of one element: ultimate, seismic and fire combinations give the usage ratios
+        /// (passed at most 1); characteristic ones the instantaneous deflection, and with the
+        /// quasi-permanent ones the final deflection u_char + kdef u_qp.
+        /// </summary>
+        private static void WriteChecks(StructuralAnalysis analysis, BaseElement element, ConcurrentDictionary<string, bool> failed)
+        {
+            var annotation = analysis.Annotation;
+            var values = new Dictionary<Enum, double>();
+            var passed = new List<Enum>();
+            var failedIn = new List<string>();
+            void Check(Enum view, bool ok, params string[] categories)
+            {
+                if (ok)
+                    passed.Add(view);
+                else
+                    failedIn.AddRange(categories);
+            }
+
+            if (element is Wall wall)
+            {
+                var results = Results<WallInfo>(analysis, wall).Where(r => Ultimate.Contains(r.Category)).ToList();
+                double Ratio(WallInfo i) => new[] { i.TractionRatio, i.ShearRatio, i.CompressionRatio, i.BucklingRatio }.Max();
+                var loadsPerMetre = results.Select(r => r.Info.Sollecitations.PunctualAxialLoad.Select(p => p / (wall.Length / r.Info.Sollecitations.PunctualAxialLoad.Length)).ToArray()).ToList();
+                var x = results.Where(r => Along(r.Combination, "x") > Along(r.Combination, "y")).ToList();
+                var y = results.Where(r => Along(r.Combination, "y") > Along(r.Combination, "x")).ToList();
+                var shortTerm = results.Where(r => r.Combination.Duration >= LoadDuration.ShortTerm).ToList();
+                var longTerm = results.Where(r => r.Combination.Duration < LoadDuration.ShortTerm).ToList();
+                if (x.Count > 0)
+                    Check(VerificationView.XCombination, x.All(r => Ratio(r.Info) <= 1), x.Select(r => r.Category).ToArray());
+                if (y.Count > 0)
+                    Check(VerificationView.YCombination, y.All(r => Ratio(r.Info) <= 1), y.Select(r => r.Category).ToArray());
+                Check(VerificationView.ConsumedInstantaneous, shortTerm.All(r => Ratio(r.Info) <= 1), shortTerm.Select(r => r.Category).ToArray());
+                Check(VerificationView.ConsumedLongTerm, longTerm.All(r => Ratio(r.Info) <= 1), longTerm.Select(r => r.Category).ToArray());
+                values[WallInfoName.Combined] = Max(results, r => Ratio(r.Info));
+                values[WallInfoName.Flange] = Max(results, r => r.Info.Sollecitations.PunctualAxialLoad.Sum() / 2 + r.Info.Sollecitations.TotalMomentumOnPlaneAbs / wall.Length);
+                values[WallInfoName.AmountX] = Max(x, r => r.Info.Sollecitations.TotalShearOnPlaneAbs);
+                values[WallInfoName.AmountY] = Max(y, r => r.Info.Sollecitations.TotalShearOnPlaneAbs);
+                values[WallInfoName.Instantaneous] = Max(shortTerm, r => Ratio(r.Info));
+                values[WallInfoName.AmountZ] = Max(results, r => r.Info.Traction);
+                values[WallInfoName.Self] = StructuralAnalysis.SelfWeight(wall);
+                values[WallInfoName.LoadAvg] = Max(loadsPerMetre, l => l.Average());
+                values[WallInfoName.LoadMax] = Max(loadsPerMetre, l => l.Max());
+                values[WallInfoName.LoadMin] = loadsPerMetre.Select(l => l.Min()).DefaultIfEmpty(0).Min();
+                values[WallInfoName.Load] = Max(results, r => r.Info.Sollecitations.PunctualAxialLoad.Sum());
+                values[WallInfoName.QvVer0] = Max(shortTerm, r => r.Info.CompressionRatio);
+                values[WallInfoName.QvVer1] = Max(longTerm, r => r.Info.CompressionRatio);
+                values[WallInfoName.QvVerPercent] = 100 * Max(results, r => r.Info.CompressionRatio);
+                values[WallInfoName.PillarLoad] = values[WallInfoName.LoadMax] * ((wall.WallSection as WallSectionFramework)?.Framework?.AvgInter / 1000 ?? 1);
+                values[WallInfoName.PillarCheck] = Max(results, r => r.Info.CompressionRatio);
+                values[WallInfoName.PillarBuckling] = Max(results, r => r.Info.BucklingRatio);
+                values[WallInfoName.Verification] = failedIn.Count == 0 ? 1 : 0;
+            }
+            else if (element is Pillar pillar)
+            {
+                var results = Results<PillarInfo>(analysis, pillar).Where(r => Ultimate.Contains(r.Category)).ToList();
+                Check(PillarVerificationView.Vertical, results.All(r => r.Info.CompressionRatio <= 1), results.Select(r => r.Category).ToArray());
+                Check(PillarVerificationView.Buckling, results.All(r => r.Info.BucklingRatio <= 1), results.Select(r => r.Category).ToArray());
+            }
+            else if (element is Beam || element is Floor)
+            {
+                var results = element is Beam ? Results<BendingInfo>(analysis, element).ToList() : Results<FloorInfo>(analysis, element).Select(r => (r.Category, r.Combination, Info: (BendingInfo)r.Info)).ToList();
+                var ultimate = results.Where(r => Ultimate.Contains(r.Category)).ToList();
+                var instant = Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection) / StructuralAnalysis.InstantDeflectionLimit;
+                var final = (Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection)
+                    + StructuralAnalysis.Kdef * Max(results.Where(r => r.Category == AnnotationPaths.QuasiPermanentCheck), r => r.Info.RelativeDeflection)) / StructuralAnalysis.FinalDeflectionLimit;
+                var combined = Max(ultimate, r => Math.Max(r.Info.BendingRatio, r.Info.ShearRatio));
+                var categories = ultimate.Select(r => r.Category).ToArray();
+                if (element is Beam beam)
+                {
+                    Check(BeamVerificationView.Combination, combined <= 1, categories);
+                    Check(BeamVerificationView.Instantaneous, instant <= 1, AnnotationPaths.CharacteristicCheck);
+                    Check(BeamVerificationView.Longterm, final <= 1, AnnotationPaths.QuasiPermanentCheck);
+                    values[BeamInfoName.Q] = Max(ultimate, r => r.Info.LineLoad);
+                    values[BeamInfoName.self] = StructuralAnalysis.SelfWeight(beam) / beam.Length;
+                    values[BeamInfoName.Qavg] = ultimate.Select(r => r.Info.LineLoad).DefaultIfEmpty(0).Average();
+                    values[BeamInfoName.QvVer0] = values[BeamInfoName.InstatneousBeam] = instant;
+                    values[BeamInfoName.QvVer1] = values[BeamInfoName.LongTermDeflectionBeam] = final;
+                    values[BeamInfoName.QvVerPercent] = 100 * Math.Max(instant, final);
+                    values[BeamInfoName.CombinedBeam] = combined;
+                    values[BeamInfoName.Verification] = failedIn.Count == 0 ? 1 : 0;
+                }
+                else
+                {
+                    var floor = (Floor)element;
+                    Check(FloorVerificationView.Combination, ultimate.All(r => r.Info.BendingRatio <= 1), categories);
+                    Check(FloorVerificationView.Shear, ultimate.All(r => r.Info.ShearRatio <= 1), categories);
+                    Check(FloorVerificationView.Instantaneous, instant <= 1, AnnotationPaths.CharacteristicCheck);
+                    Check(FloorVerificationView.Longterm, final <= 1, AnnotationPaths.QuasiPermanentCheck);
+                    var load = floor.Load ?? new FloorLoad { Permanent = floor.IsARoof ? 1 : 2 };
+                    values[FloorInfoName.Pressure] = Max(ultimate, r => r.Info.LineLoad);
+                    values[FloorInfoName.Q] = floor.IsARoof ? floor.Owner?.NormAndCoefficients.SnowLoad ?? 0 : load.Variable;
+                    values[FloorInfoName.Qavg] = ultimate.Select(r => r.Info.LineLoad).DefaultIfEmpty(0).Average();
+                    values[FloorInfoName.Loads] = load.Permanent + values[FloorInfoName.Q];
+                    values[FloorInfoName.Combined] = combined;
+                    values[FloorInfoName.Instantaneous] = instant;
+                    values[FloorInfoName.LongTermDeflection] = final;
+                    values[FloorInfoName.Shear] = Max(ultimate, r => r.Info.ShearRatio);
+                    values[FloorInfoName.Verification] = failedIn.Count == 0 ? 1 : 0;
+                }
+            }
+            else
+                return;
+
+            foreach (var value in values)
+                annotation.SetValue(element, value.Key.ToString(), value.Value);
+            annotation.SetValue(element, AnnotationPaths.Verifications, element is Wall ? (object)passed.Cast<VerificationView>().ToArray()
+                : element is Pillar ? passed.Cast<PillarVerificationView>().ToArray() : element is Beam ? (object)passed.Cast<BeamVerificationView>().ToArray() : passed.Cast<FloorVerificationView>().ToArray());
+            annotation.SetValue(element, AnnotationPaths.ErrorLevel, failedIn.Count == 0 ? MessageType.Normal : MessageType.Error);
+            failedIn.ForEach(c => failed[c] = true);
+        }
+    }
+}
