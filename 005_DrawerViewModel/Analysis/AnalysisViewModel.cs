@@ -26,11 +26,13 @@ namespace CalvaRex.Drawer.ViewModel
         private readonly DrawerViewModel owner;
         private string[] loadNames = new string[0];
         private int analysedHash;
+        private Dictionary<string, LoadCombinationDescriptor[]> combinations = new Dictionary<string, LoadCombinationDescriptor[]>();
 
         public AnalysisViewModel(DrawerViewModel owner)
         {
             this.owner = owner;
             StaticVerifyCommand = new RelayCommand(p => Run(p as ParallelOptions ?? new ParallelOptions()), _ => !IsComputing);
+            SelectedCombinationCategory.Changed = _ => ShowCombinations();
         }
 
         public Property<bool> HasAnnotations { get; } = new Property<bool>(nameof(HasAnnotations));
@@ -78,6 +80,12 @@ namespace CalvaRex.Drawer.ViewModel
         /// </summary>
         public Property<string> SelectedCombinationCategory { get; } = new Property<string>(nameof(SelectedCombinationCategory), Strings.Envelopes);
 
+        /// <summary>
+        /// The combinations of the selected category, all of them for the envelopes.
+        /// </summary>
+        public Property<IEnumerable<LoadCombinationDescriptor>> Combinations { get; } =
+            new Property<IEnumerable<LoadCombinationDescriptor>>(nameof(Combinations), new LoadCombinationDescriptor[0]);
+
         public Annotation Annotation { get; private set; }
 
         /// <summary>
@@ -101,6 +109,8 @@ namespace CalvaRex.Drawer.ViewModel
         public void ReloadAnalysisAnnotation()
         {
             Annotation = null;
+            combinations = new Dictionary<string, LoadCombinationDescriptor[]>();
+            ShowCombinations();
             HasAnnotations.ProgramSet(false);
             AreAnnotationsUpToDate.ProgramSet(false);
             new OptimizerValidator { HorizontalAnalysis = DrawerViewModel.HorizontalAnalysis }.Validate(owner.ModelProject);
@@ -125,6 +135,8 @@ namespace CalvaRex.Drawer.ViewModel
 
                 Annotation = analysis.Annotation;
                 loadNames = analysis.LoadNames;
+                combinations = analysis.Combinations;
+                ShowCombinations();
                 DynamicModes.ProgramSet(analysis.Modes);
                 SelectedDynamicMode.ProgramSet(analysis.Modes.FirstOrDefault());
                 CombinationCategories.ProgramSet(AnnotationPaths.Categories
@@ -139,6 +151,9 @@ namespace CalvaRex.Drawer.ViewModel
                 IsComputing = false;
             }
         }
+
+        private void ShowCombinations() => Combinations.ProgramSet(combinations
+            .Where(c => c.Key == SelectedCombinationCategory.Value || SelectedCombinationCategory.Value == Strings.Envelopes).SelectMany(c => c.Value).ToList());
 
         private static IEnumerable<(string Category, LoadCombinationDescriptor Combination, T Info)> Results<T>(StructuralAnalysis analysis, BaseElement element) =>
             analysis.Combinations.SelectMany(c => c.Value.Select(d => (c.Key, d, analysis.Annotation.GetValue<ConcurrentDictionary<string, T>>(element, c.Key)[d.Name])));

@@ -12,7 +12,8 @@ namespace CalvaRex.Drawer.Model.Algorithm
     /// <summary>
     /// Sizes the wall connections of a copy of the project: for each wall, the first catalogue
     /// connection of its kind (on the foundation or between storeys), with the fewest anchors or
-    /// the widest spacing, under which every combination of the analysis passes.
+    /// the widest spacing, under which every combination of the analysis passes. The copy comes
+    /// validated, as its annotation tells.
     /// </summary>
     public class Optimizer
     {
@@ -68,6 +69,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
                     return Passes(i => i.ShearRatio);
                 }) ?? shears.LastOrDefault() ?? wall.ShearConnection;
             }
+            new Validators.OptimizerValidator { HorizontalAnalysis = HorizontalAnalysis }.Validate(copy);
             OptimizedModel = copy;
         }
     }
@@ -352,5 +354,12 @@ namespace CalvaRex.Drawer.Model.Algorithm.LoadsCombinations
         /// The shortest duration among the loads it holds, which sets the timber strength (kmod).
         /// </summary>
         public LoadDuration Duration { get; set; }
+
+        /// <summary>
+        /// The coefficients, as a combination row shows them.
+        /// </summary>
+        public double[] LoadCombination => Coefficients;
+
+        public string LoadDurationString => Duration.ToString();
     }
 }

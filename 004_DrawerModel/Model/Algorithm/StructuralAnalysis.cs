@@ -135,7 +135,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         {
             int Rank(BaseElement e) => e is Pillar ? 0 : e is Wall ? 1 : e is Beam ? 2 : 3;
             double Bearing(BaseElement e) => Math.Round(e is Wall w ? Math.Min(w.Point1.Z, w.Point2.Z) : e is Pillar p ? p.Point2.Z : e.ZLevel, 2);
-            var elements = project.Elements.Where(e => e is Wall || e is Pillar || e is Beam || e is Floor).ToList();
+            var elements = project.Elements.Where(e => e is Wall || e is Pillar || e is Beam || e is Floor f && f.Points.Count >= 3 && f.GetFloorNormal().Z > 1e-3).ToList();
             elements.ForEach(e => deposited[e] = new List<(Point3D, double[])>());
             roofs = elements.OfType<Wall>().ToDictionary(w => w, w => w.GetRoofPoints().Pairs(false).ToList());
             supports = elements.OrderBy(Rank).ToList();
