@@ -157,7 +157,9 @@ namespace CalvaRex.Drawer.ViewModel
                 UpdateExpired = UpdateExpired
             };
             foreach (var (from, to) in new[] { (ShowName, clone.ShowName), (ShowFloorBeams, clone.ShowFloorBeams), (ShowWallDetails, clone.ShowWallDetails),
-                (ShowXLAMDirection, clone.ShowXLAMDirection), (ShowPoints, clone.ShowPoints), (ShowNotes, clone.ShowNotes) })
+                (ShowXLAMDirection, clone.ShowXLAMDirection), (ShowPoints, clone.ShowPoints), (ShowNotes, clone.ShowNotes),
+                (Analysis.ExecuteStaticAnalysis, clone.Analysis.ExecuteStaticAnalysis), (Analysis.ExecuteMultiModalAnalysis, clone.Analysis.ExecuteMultiModalAnalysis),
+                (Analysis.ExecuteFireAnalysis, clone.Analysis.ExecuteFireAnalysis) })
                 to.ProgramSet(from.Value, false);
             return clone;
         }

@@ -24,8 +24,9 @@ namespace CalvaRex.Drawer.Model.Algorithm
     /// element to element: floors to their supports along their span, beams to their supports,
     /// walls and pillars straight down. Horizontal loads (wind, earthquake) go storey by storey
     /// to the walls through rigid floors. Each combination gives every element its forces and
-    /// checks (EN 1995-1-1, EN 1995-1-2, EN 1998-1). Results: Annotation (see AnnotationPaths),
-    /// the project's SeismicModel and Modes.
+    /// checks (EN 1995-1-1, EN 1995-1-2, EN 1998-1; steel members are not checked, missing
+    /// sections and connections fail). Results: Annotation (see AnnotationPaths), the project's
+    /// SeismicModel and Modes.
     /// </summary>
     public class StructuralAnalysis
     {
@@ -536,7 +537,9 @@ namespace CalvaRex.Drawer.Model.Algorithm
             var n = Dot(pillarLoads[pillar], combination.Coefficients);
             var info = new PillarInfo { Sollecitations = new Sollecitations { PunctualAxialLoad = new[] { n } } };
             var section = pillar.LinearSection;
-            if (section == null || section is SteelLinearSection)
+            if (section is SteelLinearSection)
+                return info;
+            if (section == null)
             {
                 info.CompressionRatio = info.BucklingRatio = double.PositiveInfinity;
                 return info;
@@ -570,7 +573,8 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 info.LineLoad = Math.Max(info.LineLoad, loadsOnSpan.Sum(l => l.P) / span.Length);
                 if (section == null)
                 {
-                    info.BendingRatio = info.ShearRatio = double.PositiveInfinity;
+                    if (!((element as Beam)?.LinearSection is SteelLinearSection))
+                        info.BendingRatio = info.ShearRatio = double.PositiveInfinity;
                     continue;
                 }
                 double l1 = span.Length * 1000, deflection = loadsOnSpan.Sum(l =>
