@@ -177,13 +177,16 @@ namespace CalvaRex.Drawer.ViewModel
             var values = new Dictionary<Enum, double>();
             var passed = new List<Enum>();
             var failedIn = new List<string>();
-            void Check(Enum view, bool ok, params string[] categories)
+            void Check(Enum view, IEnumerable<string> failing)
             {
-                if (ok)
+                var categories = failing.ToList();
+                if (categories.Count == 0)
                     passed.Add(view);
-                else
-                    failedIn.AddRange(categories);
+                failedIn.AddRange(categories);
             }
+
+            IEnumerable<string> Failing<T>(IEnumerable<(string Category, LoadCombinationDescriptor, T Info)> results, Func<T, double> ratio) =>
+                results.Where(r => !(ratio(r.Info) <= 1)).Select(r => r.Category);
 
             if (element is Wall wall)
             {
@@ -195,11 +198,11 @@ namespace CalvaRex.Drawer.ViewModel
                 var shortTerm = results.Where(r => r.Combination.Duration >= LoadDuration.ShortTerm).ToList();
                 var longTerm = results.Where(r => r.Combination.Duration < LoadDuration.ShortTerm).ToList();
                 if (x.Count > 0)
-                    Check(VerificationView.XCombination, x.All(r => Ratio(r.Info) <= 1), x.Select(r => r.Category).ToArray());
+                    Check(VerificationView.XCombination, Failing(x, Ratio));
                 if (y.Count > 0)
-                    Check(VerificationView.YCombination, y.All(r => Ratio(r.Info) <= 1), y.Select(r => r.Category).ToArray());
-                Check(VerificationView.ConsumedInstantaneous, shortTerm.All(r => Ratio(r.Info) <= 1), shortTerm.Select(r => r.Category).ToArray());
-                Check(VerificationView.ConsumedLongTerm, longTerm.All(r => Ratio(r.Info) <= 1), longTerm.Select(r => r.Category).ToArray());
+                    Check(VerificationView.YCombination, Failing(y, Ratio));
+                Check(VerificationView.ConsumedInstantaneous, Failing(shortTerm, Ratio));
+                Check(VerificationView.ConsumedLongTerm, Failing(longTerm, Ratio));
                 values[WallInfoName.Combined] = Max(results, r => Ratio(r.Info));
                 values[WallInfoName.Flange] = Max(results, r => r.Info.Sollecitations.PunctualAxialLoad.Sum() / 2 + r.Info.Sollecitations.TotalMomentumOnPlaneAbs / wall.Length);
                 values[WallInfoName.AmountX] = Max(x, r => r.Info.Sollecitations.TotalShearOnPlaneAbs);
@@ -222,8 +225,8 @@ namespace CalvaRex.Drawer.ViewModel
             else if (element is Pillar pillar)
             {
                 var results = Results<PillarInfo>(analysis, pillar).Where(r => Ultimate.Contains(r.Category)).ToList();
-                Check(PillarVerificationView.Vertical, results.All(r => r.Info.CompressionRatio <= 1), results.Select(r => r.Category).ToArray());
-                Check(PillarVerificationView.Buckling, results.All(r => r.Info.BucklingRatio <= 1), results.Select(r => r.Category).ToArray());
+                Check(PillarVerificationView.Vertical, Failing(results, i => i.CompressionRatio));
+                Check(PillarVerificationView.Buckling, Failing(results, i => i.BucklingRatio));
             }
             else if (element is Beam || element is Floor)
             {
@@ -233,12 +236,13 @@ namespace CalvaRex.Drawer.ViewModel
                 var final = (Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection)
                     + StructuralAnalysis.Kdef * Max(results.Where(r => r.Category == AnnotationPaths.QuasiPermanentCheck), r => r.Info.RelativeDeflection)) / StructuralAnalysis.FinalDeflectionLimit;
                 var combined = Max(ultimate, r => Math.Max(r.Info.BendingRatio, r.Info.ShearRatio));
-                var categories = ultimate.Select(r => r.Category).ToArray();
+                var instantFailing = instant <= 1 ? new string[0] : new[] { AnnotationPaths.CharacteristicCheck };
+                var finalFailing = final <= 1 ? new string[0] : new[] { AnnotationPaths.QuasiPermanentCheck };
                 if (element is Beam beam)
                 {
-                    Check(BeamVerificationView.Combination, combined <= 1, categories);
-                    Check(BeamVerificationView.Instantaneous, instant <= 1, AnnotationPaths.CharacteristicCheck);
-                    Check(BeamVerificationView.Longterm, final <= 1, AnnotationPaths.QuasiPermanentCheck);
+                    Check(BeamVerificationView.Combination, Failing(ultimate, i => Math.Max(i.BendingRatio, i.ShearRatio)));
+                    Check(BeamVerificationView.Instantaneous, instantFailing);
+                    Check(BeamVerificationView.Longterm, finalFailing);
                     values[BeamInfoName.Q] = Max(ultimate, r => r.Info.LineLoad);
                     values[BeamInfoName.self] = StructuralAnalysis.SelfWeight(beam) / beam.Length;
                     values[BeamInfoName.Qavg] = ultimate.Select(r => r.Info.LineLoad).DefaultIfEmpty(0).Average();
@@ -251,10 +255,10 @@ namespace CalvaRex.Drawer.ViewModel
                 else
                 {
                     var floor = (Floor)element;
-                    Check(FloorVerificationView.Combination, ultimate.All(r => r.Info.BendingRatio <= 1), categories);
-                    Check(FloorVerificationView.Shear, ultimate.All(r => r.Info.ShearRatio <= 1), categories);
-                    Check(FloorVerificationView.Instantaneous, instant <= 1, AnnotationPaths.CharacteristicCheck);
-                    Check(FloorVerificationView.Longterm, final <= 1, AnnotationPaths.QuasiPermanentCheck);
+                    Check(FloorVerificationView.Combination, Failing(ultimate, i => i.BendingRatio));
+                    Check(FloorVerificationView.Shear, Failing(ultimate, i => i.ShearRatio));
+                    Check(FloorVerificationView.Instantaneous, instantFailing);
+                    Check(FloorVerificationView.Longterm, finalFailing);
                     var load = floor.Load ?? new FloorLoad { Permanent = floor.IsARoof ? 1 : 2 };
                     values[FloorInfoName.Pressure] = Max(ultimate, r => r.Info.LineLoad);
                     values[FloorInfoName.Q] = floor.IsARoof ? floor.Owner?.NormAndCoefficients.SnowLoad ?? 0 : load.Variable;
