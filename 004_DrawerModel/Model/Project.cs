@@ -55,6 +55,15 @@ namespace CalvaRex.Drawer.Model
     public class NormAndCoefficients
     {
         /// <summary>
+        /// The site: degrees and metres above sea level.
+        /// </summary>
+        public double Latitude { get; set; }
+
+        public double Longitude { get; set; }
+
+        public double Altitude { get; set; }
+
+        /// <summary>
         /// True when the loads come from the site (geolocalized) rather than from the user.
         /// </summary>
         public bool AutomaticLoads { get; set; }
@@ -138,6 +147,12 @@ namespace CalvaRex.Drawer.Model
             value = found ? (T)stored : default(T);
             return found;
         }
+
+        /// <summary>
+        /// The element's results by path.
+        /// </summary>
+        public IEnumerable<KeyValuePair<string, object>> GetValues(object element) =>
+            values.Where(v => Equals(v.Key.Item1, element)).Select(v => new KeyValuePair<string, object>(v.Key.Item2, v.Value));
 
         public T GetValue<T>(object element, string path) => (T)values[Tuple.Create(element, path)];
     }
