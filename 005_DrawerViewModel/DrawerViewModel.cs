@@ -53,7 +53,9 @@ namespace CalvaRex.Drawer.ViewModel
             ClusteringManager = new ClusteringManager(Items);
             SearchManager = new SearchManager(this);
             Definition = new Definition(this);
+            Analysis = new AnalysisViewModel(this);
             Interpreter.CommandChanged += OnCommandChanged;
+            Storyboard.ActionAdded += OnActionAdded;
         }
 
         /// <summary>
@@ -88,6 +90,8 @@ namespace CalvaRex.Drawer.ViewModel
         /// What the definition dialogs edit: the selected elements.
         /// </summary>
         public Definition Definition { get; }
+
+        public AnalysisViewModel Analysis { get; }
 
         public Property<bool> ShowName { get; } = new Property<bool>(nameof(ShowName), false);
 
@@ -153,7 +157,9 @@ namespace CalvaRex.Drawer.ViewModel
                 UpdateExpired = UpdateExpired
             };
             foreach (var (from, to) in new[] { (ShowName, clone.ShowName), (ShowFloorBeams, clone.ShowFloorBeams), (ShowWallDetails, clone.ShowWallDetails),
-                (ShowXLAMDirection, clone.ShowXLAMDirection), (ShowPoints, clone.ShowPoints), (ShowNotes, clone.ShowNotes) })
+                (ShowXLAMDirection, clone.ShowXLAMDirection), (ShowPoints, clone.ShowPoints), (ShowNotes, clone.ShowNotes),
+                (Analysis.ExecuteStaticAnalysis, clone.Analysis.ExecuteStaticAnalysis), (Analysis.ExecuteMultiModalAnalysis, clone.Analysis.ExecuteMultiModalAnalysis),
+                (Analysis.ExecuteFireAnalysis, clone.Analysis.ExecuteFireAnalysis) })
                 to.ProgramSet(from.Value, false);
             return clone;
         }
@@ -188,8 +194,11 @@ namespace CalvaRex.Drawer.ViewModel
         public void Dispose()
         {
             Interpreter.CommandChanged -= OnCommandChanged;
+            Storyboard.ActionAdded -= OnActionAdded;
             Disposed = true;
         }
+
+        private void OnActionAdded(object sender, EventArgs e) => Analysis.CheckUpToDate();
 
         private void OnCommandChanged(object sender, EventArgs e)
         {

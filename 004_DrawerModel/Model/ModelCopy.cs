@@ -1,10 +1,9 @@
 using System.Globalization;
 using System.Reflection;
-using CalvaRex.Drawer.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-namespace CalvaRex.Drawer.ViewModel
+namespace CalvaRex.Drawer.Model
 {
     /// <summary>
     /// Deep copies and content text of model objects, through JSON. Only the stored state is
