@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.ViewModel;
 
 namespace CalvaRex.Drawer.GuiComponents
