@@ -139,8 +139,9 @@ namespace CalvaRex.Drawer.ViewModel
                 ShowCombinations();
                 DynamicModes.ProgramSet(analysis.Modes);
                 SelectedDynamicMode.ProgramSet(analysis.Modes.FirstOrDefault());
-                CombinationCategories.ProgramSet(AnnotationPaths.Categories
-                    .Select(c => Tuple.Create(c, analysis.Combinations.ContainsKey(c) ? !failed.ContainsKey(c) : (bool?)null)).ToList());
+                // Envelopes, the worst of all categories, stays selectable beside them.
+                CombinationCategories.ProgramSet(new[] { Tuple.Create(Strings.Envelopes, (bool?)null) }.Concat(AnnotationPaths.Categories
+                    .Select(c => Tuple.Create(c, analysis.Combinations.ContainsKey(c) ? !failed.ContainsKey(c) : (bool?)null))).ToList());
                 HasHorizontalAnalysis.ProgramSet(method != SeismicMethod.None);
                 HasAnnotations.ProgramSet(true);
                 analysedHash = owner.GetHashCode();
