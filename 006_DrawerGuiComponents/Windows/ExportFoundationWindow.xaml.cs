@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.ViewModel;
@@ -25,6 +26,18 @@ namespace CalvaRex.Drawer.GuiComponents
             InitializeComponent();
             form.DataContext = config;
             folder.Text = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            DataContextChanged += (s, e) => FillCategories();
+        }
+
+        /// <summary>
+        /// The categories the last analysis computed; another label would find no results.
+        /// </summary>
+        private void FillCategories()
+        {
+            config.CombinationCategories = ((DrawerViewModel)DataContext).Analysis.CombinationCategories.Value
+                .Where(c => c.Item2 != null).Select(c => new CombinationEntry { Label = c.Item1 }).ToList();
+            form.DataContext = null;
+            form.DataContext = config;
         }
 
         /// <summary>
@@ -46,6 +59,8 @@ namespace CalvaRex.Drawer.GuiComponents
                 Directory.CreateDirectory(config.OutputPath);
                 new FoundationDxfExport(config).WriteToFile(viewModel.ModelProject);
                 new FoundationCsvExport(config).WriteToFile(viewModel.ModelProject);
+                new FoundationSollecitationCsvExport(config).WriteToFile(viewModel);
+                new FoundationCombinationsExport(config).WriteToFile(viewModel);
             }
             catch (Exception ex)
             {
