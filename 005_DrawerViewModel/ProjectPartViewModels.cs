@@ -53,8 +53,10 @@ namespace CalvaRex.Drawer.ViewModel
         public void Refresh()
         {
             Value = ModelCopy.Copy(get(project));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
+            Changed();
         }
+
+        protected void Changed() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
 
         protected virtual void Close()
         {
@@ -79,14 +81,24 @@ namespace CalvaRex.Drawer.ViewModel
     }
 
     /// <summary>
-    /// The site of the building, from which the loads are taken.
+    /// The site of the building, from which the wind and snow loads are taken.
     /// </summary>
     public class GeoLocalizeViewModel : ProjectPartViewModel<NormAndCoefficients>
     {
         public GeoLocalizeViewModel(DrawerViewModel drawerViewModel)
-            : base(drawerViewModel.ModelProject, drawerViewModel, p => p.NormAndCoefficients, (p, v) => p.NormAndCoefficients = v, Strings.Properties)
+            : base(drawerViewModel.ModelProject, drawerViewModel, p => p.NormAndCoefficients, (p, v) => { v.SetSiteLoads(); p.NormAndCoefficients = v; }, Strings.Properties)
         {
+            ComputeCommand = new RelayCommand(_ =>
+            {
+                Value.SetSiteLoads();
+                Changed();
+            });
         }
+
+        /// <summary>
+        /// Shows the loads of the site before they are applied.
+        /// </summary>
+        public ICommand ComputeCommand { get; }
     }
 
     /// <summary>

@@ -70,6 +70,20 @@ namespace CalvaRex.Drawer.Model
         public double Altitude { get; set; }
 
         /// <summary>
+        /// The site's NTC 2018 inputs: wind zone 1 to 9, snow zone (0 I-Alpine, 1 I-Mediterranean,
+        /// 2 II, 3 III), distance from the coast (km) and height of the building (m).
+        /// </summary>
+        public int WindZone { get; set; } = 3;
+
+        public int SnowZone { get; set; } = 2;
+
+        public RoughnessClass Roughness { get; set; } = RoughnessClass.B;
+
+        public double CoastDistance { get; set; } = 50;
+
+        public double BuildingHeight { get; set; } = 10;
+
+        /// <summary>
         /// True when the loads come from the site (geolocalized) rather than from the user.
         /// </summary>
         public bool AutomaticLoads { get; set; }
@@ -95,6 +109,17 @@ namespace CalvaRex.Drawer.Model
         /// Fire resistance the elements must keep, minutes.
         /// </summary>
         public double FireResistance { get; set; } = 30;
+
+        /// <summary>
+        /// Wind pressure and snow load from the site; the roof takes 0.8 of the ground snow
+        /// (NTC 2018 §3.4.3: slopes up to 30°, CE = Ct = 1).
+        /// </summary>
+        public void SetSiteLoads()
+        {
+            var category = SiteLoads.WindExposureCategory(WindZone, Roughness, CoastDistance, Altitude, Data.DataRoot.Instance.AtmosphericInfo.CoastDistances);
+            WindPressure = SiteLoads.WindPressure(WindZone, category, Altitude, BuildingHeight);
+            SnowLoad = 0.8 * SiteLoads.GroundSnowLoad(SnowZone, Altitude);
+        }
     }
 
     /// <summary>

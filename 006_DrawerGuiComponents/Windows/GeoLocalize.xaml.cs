@@ -3,7 +3,7 @@ using CalvaRex.Drawer.ViewModel;
 namespace CalvaRex.Drawer.GuiComponents
 {
     /// <summary>
-    /// The site of the building, from which the automatic loads are taken.
+    /// The site of the building, from which the wind and snow loads are taken.
     /// </summary>
     public partial class GeoLocalize
     {

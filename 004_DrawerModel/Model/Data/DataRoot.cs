@@ -42,7 +42,7 @@ namespace CalvaRex.Drawer.Model.Data
     public class AtmosphericInfo
     {
         /// <summary>
-        /// Bounds (km) of the distance-from-coast classes of the wind exposure.
+        /// Bounds of the wind exposure bands: distances from the coast (km), then altitudes (m).
         /// </summary>
         public double[] CoastDistances { get; set; }
     }
