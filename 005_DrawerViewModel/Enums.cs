@@ -11,7 +11,11 @@ namespace CalvaRex.Drawer.ViewModel
         ErrorMessage = 101,
         Kit = 102,
         VerificationGeometry = 103,
-        VerificationColoring = 104
+        VerificationColoring = 104,
+        /// <summary>
+        /// The selected dynamic mode's shape: set when the dynamic analysis tab asks for its mode.
+        /// </summary>
+        DynamicMode = 105
     }
 
     public enum AnalysisCategoryView

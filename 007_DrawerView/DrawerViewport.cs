@@ -7,21 +7,31 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using CalvaRex.Common;
+using CalvaRex.Common.Gui;
 using CalvaRex.Drawer.Model;
+using CalvaRex.Drawer.Model.Validators;
 using CalvaRex.Drawer.ViewModel;
 using HelixToolkit.Wpf;
 
 namespace CalvaRex.Drawer.View
 {
     /// <summary>
-    /// Shows the solids of the elements of its DrawerViewModel (the DataContext). It draws them
-    /// again when the aspect changes or is updated, and paints them again when the highlight or
+    /// Shows the solids of the elements of its DrawerViewModel (the DataContext), with what the
+    /// View tab's toggles add (names, joists, wall details, xlam directions, points). It draws
+    /// them again when the aspect or a toggle changes, and paints them again when the highlight or
     /// the clusters change: highlighted items stand out, clusters take a colour each, the
-    /// analysis aspects show the model in grey and the others colour it by kind of element.
+    /// verification colouring shows the checks the Verification tab selects, the other analysis
+    /// aspects show the model in grey (the dynamic one displaced by the selected mode) and the
+    /// others colour it by kind of element.
     /// </summary>
     public class DrawerViewport : HelixViewport3D
     {
         private static readonly Color HighLightColor = Colors.OrangeRed;
+
+        /// <summary>
+        /// Displacement (m) drawn for a mode's largest storey displacement.
+        /// </summary>
+        private const double ModeScale = 1;
 
         private static readonly Color[] ClusterColors =
         {
@@ -79,12 +89,14 @@ namespace CalvaRex.Drawer.View
             if (e.OldValue is DrawerViewModel old)
             {
                 old.PropertyChanged -= Redraw;
+                Toggles(old).ForEach(t => t.PropertyChanged -= Redraw);
                 old.HighLight.CollectionChanged -= Paint;
                 old.ClusteringManager.PropertyChanged -= Paint;
             }
             if (e.NewValue is DrawerViewModel viewModel)
             {
                 viewModel.PropertyChanged += Redraw;
+                Toggles(viewModel).ForEach(t => t.PropertyChanged += Redraw);
                 viewModel.HighLight.CollectionChanged += Paint;
                 viewModel.ClusteringManager.PropertyChanged += Paint;
             }
@@ -96,6 +108,9 @@ namespace CalvaRex.Drawer.View
 
         private void Redraw(object sender, PropertyChangedEventArgs e)
         {
+            // A toggle tells its Value and then its HasError: the first is enough.
+            if (e?.PropertyName == nameof(Property<bool>.HasError))
+                return;
             Children.Clear();
             if (!(DataContext is DrawerViewModel viewModel))
                 return;
@@ -111,13 +126,63 @@ namespace CalvaRex.Drawer.View
                     }
                 }
             });
+            var mode = viewModel.Aspect == ViewAspect.DynamicMode ? viewModel.Analysis.SelectedDynamicMode.Value : null;
+            var levels = viewModel.ModelProject.SeismicModel.Levels;
             foreach (var item in viewModel.Items)
             {
                 var mesh = Solids.Build(item.Model);
-                if (mesh != null)
-                    Children.Add(new ItemVisual { Item = item, Content = new GeometryModel3D { Geometry = mesh } });
+                if (mesh == null)
+                    continue;
+                var visual = new ItemVisual { Item = item, Content = new GeometryModel3D { Geometry = mesh } };
+                var details = new Model3DGroup();
+                var bounds = mesh.Bounds;
+                void Add(Geometry3D geometry, Color color)
+                {
+                    if (geometry != null)
+                        details.Children.Add(new GeometryModel3D(geometry, new DiffuseMaterial(new SolidColorBrush(color))));
+                }
+                Add(Solids.Details(item.Model, viewModel.ShowFloorBeams.Value, viewModel.ShowWallDetails.Value), Colors.DimGray);
+                if (viewModel.ShowXLAMDirection.Value)
+                    Add(Solids.XlamArrow(item.Model), Colors.Blue);
+                var label = viewModel.ShowName.Value ? Solids.Label((item.Model as BaseElement)?.Name, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY / 2, bounds.Z + bounds.SizeZ + 0.05), 0.3) : null;
+                if (label != null)
+                    details.Children.Add(label);
+                // The details answer a click as their element does.
+                if (details.Children.Count > 0)
+                    visual.Children.Add(new ItemVisual { Item = item, Content = details });
+                // Each storey moves by its share of the mode: an element goes with the storey whose
+                // walls start below its middle (a floor with the walls under it).
+                var level = levels.Count(l => l.Walls[0].Point1.Z < bounds.Z + bounds.SizeZ / 2 - 0.05) - 1;
+                if (mode != null && level >= 0 && level < mode.Shape.Length)
+                    visual.Transform = new TranslateTransform3D((mode.Name.StartsWith("X") ? new Vector3D(1, 0, 0) : new Vector3D(0, 1, 0)) * mode.Shape[level] * ModeScale);
+                Children.Add(visual);
             }
+            if (viewModel.ShowPoints.Value)
+                Children.Add(new ModelVisual3D { Content = new GeometryModel3D(Solids.Markers(viewModel.Points.Points, 0.08), new DiffuseMaterial(Brushes.Black)) });
             Paint(null, null);
+        }
+
+        /// <summary>
+        /// The View tab's toggles that change the drawing. ShowNotes is not among them: the model
+        /// holds no notes, so there is nothing for it to show.
+        /// </summary>
+        private static List<Property<bool>> Toggles(DrawerViewModel viewModel) =>
+            new List<Property<bool>> { viewModel.ShowName, viewModel.ShowFloorBeams, viewModel.ShowWallDetails, viewModel.ShowXLAMDirection, viewModel.ShowPoints };
+
+        /// <summary>
+        /// Green when the element passed the check the Verification tab selected (when none is,
+        /// all of its checks), red when it failed; grey when it was not computed or the selected
+        /// view is no check of its kind. The passed checks are read as VerificationPassedConverter
+        /// reads them: the selected value among the element's Verifications of the same type.
+        /// </summary>
+        private static Color Verdict(AnalysisViewModel analysis, object element)
+        {
+            var annotation = analysis.Annotation;
+            var view = analysis.SelectedView.Value;
+            var passed = annotation == null ? null
+                : view == null ? (annotation.TryGetValue(element, out MessageType level, AnnotationPaths.ErrorLevel) ? level < MessageType.Error : (bool?)null)
+                : annotation.TryGetValue(element, out Array checks, AnnotationPaths.Verifications) && checks.GetType().GetElementType() == view.GetType() ? Array.IndexOf(checks, view) >= 0 : (bool?)null;
+            return passed == null ? Colors.LightGray : passed.Value ? Colors.LimeGreen : Colors.Red;
         }
 
         private void Paint(object sender, EventArgs e)
@@ -129,6 +194,7 @@ namespace CalvaRex.Drawer.View
                 var cluster = clusters.FirstIndex(g => g.Contains(visual.Item));
                 var color = visual.Item.HighLight ? HighLightColor
                     : clusters.Count > 0 ? (cluster < 0 ? Colors.LightGray : ClusterColors[cluster % ClusterColors.Length])
+                    : viewModel.Aspect == ViewAspect.VerificationColoring ? Verdict(viewModel.Analysis, visual.Item.Model)
                     : (int)viewModel.Aspect > 100 ? Colors.LightGray
                     : visual.Item.Model is Wall ? Colors.BurlyWood : visual.Item.Model is Floor ? Colors.Wheat : Colors.Sienna;
                 var material = new DiffuseMaterial(new SolidColorBrush(color));

@@ -33,6 +33,13 @@ namespace CalvaRex.Drawer.ViewModel
             this.owner = owner;
             StaticVerifyCommand = new RelayCommand(p => Run(p as ParallelOptions ?? new ParallelOptions()), _ => !IsComputing);
             SelectedCombinationCategory.Changed = _ => ShowCombinations();
+            SelectedDynamicMode.Changed = _ => owner.Aspect = ViewAspect.DynamicMode;
+            SelectViewCommand = new RelayCommand(view =>
+            {
+                FieldsVisibility.Show((Enum)view);
+                SelectedView.Value = (Enum)view;
+                owner.Aspect = ViewAspect.VerificationColoring;
+            });
         }
 
         public Property<bool> HasAnnotations { get; } = new Property<bool>(nameof(HasAnnotations));
@@ -67,7 +74,26 @@ namespace CalvaRex.Drawer.ViewModel
         /// </summary>
         public Property<IEnumerable<DynamicMode>> DynamicModes { get; } = new Property<IEnumerable<DynamicMode>>(nameof(DynamicModes), new DynamicMode[0]);
 
+        /// <summary>
+        /// The mode the dynamic tab shows; choosing one (or the tab asking for it again) shows its
+        /// shape.
+        /// </summary>
         public Property<DynamicMode> SelectedDynamicMode { get; } = new Property<DynamicMode>(nameof(SelectedDynamicMode));
+
+        /// <summary>
+        /// The *LoadsView or *VerificationView the Verification tab selected; null for none.
+        /// </summary>
+        public Property<Enum> SelectedView { get; } = new Property<Enum>(nameof(SelectedView));
+
+        /// <summary>
+        /// Selects the view, its parameter, and shows the elements coloured by it.
+        /// </summary>
+        public ICommand SelectViewCommand { get; }
+
+        /// <summary>
+        /// The fields of the selected view.
+        /// </summary>
+        public AnalysisFieldsVisibilityManager FieldsVisibility { get; } = new AnalysisFieldsVisibilityManager();
 
         /// <summary>
         /// Each category label and whether all its checks passed; null when it was not computed.
@@ -138,7 +164,7 @@ namespace CalvaRex.Drawer.ViewModel
                 combinations = analysis.Combinations;
                 ShowCombinations();
                 DynamicModes.ProgramSet(analysis.Modes);
-                SelectedDynamicMode.ProgramSet(analysis.Modes.FirstOrDefault());
+                SelectedDynamicMode.ProgramSet(analysis.Modes.FirstOrDefault(), false);
                 // Envelopes, the worst of all categories, stays selectable beside them.
                 CombinationCategories.ProgramSet(new[] { Tuple.Create(Strings.Envelopes, (bool?)null) }.Concat(AnnotationPaths.Categories
                     .Select(c => Tuple.Create(c, analysis.Combinations.ContainsKey(c) ? !failed.ContainsKey(c) : (bool?)null))).ToList());
