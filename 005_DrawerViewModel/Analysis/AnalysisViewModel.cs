@@ -33,7 +33,12 @@ namespace CalvaRex.Drawer.ViewModel
             this.owner = owner;
             StaticVerifyCommand = new RelayCommand(p => Run(p as ParallelOptions ?? new ParallelOptions()), _ => !IsComputing);
             SelectedCombinationCategory.Changed = _ => ShowCombinations();
-            SelectedDynamicMode.Changed = _ => owner.Aspect = ViewAspect.DynamicMode;
+            SelectedDynamicMode.Changed = mode =>
+            {
+                // The combo box clears its choice while its list is replaced: nothing to show then.
+                if (mode != null)
+                    owner.Aspect = ViewAspect.DynamicMode;
+            };
             SelectViewCommand = new RelayCommand(view =>
             {
                 FieldsVisibility.Show((Enum)view);
@@ -76,7 +81,7 @@ namespace CalvaRex.Drawer.ViewModel
 
         /// <summary>
         /// The mode the dynamic tab shows; choosing one (or the tab asking for it again) shows its
-        /// shape.
+        /// shape (ViewAspect.DynamicMode).
         /// </summary>
         public Property<DynamicMode> SelectedDynamicMode { get; } = new Property<DynamicMode>(nameof(SelectedDynamicMode));
 
