@@ -1,5 +1,5 @@
-// Stand-in for netDxf (no registry serves it): reads the LINE and LWPOLYLINE entities of an ASCII
-// DXF file's ENTITIES section; everything else in the file is skipped.
+// Stand-in for netDxf (no registry serves it): reads the model space LINE and LWPOLYLINE entities of
+// an ASCII DXF file's ENTITIES section (code 67 = 1 marks paper space); everything else is skipped.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -37,6 +37,7 @@ namespace netDxf
                 {
                 }
                 var data = pairs.GetRange(i + 1, end - i - 1);
+                var model = section == "ENTITIES" && !data.Any(p => p.Key == 67 && p.Value == "1");
                 switch (pairs[i].Value)
                 {
                     case "SECTION":
@@ -45,11 +46,11 @@ namespace netDxf
                     case "ENDSEC":
                         section = null;
                         break;
-                    case "LINE" when section == "ENTITIES":
+                    case "LINE" when model:
                         double Get(int c) => data.Where(p => p.Key == c).Select(Number).FirstOrDefault();
                         document.AddEntity(new Line(new Vector3(Get(10), Get(20), Get(30)), new Vector3(Get(11), Get(21), Get(31))));
                         break;
-                    case "LWPOLYLINE" when section == "ENTITIES":
+                    case "LWPOLYLINE" when model:
                         var vertexes = new List<double[]>();
                         foreach (var p in data)
                         {
