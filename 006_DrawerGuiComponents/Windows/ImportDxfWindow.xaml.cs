@@ -55,10 +55,13 @@ namespace CalvaRex.Drawer.GuiComponents
 
             Model = ((DrawerViewModel)DataContext).ModelProject;
             int count = Model.Elements.OfType<Wall>().Count();
+            // The next W number no element of the project bears.
+            var names = new HashSet<string>(Model.Elements.Select(e => e.Name));
+            string NextName() => "W" + (count = Enumerable.Range(count + 1, int.MaxValue - count - 1).First(i => names.Add("W" + i)));
             // Connections as the IFC import gives them: walls above 0.5 m stand on a floor.
             Model.Elements.AddRange(segments.Select(s => new Wall
             {
-                Name = "W" + ++count,
+                Name = NextName(),
                 Point1 = new Point3D(s.Start.X, s.Start.Y, z),
                 Point2 = new Point3D(s.End.X, s.End.Y, z),
                 Point3 = new Point3D(s.Start.X, s.Start.Y, z + h),
