@@ -16,7 +16,7 @@ namespace CalvaRex.Common.Gui
         public LocalizedWindow()
         {
             Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
         }
 
         protected override void OnSourceInitialized(EventArgs e)
