@@ -128,14 +128,15 @@ namespace CalvaRex.Drawer.Model.Algorithm
         #region Vertical loads
 
         /// <summary>
-        /// Elements are carried from the top down (by the level they rest at; at one level walls
-        /// and pillars first, then floors, then the beams under them), each passing its loads to
-        /// what carries it; what nothing carries goes to the ground.
+        /// Elements are carried from the top down (by the level they rest at, a floor by its
+        /// highest point, where a ridge beam carries a roof; at one level walls and pillars first,
+        /// then floors, then the beams under them), each passing its loads to what carries it;
+        /// what nothing carries goes to the ground.
         /// </summary>
         private void CarryVerticalLoads(ParallelOptions options)
         {
             int Rank(BaseElement e) => e is Pillar ? 0 : e is Wall ? 1 : e is Beam ? 2 : 3;
-            double Bearing(BaseElement e) => Math.Round(e is Wall w ? Math.Min(w.Point1.Z, w.Point2.Z) : e is Pillar p ? p.Point2.Z : e.ZLevel, 2);
+            double Bearing(BaseElement e) => Math.Round(e is Wall w ? Math.Min(w.Point1.Z, w.Point2.Z) : e is Pillar p ? p.Point2.Z : e is Floor f ? f.Points.Max(q => q.Z) : e.ZLevel, 2);
             var elements = project.Elements.Where(e => e is Wall || e is Pillar || e is Beam || e is Floor f && f.Points.Count >= 3 && f.GetFloorNormal().Z > 1e-3).ToList();
             elements.ForEach(e => deposited[e] = new List<(Point3D, double[])>());
             roofs = elements.OfType<Wall>().ToDictionary(w => w, w => w.GetRoofPoints().Pairs(false).ToList());
