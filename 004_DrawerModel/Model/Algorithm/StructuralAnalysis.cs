@@ -547,9 +547,10 @@ namespace CalvaRex.Drawer.Model.Algorithm
             }
             var timber = Timber.Of(section.Material);
             var d = isFire ? 2 * Charring(project, timber) : 0;
-            double b = Math.Max(0, section.Base - d), h = Math.Max(0, section.Height - d), strength = b * h * Strength(timber.Fc, timber, Kmod(combination.Duration), isFire);
+            var round = section is CircularSection;
+            double b = Math.Max(0, section.Base - d), h = Math.Max(0, section.Height - d), strength = b * h * (round ? Math.PI / 4 : 1) * Strength(timber.Fc, timber, Kmod(combination.Duration), isFire);
             info.CompressionRatio = Ratio(n * 1000, strength);
-            info.BucklingRatio = Ratio(n * 1000, strength * BucklingFactor(pillar.Height * 1000 / (Math.Min(b, h) / Math.Sqrt(12)), timber));
+            info.BucklingRatio = Ratio(n * 1000, strength * BucklingFactor(pillar.Height * 1000 / (Math.Min(b, h) / (round ? 4 : Math.Sqrt(12))), timber));
             return info;
         }
 
