@@ -79,12 +79,13 @@ namespace CalvaRex.Drawer.Model.Validators
     }
 
     /// <summary>
-    /// Holds the geometry checks of the model being edited, computed once per project until
-    /// ForceRecomputation.
+    /// Holds the geometry checks of the model being edited, computed again when the project or its
+    /// content (edited in place by the definitions) changed, or after ForceRecomputation.
     /// </summary>
     public class GeometryValidatorProxy
     {
         private Project checkedProject;
+        private string checkedContent;
         private List<(BaseElement Element, MessageType Level, string Message)> problems;
 
         public static GeometryValidatorProxy Instance { get; } = new GeometryValidatorProxy();
@@ -99,10 +100,12 @@ namespace CalvaRex.Drawer.Model.Validators
         {
             lock (this)
             {
-                if (checkedProject != project)
+                var content = ModelCopy.ToJson(project);
+                if (checkedProject != project || checkedContent != content)
                 {
                     problems = Check(project).ToList();
                     checkedProject = project;
+                    checkedContent = content;
                 }
                 return problems.ToList();
             }
