@@ -20,9 +20,9 @@ namespace CalvaRex.Drawer.View
     /// View tab's toggles add (names, joists, wall details, xlam directions, points). It draws
     /// them again when the aspect or a toggle changes, and paints them again when the highlight or
     /// the clusters change: highlighted items stand out, clusters take a colour each, the
-    /// verification colouring shows the checks the Verification tab selects, the other analysis
-    /// aspects show the model in grey (the dynamic one displaced by the selected mode) and the
-    /// others colour it by kind of element.
+    /// verification colouring shows the checks the Verification tab selects, the error aspect the
+    /// validation's problems, the other analysis aspects show the model in grey (the dynamic one
+    /// displaced by the selected mode) and the others colour it by kind of element.
     /// </summary>
     public class DrawerViewport : HelixViewport3D
     {
@@ -144,7 +144,10 @@ namespace CalvaRex.Drawer.View
                 Add(Solids.Details(item.Model, viewModel.ShowFloorBeams.Value, viewModel.ShowWallDetails.Value), Colors.DimGray);
                 if (viewModel.ShowXLAMDirection.Value)
                     Add(Solids.XlamArrow(item.Model), Colors.Blue);
-                var label = viewModel.ShowName.Value ? Solids.Label((item.Model as BaseElement)?.Name, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY / 2, bounds.Z + bounds.SizeZ + 0.05), 0.3) : null;
+                // The error aspect labels each element with its problems.
+                string message = null;
+                var errors = viewModel.Aspect == ViewAspect.ErrorMessage && viewModel.ModelProject.Annotation?.TryGetValue(item.Model, out message, AnnotationPaths.Message) == true;
+                var label = errors || viewModel.ShowName.Value ? Solids.Label(errors ? message : (item.Model as BaseElement)?.Name, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY / 2, bounds.Z + bounds.SizeZ + 0.05), 0.3) : null;
                 if (label != null)
                     details.Children.Add(label);
                 // The details answer a click as their element does.
@@ -185,6 +188,14 @@ namespace CalvaRex.Drawer.View
             return passed == null ? Colors.LightGray : passed.Value ? Colors.LimeGreen : Colors.Red;
         }
 
+        /// <summary>
+        /// The validation's level of the element: orange for a warning, red for an error, grey for
+        /// none.
+        /// </summary>
+        private static Color Problem(Annotation annotation, object element) =>
+            annotation == null || !annotation.TryGetValue(element, out MessageType level, AnnotationPaths.ErrorLevel) || level == MessageType.Normal ? Colors.LightGray
+            : level == MessageType.Warning ? Colors.Orange : Colors.Red;
+
         private void Paint(object sender, EventArgs e)
         {
             var viewModel = (DrawerViewModel)DataContext;
@@ -195,6 +206,7 @@ namespace CalvaRex.Drawer.View
                 var color = visual.Item.HighLight ? HighLightColor
                     : clusters.Count > 0 ? (cluster < 0 ? Colors.LightGray : ClusterColors[cluster % ClusterColors.Length])
                     : viewModel.Aspect == ViewAspect.VerificationColoring ? Verdict(viewModel.Analysis, visual.Item.Model)
+                    : viewModel.Aspect == ViewAspect.ErrorMessage ? Problem(viewModel.ModelProject.Annotation, visual.Item.Model)
                     : (int)viewModel.Aspect > 100 ? Colors.LightGray
                     : visual.Item.Model is Wall ? Colors.BurlyWood : visual.Item.Model is Floor ? Colors.Wheat : Colors.Sienna;
                 var material = new DiffuseMaterial(new SolidColorBrush(color));
