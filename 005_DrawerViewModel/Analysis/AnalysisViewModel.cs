@@ -306,6 +306,11 @@ namespace CalvaRex.Drawer.ViewModel
             else
                 return;
 
+            // The views that are no single check (a wall's combined ratio, flange, list, the
+            // unverified elements) pass when all of the element's checks pass.
+            if (failedIn.Count == 0)
+                passed.AddRange(element is Wall ? new Enum[] { VerificationView.Symbol2, VerificationView.Symbol3, VerificationView.VerificationList, VerificationView.Unverified }
+                    : element is Beam ? new Enum[] { BeamVerificationView.Unverified } : element is Floor ? new Enum[] { FloorVerificationView.Unverified } : new Enum[0]);
             foreach (var value in values)
                 annotation.SetValue(element, value.Key.ToString(), value.Value);
             annotation.SetValue(element, AnnotationPaths.Verifications, element is Wall ? (object)passed.Cast<VerificationView>().ToArray()
