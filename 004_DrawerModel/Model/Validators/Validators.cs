@@ -6,12 +6,13 @@ using System.Text;
 namespace CalvaRex.Drawer.Model.Validators
 {
     /// <summary>
-    /// Severity, in increasing order.
+    /// Severity, in increasing order, except that a Warning (what the optimizer or the user must
+    /// still settle) comes before Normal: the Compute tab runs the analysis above Warning.
     /// </summary>
     public enum MessageType
     {
-        Normal,
         Warning,
+        Normal,
         Error,
         Critic,
         UnknowError
@@ -78,12 +79,13 @@ namespace CalvaRex.Drawer.Model.Validators
     }
 
     /// <summary>
-    /// Holds the geometry checks of the model being edited, computed once per project until
-    /// ForceRecomputation.
+    /// Holds the geometry checks of the model being edited, computed again when the project or its
+    /// content (edited in place by the definitions) changed, or after ForceRecomputation.
     /// </summary>
     public class GeometryValidatorProxy
     {
         private Project checkedProject;
+        private string checkedContent;
         private List<(BaseElement Element, MessageType Level, string Message)> problems;
 
         public static GeometryValidatorProxy Instance { get; } = new GeometryValidatorProxy();
@@ -98,10 +100,12 @@ namespace CalvaRex.Drawer.Model.Validators
         {
             lock (this)
             {
-                if (checkedProject != project)
+                var content = ModelCopy.ToJson(project);
+                if (checkedProject != project || checkedContent != content)
                 {
                     problems = Check(project).ToList();
                     checkedProject = project;
+                    checkedContent = content;
                 }
                 return problems.ToList();
             }
