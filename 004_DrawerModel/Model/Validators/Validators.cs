@@ -6,13 +6,12 @@ using System.Text;
 namespace CalvaRex.Drawer.Model.Validators
 {
     /// <summary>
-    /// Severity, in increasing order, except that a Warning (what the optimizer or the user must
-    /// still settle) comes before Normal: the Compute tab runs the analysis above Warning.
+    /// Severity, in increasing order.
     /// </summary>
     public enum MessageType
     {
-        Warning,
         Normal,
+        Warning,
         Error,
         Critic,
         UnknowError
