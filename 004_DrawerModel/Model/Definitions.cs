@@ -1,14 +1,18 @@
+using System;
+
 namespace CalvaRex.Drawer.Model
 {
     /// <summary>
     /// Permanent (non-structural) and variable loads: kN/m on walls and lines, kN/m² on floors
-    /// and load areas.
+    /// and load areas; the category gives the variable load's factors.
     /// </summary>
     public class Loads
     {
         public double Permanent { get; set; }
 
         public double Variable { get; set; }
+
+        public LoadCategory Category { get; set; }
     }
 
     /// <summary>
@@ -58,5 +62,12 @@ namespace CalvaRex.Drawer.Model
         public FireProtectionType Type { get; set; }
 
         public double Thickness { get; set; } = 12.5;
+
+        /// <summary>
+        /// EN 1995-1-2 3.4.3.3 start of charring (min) behind the boards: 2.8 hp - 14 for gypsum,
+        /// hp / β0 - 4 for wood panels (β0 = 0.9 mm/min), 0.07 (hp - 20) √ρ for rock wool (ρ = 26 kg/m³).
+        /// </summary>
+        public double CharringStart() => Math.Max(0, Type == FireProtectionType.WoodPanel ? Thickness / 0.9 - 4
+            : Type == FireProtectionType.RockWool ? 0.07 * (Thickness - 20) * Math.Sqrt(26) : 2.8 * Thickness - 14);
     }
 }

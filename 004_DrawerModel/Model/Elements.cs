@@ -53,14 +53,15 @@ namespace CalvaRex.Drawer.Model
         public bool ShowInFoundation { get; set; } = true;
 
         /// <summary>
-        /// The loads set on a wall, floor, load area or line; null for none.
+        /// The loads set on a wall, floor, load area or line; null for none (a floor then takes
+        /// 2 kN/m² permanent, 1 on a roof, and 2 kN/m² residential use).
         /// </summary>
         public Loads Loads { get; set; }
 
         public string Group { get; set; }
 
         /// <summary>
-        /// Null when the element is not checked for fire.
+        /// Null for the project's fire resistance and the usual exposed sides.
         /// </summary>
         public FireExposure Fire { get; set; }
 
@@ -250,7 +251,7 @@ namespace CalvaRex.Drawer.Model
         public LinearSection LinearSection { get; set; }
 
         /// <summary>
-        /// Length (m) between the lateral restraints; null for the whole beam.
+        /// Length (m) between the lateral restraints; null for the whole span.
         /// </summary>
         public double? LateralBucklingLength { get; set; }
 
@@ -294,11 +295,6 @@ namespace CalvaRex.Drawer.Model
         public FloorSection FloorSection { get; set; }
 
         public bool IsARoof { get; set; }
-
-        /// <summary>
-        /// Null takes 2 kN/m² permanent (1 on a roof) and 2 kN/m² residential use.
-        /// </summary>
-        public FloorLoad Load { get; set; }
 
         /// <summary>
         /// Plan direction in degrees of the joists, strips or external xlam layer.

@@ -17,17 +17,6 @@ namespace CalvaRex.Drawer.Model
         Snow
     }
 
-    /// <summary>
-    /// Loads on a floor besides its own weight, kN/m² on plan.
-    /// </summary>
-    public class FloorLoad
-    {
-        public double Permanent { get; set; } = 2;
-
-        public double Variable { get; set; } = 2;
-
-        public LoadCategory Category { get; set; }
-    }
 }
 
 namespace CalvaRex.Drawer.Model.Algorithm.LoadsCombinations

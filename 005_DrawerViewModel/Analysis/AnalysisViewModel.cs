@@ -264,9 +264,10 @@ namespace CalvaRex.Drawer.ViewModel
             {
                 var results = element is Beam ? Results<BendingInfo>(analysis, element).ToList() : Results<FloorInfo>(analysis, element).Select(r => (r.Category, r.Combination, Info: (BendingInfo)r.Info)).ToList();
                 var ultimate = results.Where(r => Ultimate.Contains(r.Category)).ToList();
-                var instant = Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection) / StructuralAnalysis.InstantDeflectionLimit;
+                var limits = (element as Beam)?.DeformationLimits ?? (element as Floor)?.DeformationLimits ?? new DeformationLimits();
+                var instant = Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection) * limits.Instantaneous;
                 var final = (Max(results.Where(r => r.Category == AnnotationPaths.CharacteristicCheck), r => r.Info.RelativeDeflection)
-                    + StructuralAnalysis.Kdef * Max(results.Where(r => r.Category == AnnotationPaths.QuasiPermanentCheck), r => r.Info.RelativeDeflection)) / StructuralAnalysis.FinalDeflectionLimit;
+                    + StructuralAnalysis.Kdef * Max(results.Where(r => r.Category == AnnotationPaths.QuasiPermanentCheck), r => r.Info.RelativeDeflection)) * limits.Final;
                 var combined = Max(ultimate, r => Math.Max(r.Info.BendingRatio, r.Info.ShearRatio));
                 var instantFailing = instant <= 1 ? new string[0] : new[] { AnnotationPaths.CharacteristicCheck };
                 var finalFailing = final <= 1 ? new string[0] : new[] { AnnotationPaths.QuasiPermanentCheck };
@@ -291,9 +292,9 @@ namespace CalvaRex.Drawer.ViewModel
                     Check(FloorVerificationView.Shear, Failing(ultimate, i => i.ShearRatio));
                     Check(FloorVerificationView.Instantaneous, instantFailing);
                     Check(FloorVerificationView.Longterm, finalFailing);
-                    var load = floor.Load ?? new FloorLoad { Permanent = floor.IsARoof ? 1 : 2 };
+                    var load = StructuralAnalysis.LoadsOf(floor);
                     values[FloorInfoName.Pressure] = Max(ultimate, r => r.Info.LineLoad);
-                    values[FloorInfoName.Q] = floor.IsARoof ? floor.Owner?.NormAndCoefficients.SnowLoad ?? 0 : load.Variable;
+                    values[FloorInfoName.Q] = load.Variable;
                     values[FloorInfoName.Qavg] = ultimate.Select(r => r.Info.LineLoad).DefaultIfEmpty(0).Average();
                     values[FloorInfoName.Loads] = load.Permanent + values[FloorInfoName.Q];
                     values[FloorInfoName.Combined] = combined;

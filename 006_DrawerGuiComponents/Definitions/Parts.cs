@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.ViewModel;
@@ -22,6 +23,8 @@ namespace CalvaRex.Drawer.GuiComponents
         {
             InitializeComponent();
         }
+
+        public static Array Categories { get; } = Enum.GetValues(typeof(LoadCategory));
     }
 
     public partial class WallXlamTab

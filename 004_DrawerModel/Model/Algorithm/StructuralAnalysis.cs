@@ -31,11 +31,6 @@ namespace CalvaRex.Drawer.Model.Algorithm
     public class StructuralAnalysis
     {
         /// <summary>
-        /// Deflection limits over span: characteristic (instantaneous) and final.
-        /// </summary>
-        public const double InstantDeflectionLimit = 1 / 300.0, FinalDeflectionLimit = 1 / 250.0;
-
-        /// <summary>
         /// EN 1995 creep factor, service class 1.
         /// </summary>
         public const double Kdef = 0.6;
@@ -82,10 +77,9 @@ namespace CalvaRex.Drawer.Model.Algorithm
         public void Run(ParallelOptions options)
         {
             var norm = project.NormAndCoefficients;
-            var floors = project.Elements.OfType<Floor>().ToList();
             loads.Add(new LoadCase("G1", LoadKind.Permanent, LoadDuration.Permanent));
             loads.Add(new LoadCase("G2", LoadKind.Permanent, LoadDuration.Permanent));
-            loads.AddRange(floors.Where(f => VariableLoad(f).Value > 0).Select(f => VariableLoad(f).Category).Distinct().OrderBy(c => c).Select(LoadCase.Of));
+            loads.AddRange(project.Elements.Select(LoadsOf).Where(l => l.Variable > 0).Select(l => l.Category).Distinct().OrderBy(c => c).Select(LoadCase.Of));
             if (seismic != SeismicMethod.None && norm.WindPressure > 0)
                 loads.AddRange(new[] { LoadCase.Wind("Wx"), LoadCase.Wind("Wy") });
             if (seismic != SeismicMethod.None && project.SeismicInfo.Ag > 0)
@@ -106,9 +100,20 @@ namespace CalvaRex.Drawer.Model.Algorithm
             Combinations.Where(c => c.Key != AnnotationPaths.FireCheck).SelectMany(c =>
                 c.Value.Select(d => Tuple.Create(d, Annotation.GetValue<ConcurrentDictionary<string, WallInfo>>(wall, c.Key)[d.Name])));
 
-        private (LoadCategory Category, double Value) VariableLoad(Floor floor) => floor.IsARoof
-            ? (LoadCategory.Snow, project.NormAndCoefficients.SnowLoad)
-            : ((floor.Load ?? new FloorLoad()).Category, (floor.Load ?? new FloorLoad()).Variable);
+        /// <summary>
+        /// The element's loads (see BaseElement.Loads); a roof's variable load is the project's snow.
+        /// </summary>
+        public static Loads LoadsOf(BaseElement element)
+        {
+            var set = element.Loads ?? (element is Floor f ? new Loads { Permanent = f.IsARoof ? 1 : 2, Variable = 2 } : new Loads());
+            return element is Floor floor && floor.IsARoof ? new Loads { Permanent = set.Permanent, Variable = floor.Owner?.NormAndCoefficients.SnowLoad ?? 0, Category = LoadCategory.Snow } : set;
+        }
+
+        /// <summary>
+        /// The loads over a length (m) or an area (m²): G2 and the variable load of their category.
+        /// </summary>
+        private double[] Applied(Loads load, double size) => Sum(new[] { Vector(1, load.Permanent * size),
+            Vector(loads.FindIndex(l => l.Name == LoadCase.Of(load.Category).Name), load.Variable * size) }, loads.Count);
 
         private double[] Vector(int load, double value)
         {
@@ -141,6 +146,14 @@ namespace CalvaRex.Drawer.Model.Algorithm
             elements.ForEach(e => deposited[e] = new List<(Point3D, double[])>());
             roofs = elements.OfType<Wall>().ToDictionary(w => w, w => w.GetRoofPoints().Pairs(false).ToList());
             supports = elements.OrderBy(Rank).ToList();
+            foreach (var area in project.Elements.OfType<LoadArea>().Where(a => a.Loads != null && a.Points.Count >= 3))
+                Samples(area.Points, (x, y) => area.Points.Average(q => q.Z)).ForEach(p => Deposit(p, Applied(area.Loads, GridStep * GridStep), null));
+            foreach (var line in project.Elements.OfType<FloorLinearLoad>().Where(l => l.Loads != null))
+            {
+                int n = Math.Max(1, (int)Math.Ceiling((line.Point2 - line.Point1).Length / SliceLength - 1e-9));
+                for (int i = 0; i < n; i++)
+                    Deposit(line.Point1 + (line.Point2 - line.Point1) * ((i + 0.5) / n), Applied(line.Loads, (line.Point2 - line.Point1).Length / n), null);
+            }
             foreach (var element in elements.OrderByDescending(Bearing).ThenBy(e => Rank(e) == 3 ? 1 : Rank(e) == 2 ? 2 : 0))
             {
                 options.CancellationToken.ThrowIfCancellationRequested();
@@ -176,7 +189,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         {
             double length = wall.Length;
             int n = Math.Max(1, (int)Math.Ceiling(length / SliceLength - 1e-9));
-            var slices = Enumerable.Range(0, n).Select(_ => Vector(0, WallWeight(wall) * wall.GetWallAverageHeight() * length / n)).ToArray();
+            var slices = Enumerable.Range(0, n).Select(_ => Sum(new[] { Vector(0, WallWeight(wall) * wall.GetWallAverageHeight() * length / n), Applied(LoadsOf(wall), length / n) }, loads.Count)).ToArray();
             var axis = (wall.Point2 - wall.Point1) / length;
             foreach (var (p, v) in deposited[wall])
             {
@@ -231,10 +244,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         private void CarryFloor(Floor floor)
         {
             var normal = floor.GetFloorNormal();
-            var load = floor.Load ?? new FloorLoad { Permanent = floor.IsARoof ? 1 : 2 };
-            var variable = VariableLoad(floor);
-            var area = Sum(new[] { Vector(0, FloorWeight(floor.FloorSection) / normal.Z), Vector(1, load.Permanent),
-                Vector(loads.FindIndex(l => l.Name == LoadCase.Of(variable.Category).Name), variable.Value) }, loads.Count);
+            var area = Sum(new[] { Vector(0, FloorWeight(floor.FloorSection) / normal.Z), Applied(LoadsOf(floor), 1) }, loads.Count);
             bool OnFloor(Point3D p) => Math.Abs(floor.GetZ(p.X, p.Y) - p.Z) < Tol;
             bool Inside(Point3D p) => Point3DHelper.IsPointInsidePolygon3D(floor.Points, p, true);
             var segments = roofs.SelectMany(r => r.Value.Select(s => (A: s.Item1, B: s.Item2, E: (BaseElement)r.Key)))
@@ -274,11 +284,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 }
             }
 
-            var samples = new List<Point3D>();
-            for (var x = floor.Points.Min(q => q.X) + GridStep / 2; x < floor.Points.Max(q => q.X); x += GridStep)
-                for (var y = floor.Points.Min(q => q.Y) + GridStep / 2; y < floor.Points.Max(q => q.Y); y += GridStep)
-                    if (Inside(new Point3D(x, y, floor.GetZ(x, y))))
-                        samples.Add(new Point3D(x, y, floor.GetZ(x, y)));
+            var samples = Samples(floor.Points, floor.GetZ);
             var cell = Scale(area, GridStep * GridStep);
             samples.ForEach(p => Spread(p, cell));
             deposited[floor].ForEach(d => Spread(d.P, d.V));
@@ -287,6 +293,19 @@ namespace CalvaRex.Drawer.Model.Algorithm
             spans[floor] = new List<Span> { new Span(maxSpan, Enumerable.Range(0, 20).Select(i => ((i + 0.5) * maxSpan / 20, Scale(area, width * maxSpan / 20))).ToList()) };
             floorData[floor] = (samples.Count == 0 ? floor.Origin : new Point3D(samples.Average(p => p.X), samples.Average(p => p.Y), samples.Average(p => p.Z)),
                 Scale(cell, samples.Count), new HashSet<BaseElement>(segments.Select(s => s.E)));
+        }
+
+        /// <summary>
+        /// The centres of the plan grid cells inside a polygon, at the height z(x, y).
+        /// </summary>
+        private static List<Point3D> Samples(List<Point3D> polygon, Func<double, double, double> z)
+        {
+            var samples = new List<Point3D>();
+            for (var x = polygon.Min(q => q.X) + GridStep / 2; x < polygon.Max(q => q.X); x += GridStep)
+                for (var y = polygon.Min(q => q.Y) + GridStep / 2; y < polygon.Max(q => q.Y); y += GridStep)
+                    if (Point3DHelper.IsPointInsidePolygon3D(polygon, new Point3D(x, y, z(x, y)), true))
+                        samples.Add(new Point3D(x, y, z(x, y)));
+            return samples;
         }
 
         /// <summary>
@@ -524,7 +543,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
             }
             else
             {
-                thickness = Math.Max(0, ((wall.WallSection as WallSectionXlam)?.Xlam.LayersTotalThickness ?? 0) - (isFire ? Charring(wall.Owner, timber) : 0));
+                thickness = Math.Max(0, ((wall.WallSection as WallSectionXlam)?.Xlam.LayersTotalThickness ?? 0) - (isFire ? Math.Min(2, Sides(wall, 1)) * Charring(wall, timber) : 0));
                 area = thickness * 1000;
                 line *= 1000;
             }
@@ -546,9 +565,9 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 return info;
             }
             var timber = Timber.Of(section.Material);
-            var d = isFire ? 2 * Charring(project, timber) : 0;
+            var charred = Charred(section.Base, section.Height, isFire ? Charring(pillar, timber) : 0, Sides(pillar, 4));
             var round = section is CircularSection;
-            double b = Math.Max(0, section.Base - d), h = Math.Max(0, section.Height - d), strength = b * h * (round ? Math.PI / 4 : 1) * Strength(timber.Fc, timber, Kmod(combination.Duration), isFire);
+            double b = Math.Max(0, charred.B), h = Math.Max(0, charred.H), strength = b * h * (round ? Math.PI / 4 : 1) * Strength(timber.Fc, timber, Kmod(combination.Duration), isFire);
             info.CompressionRatio = Ratio(n * 1000, strength);
             info.BucklingRatio = Ratio(n * 1000, strength * BucklingFactor(pillar.Height * 1000 / (Math.Min(b, h) / (round ? 4 : Math.Sqrt(12))), timber));
             return info;
@@ -584,7 +603,8 @@ namespace CalvaRex.Drawer.Model.Algorithm
                     var a = Math.Min(l.X, span.Length - l.X) * 1000;
                     return l.P * 1000 * a * (3 * l1 * l1 - 4 * a * a) / (48 * timber.E * section.Value.I);
                 });
-                info.BendingRatio = Math.Max(info.BendingRatio, Ratio(moment * 1e6 / section.Value.W, Strength(timber.Fm, timber, kmod, isFire)));
+                double h = 6 * section.Value.W / section.Value.A, kcrit = element is Beam ? Kcrit(section.Value.A / h, h, ((element as Beam).LateralBucklingLength ?? span.Length) * 1000, timber) : 1;
+                info.BendingRatio = Math.Max(info.BendingRatio, Ratio(moment * 1e6 / section.Value.W, kcrit * Strength(timber.Fm, timber, kmod, isFire)));
                 info.ShearRatio = Math.Max(info.ShearRatio, Ratio(1.5 * Math.Max(Math.Abs(r1), Math.Abs(r2)) * 1000 / section.Value.A, Strength(timber.Fv, timber, kmod, isFire)));
                 info.RelativeDeflection = Math.Max(info.RelativeDeflection, Math.Abs(deflection) / l1);
             }
@@ -594,18 +614,18 @@ namespace CalvaRex.Drawer.Model.Algorithm
         /// <summary>
         /// Area (mm²), section modulus (mm³) and inertia (mm⁴) of a beam or of a floor's joist or
         /// 1 m xlam strip (its layers along the span: the outer ones and every other), after
-        /// charring in a fire on three sides (from below for xlam); null when it is not timber.
+        /// charring in a fire on its exposed sides, three unless set (from below for xlam); null when it is not timber.
         /// </summary>
         private (double A, double W, double I)? Section(BaseElement element, bool isFire)
         {
-            double Char(Material m) => isFire ? Charring(project, Timber.Of(m)) : 0;
-            (double, double, double)? Rectangle(double b, double h) => b <= 0 || h <= 0 ? ((double, double, double)?)null : (b * h, b * h * h / 6, b * h * h * h / 12);
+            double Char(Material m) => isFire ? Charring(element, Timber.Of(m)) : 0;
+            (double, double, double)? Rectangle((double B, double H) s) => s.B <= 0 || s.H <= 0 ? ((double, double, double)?)null : (s.B * s.H, s.B * s.H * s.H / 6, s.B * s.H * s.H * s.H / 12);
             if (element is Beam beam)
                 return beam.LinearSection == null || beam.LinearSection is SteelLinearSection ? null
-                    : Rectangle(beam.LinearSection.Base - 2 * Char(beam.LinearSection.Material), beam.LinearSection.Height - Char(beam.LinearSection.Material));
+                    : Rectangle(Charred(beam.LinearSection.Base, beam.LinearSection.Height, Char(beam.LinearSection.Material), Sides(beam, 3)));
             var section = ((Floor)element).FloorSection;
             if (section is FloorSectionBeams joists)
-                return Rectangle(joists.Base - 2 * Char(joists.Material), joists.Height - Char(joists.Material));
+                return Rectangle(Charred(joists.Base, joists.Height, Char(joists.Material), Sides(element, 3)));
             if (!(section is FloorSectionXlam xlam))
                 return null;
             var charred = Char(xlam.Material);
@@ -637,9 +657,29 @@ namespace CalvaRex.Drawer.Model.Algorithm
         private static double Strength(double f, Timber timber, double kmod, bool isFire) => isFire ? timber.Kfi * f : kmod * f / GammaM;
 
         /// <summary>
-        /// EN 1995-1-2 4.2.2 effective charring depth (mm): βn t + 7 mm.
+        /// EN 1995-1-2 4.2.2 effective charring depth (mm): βn (t - tch) + 7 mm, t the element's fire
+        /// resistance or else the project's, tch the start of charring behind its protection.
         /// </summary>
-        private static double Charring(Project project, Timber timber) => timber.BetaN * (project?.NormAndCoefficients.FireResistance ?? 0) + 7;
+        private static double Charring(BaseElement element, Timber timber) => timber.BetaN
+            * Math.Max(0, (element.Fire?.Minutes ?? element.Owner?.NormAndCoefficients.FireResistance ?? 0) - (element.FireProtection?.CharringStart() ?? 0)) + 7;
+
+        private static int Sides(BaseElement element, int usual) => element.Fire?.ExposedSides ?? usual;
+
+        /// <summary>
+        /// A b × h section charred d deep on its exposed sides: below, then the flanks, then above.
+        /// </summary>
+        private static (double B, double H) Charred(double b, double h, double d, int sides) =>
+            (b - d * Math.Max(0, Math.Min(2, sides - 1)), h - d * (Math.Min(1, Math.Max(0, sides)) + (sides >= 4 ? 1 : 0)));
+
+        /// <summary>
+        /// EN 1995-1-1 6.3.3 kcrit of a b × h (mm) beam over a lateral buckling length l (mm):
+        /// σm,crit = 0.78 b² E05 / (h l).
+        /// </summary>
+        private static double Kcrit(double b, double h, double l, Timber timber)
+        {
+            var relative = Math.Sqrt(timber.Fm * h * l / (0.78 * b * b * timber.E05));
+            return relative <= 0.75 ? 1 : relative <= 1.4 ? 1.56 - 0.75 * relative : 1 / (relative * relative);
+        }
 
         /// <summary>
         /// EN 1995-1-1 6.3.2 kc of a slenderness λ.
