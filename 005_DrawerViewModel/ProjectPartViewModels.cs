@@ -26,6 +26,7 @@ namespace CalvaRex.Drawer.ViewModel
             {
                 set(project, Value);
                 DrawerViewModel.Storyboard.AddAction(actionName, project);
+                DrawerViewModel.UpdateAspect();
                 Refresh();
                 Close();
             });

@@ -19,6 +19,7 @@ namespace CalvaRex.Drawer.GuiComponents
             var viewModel = (DrawerViewModel)DataContext;
             viewModel.ModelProject.ProjectInfo = new ProjectInfo { Customer = customer.Text, BuildingCompany = company.Text };
             viewModel.Storyboard.AddAction(Title, viewModel.ModelProject);
+            viewModel.UpdateAspect();
             Close();
         }
     }
