@@ -96,6 +96,7 @@ namespace Calvarex.Drawer.Main
         /// <param name="e">The <see cref="System.ComponentModel.CancelEventArgs"/> instance containing the event data.</param>
         private void MainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            this.lastClosingCommandCancelled = false;
             if (FileLoader.CheckHashForModification((DrawerViewModel)this.DataContext))
             {
                 MessageBoxResult answer = MessageBox.Show(this, Strings.SaveQuestion, Strings.ApplicationTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
