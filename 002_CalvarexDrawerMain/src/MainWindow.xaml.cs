@@ -96,6 +96,7 @@ namespace Calvarex.Drawer.Main
         /// <param name="e">The <see cref="System.ComponentModel.CancelEventArgs"/> instance containing the event data.</param>
         private void MainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            this.lastClosingCommandCancelled = false;
             if (FileLoader.CheckHashForModification((DrawerViewModel)this.DataContext))
             {
                 MessageBoxResult answer = MessageBox.Show(this, Strings.SaveQuestion, Strings.ApplicationTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
@@ -598,7 +599,7 @@ namespace Calvarex.Drawer.Main
             // Selection can change while the old model is already disposed and the new one is not
             // yet set (OpenProject selects the draw tab between those two steps), so the handler
             // leaves at once in that window.
-            if (!(this.DataContext is DrawerViewModel project) || project.Disposed)
+            if (e.OriginalSource != this.ribbon || !(this.DataContext is DrawerViewModel project) || project.Disposed)
             {
                 return;
             }
@@ -940,7 +941,7 @@ namespace Calvarex.Drawer.Main
         [SuppressMessage("Microsoft.Design", "CA1062: Validate arguments of public methods")]
         private void CloseEnvelopeSelection_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.DataContext == null)
+            if (!(this.DataContext is DrawerViewModel current) || current.HighLight.SingleItem == null)
             {
                 return;
             }
