@@ -599,7 +599,7 @@ namespace Calvarex.Drawer.Main
             // Selection can change while the old model is already disposed and the new one is not
             // yet set (OpenProject selects the draw tab between those two steps), so the handler
             // leaves at once in that window.
-            if (e.OriginalSource != this.ribbon || !(this.DataContext is DrawerViewModel project) || project.Disposed)
+            if (!(this.DataContext is DrawerViewModel project) || project.Disposed)
             {
                 return;
             }
