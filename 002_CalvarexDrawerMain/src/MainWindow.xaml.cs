@@ -941,7 +941,7 @@ namespace Calvarex.Drawer.Main
         [SuppressMessage("Microsoft.Design", "CA1062: Validate arguments of public methods")]
         private void CloseEnvelopeSelection_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (!(this.DataContext is DrawerViewModel current) || current.HighLight.SingleItem == null)
+            if (this.DataContext == null)
             {
                 return;
             }
