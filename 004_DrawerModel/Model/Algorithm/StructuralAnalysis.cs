@@ -463,9 +463,16 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 double shear = forces.Skip(s).Sum(), ex = accidental ? 0.05 * (maxX - minX) : (minX + maxX) / 2 - c.X, ey = accidental ? 0.05 * (maxY - minY) : (minY + maxY) / 2 - c.Y;
                 double fx = direction == 0 ? shear : 0, fy = direction == 1 ? shear : 0;
                 var walls = level.Walls.Select(w => (Point3DHelper.Average(w.Point1, w.Point2).X - c.X, Point3DHelper.Average(w.Point1, w.Point2).Y - c.Y, w.Angle, Stiffness(w))).ToList();
-                levelMoves[level][load] = RigidFloor.Solve(walls, fx, fy, (direction == 1 ? ex * fy : 0) - (direction == 0 ? ey * fx : 0), out var wallForces);
-                for (int i = 0; i < walls.Count; i++)
-                    wallShears[level.Walls[i]][load] = wallForces[i];
+                // The accidental eccentricity on either side (EN 1998-1 4.3.2): each wall keeps its larger shear.
+                foreach (var side in accidental ? new[] { 1, -1 } : new[] { 1 })
+                {
+                    var move = RigidFloor.Solve(walls, fx, fy, side * ((direction == 1 ? ex * fy : 0) - (direction == 0 ? ey * fx : 0)), out var wallForces);
+                    if (side == 1)
+                        levelMoves[level][load] = move;
+                    for (int i = 0; i < walls.Count; i++)
+                        if (side == 1 || Math.Abs(wallForces[i]) > Math.Abs(wallShears[level.Walls[i]][load]))
+                            wallShears[level.Walls[i]][load] = wallForces[i];
+                }
             }
         }
 
