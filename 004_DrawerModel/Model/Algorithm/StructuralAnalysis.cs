@@ -52,6 +52,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         private readonly Dictionary<BaseElement, List<Span>> spans = new Dictionary<BaseElement, List<Span>>();
         private readonly Dictionary<Floor, (Point3D Centroid, double[] Total, HashSet<BaseElement> Supports)> floorData = new Dictionary<Floor, (Point3D, double[], HashSet<BaseElement>)>();
         private readonly Dictionary<Wall, double[]> wallShears = new Dictionary<Wall, double[]>();
+        private readonly Dictionary<Wall, double[]> wallMoments = new Dictionary<Wall, double[]>();
         private readonly Dictionary<Level, double[][]> levelMoves = new Dictionary<Level, double[][]>();
         private List<BaseElement> supports;
         private Dictionary<Wall, List<Tuple<Point3D, Point3D>>> roofs;
@@ -449,6 +450,13 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 }
                 Share(quake, direction, Scale(forces, info.AttenuationSLV ?? 1), true);
             }
+            // A wall's base moment: its shear times its height plus the base moments of the walls of the storey above
+            // standing on it (midpoint over its axis), so a stack of walls carries the sum of shear x height of its storeys.
+            for (int s = n - 1; s >= 0; s--)
+                foreach (var w in levels[s].Walls)
+                    wallMoments[w] = Sum(new[] { Scale(wallShears[w], w.GetWallAverageHeight()) }.Concat((s + 1 < n ? levels[s + 1].Walls : new List<Wall>()).Where(u =>
+                        GeometryHelper.DistanceToSegment(new Point3D((u.Point1.X + u.Point2.X) / 2, (u.Point1.Y + u.Point2.Y) / 2, w.Point1.Z), w.Point1, w.Point2) < Tol)
+                        .Select(u => Scale(wallMoments[u], Math.Cos(u.Angle - w.Angle)))), loads.Count);
         }
 
         private void Share(int load, int direction, double[] forces, bool accidental)
@@ -520,7 +528,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 Sollecitations = new Sollecitations
                 {
                     TotalShearOnPlaneAbs = shear,
-                    TotalMomentumOnPlaneAbs = shear * wall.GetWallAverageHeight(),
+                    TotalMomentumOnPlaneAbs = wallMoments.TryGetValue(wall, out var moments) ? Math.Abs(Dot(moments, combination.Coefficients)) : 0,
                     PunctualAxialLoad = wallSlices[wall].Select(s => Dot(s, combination.Coefficients)).ToArray()
                 }
             };
