@@ -13,7 +13,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
     /// Sizes the wall connections of a copy of the project: for each wall, the first catalogue
     /// connection of its kind (on the foundation or between storeys), with the fewest anchors or
     /// the widest spacing, under which every combination of the analysis passes. The copy comes
-    /// validated, as its annotation tells.
+    /// validated, as its annotation tells. When none passes, the strongest candidate is kept.
     /// </summary>
     public class Optimizer
     {
@@ -52,7 +52,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 {
                     wall.TractionConnection = c;
                     return Passes(i => i.TractionRatio);
-                }) ?? tractions.LastOrDefault() ?? wall.TractionConnection;
+                }) ?? tractions.OrderByDescending(StructuralAnalysis.TractionNails).FirstOrDefault() ?? wall.TractionConnection;
 
                 var shears = new[] { wall.ShearConnection }.Where(c => c != null && c.InterFloor == interFloor)
                     .Concat(templates.ShearConnections.Where(c => c.InterFloor == interFloor))
@@ -67,7 +67,11 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 {
                     wall.ShearConnection = c;
                     return Passes(i => i.ShearRatio);
-                }) ?? shears.LastOrDefault() ?? wall.ShearConnection;
+                }) ?? shears.OrderByDescending(c =>
+                {
+                    wall.ShearConnection = c;
+                    return StructuralAnalysis.ShearNails(wall);
+                }).FirstOrDefault() ?? wall.ShearConnection;
             }
             new Validators.OptimizerValidator { HorizontalAnalysis = HorizontalAnalysis }.Validate(copy);
             OptimizedModel = copy;

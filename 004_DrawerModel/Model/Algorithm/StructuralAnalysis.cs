@@ -711,7 +711,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         /// <summary>
         /// Nails of the traction connection at one wall end.
         /// </summary>
-        private static double TractionNails(TractionConnection c)
+        internal static double TractionNails(TractionConnection c)
         {
             if (c == null)
                 return 0;
@@ -726,7 +726,7 @@ namespace CalvaRex.Drawer.Model.Algorithm
         /// <summary>
         /// Nails of the shear connection along the whole wall.
         /// </summary>
-        private static double ShearNails(Wall wall)
+        internal static double ShearNails(Wall wall)
         {
             var c = wall.ShearConnection;
             if (c == null)
