@@ -79,7 +79,7 @@ namespace CalvaRex.Drawer.Model.Algorithm.LoadsCombinations
         {
             switch (category)
             {
-                case LoadCategory.Residential: return new LoadCase("Q " + category, LoadKind.Variable, LoadDuration.MediumTerm, 0.7, 0.5, 0.3);
+                case LoadCategory.Residential:
                 case LoadCategory.Office: return new LoadCase("Q " + category, LoadKind.Variable, LoadDuration.MediumTerm, 0.7, 0.5, 0.3);
                 case LoadCategory.Congregation:
                 case LoadCategory.Shopping: return new LoadCase("Q " + category, LoadKind.Variable, LoadDuration.MediumTerm, 0.7, 0.7, 0.6);
