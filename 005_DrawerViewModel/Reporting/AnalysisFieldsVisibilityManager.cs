@@ -38,17 +38,6 @@ namespace CalvaRex.Drawer.ViewModel.Reporting
         public object GetBeamInfoVisibility(BeamInfoName name) => !hidden.Contains(name);
 
         public object GetFloorInfoVisibility(FloorInfoName name) => !hidden.Contains(name);
-
-        /// <summary>
-        /// Shows or hides one field of WallInfoName, BeamInfoName or FloorInfoName.
-        /// </summary>
-        public void SetVisibility(Enum name, bool visible)
-        {
-            if (visible)
-                hidden.Remove(name);
-            else
-                hidden.Add(name);
-        }
     }
 
     public enum WallInfoName
