@@ -60,4 +60,16 @@ namespace Drawer.Tests.ViewModel
             Assert.Equal(2, board.CurrentState.N);
         }
     }
+
+    public class PropertyTests
+    {
+        [Fact]
+        public void ValidationFeedsHasError()
+        {
+            var property = new Property<string>("Name") { Validate = v => v != null && v.Length > 2 ? null : "too short" };
+            Assert.True(property.HasError);
+            property.Value = "abc";
+            Assert.False(property.HasError);
+        }
+    }
 }
