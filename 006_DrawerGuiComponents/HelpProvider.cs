@@ -14,10 +14,5 @@ namespace CalvaRex.Drawer.GuiComponents
         {
             return (string)element.GetValue(HelpStringProperty);
         }
-
-        public static void SetHelpString(FrameworkElement element, string value)
-        {
-            element.SetValue(HelpStringProperty, value);
-        }
     }
 }
