@@ -6,12 +6,13 @@ using System.Text;
 namespace CalvaRex.Drawer.Model.Validators
 {
     /// <summary>
-    /// Severity, in increasing order.
+    /// Severity, in increasing order, except that a Warning (what the optimizer or the user must
+    /// still settle) comes before Normal: the Compute tab runs the analysis above Warning.
     /// </summary>
     public enum MessageType
     {
-        Normal,
         Warning,
+        Normal,
         Error,
         Critic,
         UnknowError
