@@ -107,7 +107,14 @@ namespace CalvaRex.Drawer.ViewModel
 
         public bool SeismicClassificationAnalysis { get; set; }
 
-        public bool FireAnalysis { get; set; }
+        /// <summary>
+        /// Whether the analysis makes the fire check (the Settings window's choice).
+        /// </summary>
+        public bool FireAnalysis
+        {
+            get { return Analysis.ExecuteFireAnalysis.Value; }
+            set { Analysis.ExecuteFireAnalysis.ProgramSet(value); }
+        }
 
         public bool UpdateExpired { get; set; }
 
@@ -158,8 +165,7 @@ namespace CalvaRex.Drawer.ViewModel
             };
             foreach (var (from, to) in new[] { (ShowName, clone.ShowName), (ShowFloorBeams, clone.ShowFloorBeams), (ShowWallDetails, clone.ShowWallDetails),
                 (ShowXLAMDirection, clone.ShowXLAMDirection), (ShowPoints, clone.ShowPoints), (ShowNotes, clone.ShowNotes),
-                (Analysis.ExecuteStaticAnalysis, clone.Analysis.ExecuteStaticAnalysis), (Analysis.ExecuteMultiModalAnalysis, clone.Analysis.ExecuteMultiModalAnalysis),
-                (Analysis.ExecuteFireAnalysis, clone.Analysis.ExecuteFireAnalysis) })
+                (Analysis.ExecuteStaticAnalysis, clone.Analysis.ExecuteStaticAnalysis), (Analysis.ExecuteMultiModalAnalysis, clone.Analysis.ExecuteMultiModalAnalysis) })
                 to.ProgramSet(from.Value, false);
             return clone;
         }

@@ -122,7 +122,7 @@ namespace Calvarex.Drawer.Main
             vm.Analysis.ExecuteMultiModalAnalysis.ProgramSet(DrawerViewModel.HorizontalAnalysis && variable.Analysis.ExecuteMultiModalAnalysis.Value, false);
 
             variable.DerivedProject = vm;
-            vm.FireAnalysis = (CheckLicence.Options & LicenceOptions.Fire) != 0;
+            vm.FireAnalysis = variable.FireAnalysis && (CheckLicence.Options & LicenceOptions.Fire) != 0;
 	        vm.UpdateExpired = CheckLicence.UpdateExpired;
 
 			// Replacing the window's DataContext makes the optimized model the current project.
@@ -184,7 +184,7 @@ namespace Calvarex.Drawer.Main
 
             vm.Analysis.ExecuteStaticAnalysis.ProgramSet(DrawerViewModel.HorizontalAnalysis && variable.Analysis.ExecuteStaticAnalysis.Value, false);
             vm.Analysis.ExecuteMultiModalAnalysis.ProgramSet(DrawerViewModel.HorizontalAnalysis && variable.Analysis.ExecuteMultiModalAnalysis.Value, false);
-            vm.FireAnalysis = (CheckLicence.Options & LicenceOptions.Fire) != 0;
+            vm.FireAnalysis = variable.FireAnalysis && (CheckLicence.Options & LicenceOptions.Fire) != 0;
 			vm.UpdateExpired = CheckLicence.UpdateExpired;
 
             Window.GetWindow(this).DataContext = vm;
@@ -265,7 +265,7 @@ namespace Calvarex.Drawer.Main
             try
             {
                 //set fire execution
-                variable.Analysis.ExecuteFireAnalysis.ProgramSet((CheckLicence.Options & LicenceOptions.Fire) != 0, true);
+                variable.Analysis.ExecuteFireAnalysis.ProgramSet(variable.FireAnalysis && (CheckLicence.Options & LicenceOptions.Fire) != 0, true);
 
                 variable.Analysis.StaticVerifyCommand.Execute(options);
 
