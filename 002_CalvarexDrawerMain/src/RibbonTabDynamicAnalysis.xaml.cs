@@ -22,6 +22,8 @@ namespace Calvarex.Drawer.Main
             // "as" yields null rather than throwing when the tab's DataContext is not a
             // DrawerViewModel.
             var drawerVM = DataContext as DrawerViewModel;
+            if (drawerVM != null)
+                CalvaRex.Drawer.GuiComponents.AnalysisDetails.ShowModes(drawerVM);
         }
     }
 }

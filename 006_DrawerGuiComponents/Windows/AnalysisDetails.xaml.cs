@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using CalvaRex.Drawer.Model;
@@ -9,7 +10,7 @@ namespace CalvaRex.Drawer.GuiComponents
 {
     /// <summary>
     /// The results the project's annotation holds for the project and for each element: one row
-    /// per result, or per combination for results kept by combination name.
+    /// per result, or per combination for results kept by combination name; or the dynamic modes.
     /// </summary>
     public partial class AnalysisDetails
     {
@@ -21,16 +22,25 @@ namespace CalvaRex.Drawer.GuiComponents
         public static void ShowInWindow(DrawerViewModel viewModel)
         {
             var project = viewModel.ModelProject;
+            Show(viewModel, "Analysis details", project.Annotation == null ? null : new object[] { project }.Concat(project.Elements).SelectMany(e => project.Annotation.GetValues(e)
+                .SelectMany(v => v.Value is IDictionary d ? d.Keys.Cast<object>().Select(k => Row(e, v.Key + " / " + k, d[k])) : new[] { Row(e, v.Key, v.Value) })));
+        }
+
+        /// <summary>
+        /// The modes of the last analysis: their direction, period and share of the mass.
+        /// </summary>
+        public static void ShowModes(DrawerViewModel viewModel) => Show(viewModel, "Dynamic modes", viewModel.Analysis.DynamicModes.Value.SelectMany(m => new[]
+            { Row(m.Name, "Direction", m.Name.Substring(0, 1)), Row(m.Name, "Period (s)", m.Period), Row(m.Name, "Share of the mass", m.MassRatio) }));
+
+        private static void Show(DrawerViewModel viewModel, string title, IEnumerable<object> rows)
+        {
             var details = new AnalysisDetails();
-            if (project.Annotation != null)
-                details.list.ItemsSource = new object[] { project }.Concat(project.Elements).SelectMany(e => project.Annotation.GetValues(e)
-                    .SelectMany(v => v.Value is IDictionary d ? d.Keys.Cast<object>().Select(k => Row(e, v.Key + " / " + k, d[k])) : new[] { Row(e, v.Key, v.Value) }))
-                    .ToList();
-            DialogWindow.Create(details, viewModel, "Analysis details").ShowDialog();
+            details.list.ItemsSource = rows?.ToList();
+            DialogWindow.Create(details, viewModel, title).ShowDialog();
         }
 
         private static object Row(object element, string path, object value) =>
-            new { Element = (element as BaseElement)?.Name ?? "Project", Path = path, Value = Text(value, 0) };
+            new { Element = element as string ?? (element as BaseElement)?.Name ?? "Project", Path = path, Value = Text(value, 0) };
 
         /// <summary>
         /// Numbers to four digits, elements by name, lists item by item and other objects by their
