@@ -67,6 +67,7 @@ namespace CalvaRex.Drawer.ViewModel
         Instantaneous,
         Longterm,
         Shear,
+        Vibration,
         Unverified
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -11,7 +12,9 @@ using CalvaRex.Common.Gui;
 using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.Model.Validators;
 using CalvaRex.Drawer.ViewModel;
+using CalvaRex.Drawer.ViewModel.Reporting;
 using HelixToolkit.Wpf;
+using ModelExport;
 
 namespace CalvaRex.Drawer.View
 {
@@ -20,9 +23,10 @@ namespace CalvaRex.Drawer.View
     /// View tab's toggles add (names, joists, wall details, xlam directions, points). It draws
     /// them again when the aspect or a toggle changes, and paints them again when the highlight or
     /// the clusters change: highlighted items stand out, clusters take a colour each, the
-    /// verification colouring shows the checks the Verification tab selects, the error aspect the
-    /// validation's problems, the other analysis aspects show the model in grey (the dynamic one
-    /// displaced by the selected mode) and the others colour it by kind of element.
+    /// verification colouring shows the checks the Verification tab selects (and the values of its
+    /// loads views), the error aspect the validation's problems, the other analysis aspects show
+    /// the model in grey (the kit one with each wall's connections, the dynamic one displaced by
+    /// the selected mode) and the others colour it by kind of element.
     /// </summary>
     public class DrawerViewport : HelixViewport3D
     {
@@ -144,10 +148,16 @@ namespace CalvaRex.Drawer.View
                 Add(Solids.Details(item.Model, viewModel.ShowFloorBeams.Value, viewModel.ShowWallDetails.Value), Colors.DimGray);
                 if (viewModel.ShowXLAMDirection.Value)
                     Add(Solids.XlamArrow(item.Model), Colors.Blue);
-                // The error aspect labels each element with its problems.
+                // The error aspect labels each element with its problems, the kit aspect each wall
+                // with its connections, and the verification each element with the value of the
+                // loads view selected.
                 string message = null;
-                var errors = viewModel.Aspect == ViewAspect.ErrorMessage && viewModel.ModelProject.Annotation?.TryGetValue(item.Model, out message, AnnotationPaths.Message) == true;
-                var label = errors || viewModel.ShowName.Value ? Solids.Label(errors ? message : (item.Model as BaseElement)?.Name, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY / 2, bounds.Z + bounds.SizeZ + 0.05), 0.3) : null;
+                var text = viewModel.Aspect == ViewAspect.ErrorMessage ? (viewModel.ModelProject.Annotation?.TryGetValue(item.Model, out message, AnnotationPaths.Message) == true ? message : null)
+                    : viewModel.Aspect == ViewAspect.Kit ? Connections(item.Model as Wall)
+                    : viewModel.Aspect == ViewAspect.VerificationColoring ? LoadValue(viewModel.Analysis, item.Model) : null;
+                if (string.IsNullOrEmpty(text) && viewModel.ShowName.Value)
+                    text = (item.Model as BaseElement)?.Name;
+                var label = Solids.Label(text, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY / 2, bounds.Z + bounds.SizeZ + 0.05), 0.15 * ((text?.Split('\n').Length ?? 1) + 1));
                 if (label != null)
                     details.Children.Add(label);
                 // The details answer a click as their element does.
@@ -173,18 +183,41 @@ namespace CalvaRex.Drawer.View
             new List<Property<bool>> { viewModel.ShowName, viewModel.ShowFloorBeams, viewModel.ShowWallDetails, viewModel.ShowXLAMDirection, viewModel.ShowPoints };
 
         /// <summary>
+        /// The wall's hold-down and shear connection as the DXF legend describes them.
+        /// </summary>
+        private static string Connections(Wall wall) => wall == null ? null : string.Join("\n", new IConnectorDescriptor[]
+            {
+                wall.TractionConnection == null ? null : new TractionConnectorDescriptor(wall.TractionConnection),
+                wall.ShearConnection == null ? null : new ShearConnectorDescriptor(wall.ShearConnection)
+            }.Where(d => d != null).Select(d => d.Description.Replace("\\P", "\n")));
+
+        /// <summary>
+        /// The element's value, from the last analysis, of the loads view the Verification tab
+        /// selected; null for another view or another kind of element.
+        /// </summary>
+        private static string LoadValue(AnalysisViewModel analysis, object element)
+        {
+            var view = analysis.SelectedView.Value;
+            var field = view is WallLoadsView || view is PillarLoadsView || view is BeamLoadsView || view is FloorLoadsView ? AnalysisFieldsVisibilityManager.FieldOf(view) : null;
+            return field != null && analysis.Annotation != null && (field is WallInfoName ? element is Wall || element is Pillar : field is BeamInfoName ? element is Beam : element is Floor)
+                && analysis.Annotation.TryGetValue(element, out double value, field.ToString()) ? value.ToString("G4", CultureInfo.CurrentCulture) : null;
+        }
+
+        /// <summary>
         /// Green when the element passed the check the Verification tab selected (when none is,
         /// all of its checks), red when it failed; grey when it was not computed or the selected
         /// view is no check of its kind. The passed checks are read as VerificationPassedConverter
-        /// reads them: the selected value among the element's Verifications of the same type.
+        /// reads them: the selected value among the element's Verifications of the same type, the
+        /// failed ones among its Failed.
         /// </summary>
         private static Color Verdict(AnalysisViewModel analysis, object element)
         {
             var annotation = analysis.Annotation;
             var view = analysis.SelectedView.Value;
+            bool Holds(string path) => annotation.TryGetValue(element, out Array checks, path) && checks.GetType().GetElementType() == view.GetType() && Array.IndexOf(checks, view) >= 0;
             var passed = annotation == null ? null
                 : view == null ? (annotation.TryGetValue(element, out MessageType level, AnnotationPaths.ErrorLevel) ? level < MessageType.Error : (bool?)null)
-                : annotation.TryGetValue(element, out Array checks, AnnotationPaths.Verifications) && checks.GetType().GetElementType() == view.GetType() ? Array.IndexOf(checks, view) >= 0 : (bool?)null;
+                : Holds(AnnotationPaths.Verifications) ? true : Holds(AnnotationPaths.Failed) ? false : (bool?)null;
             return passed == null ? Colors.LightGray : passed.Value ? Colors.LimeGreen : Colors.Red;
         }
 

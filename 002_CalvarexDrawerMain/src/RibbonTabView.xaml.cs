@@ -479,6 +479,8 @@ namespace Calvarex.Drawer.Main
                         return drawerVM.GetFloorInfoVisibility(FloorInfoName.LongTermDeflection);
                     case (FloorVerificationView.Shear):
                         return drawerVM.GetFloorInfoVisibility(FloorInfoName.Shear);
+                    case (FloorVerificationView.Vibration):
+                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Vibration);
                     case (FloorVerificationView.Unverified):
                         return drawerVM.GetFloorInfoVisibility(FloorInfoName.Verification);
                 }

@@ -248,6 +248,16 @@ namespace CalvaRex.Drawer.Model
         public const string Verifications = "Verifications";
 
         /// <summary>
+        /// The checks an element failed, as Verifications; a check in neither was not made.
+        /// </summary>
+        public const string Failed = "Failed";
+
+        /// <summary>
+        /// Under a floor, its VibrationInfo.
+        /// </summary>
+        public const string VibrationCheck = "VibrationCheck";
+
+        /// <summary>
         /// Combination categories: under the project, its LoadCombinationDescriptors; under a wall,
         /// pillar, beam or floor, its WallInfo, PillarInfo, BeamInfo or FloorInfo by combination name.
         /// </summary>

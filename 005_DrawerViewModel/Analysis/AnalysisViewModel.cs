@@ -17,8 +17,9 @@ namespace CalvaRex.Drawer.ViewModel
     /// <summary>
     /// The analysis of a view model's project: what to run, the last results (Annotation) and
     /// how they are shown. Besides the model's results, each element gets its ErrorLevel (Error
-    /// when a check fails), its passed checks (AnnotationPaths.Verifications, as
-    /// *VerificationView values) and the values the views write, under the *InfoName names.
+    /// when a check fails), its passed and failed checks (AnnotationPaths.Verifications and
+    /// Failed, as *VerificationView values) and the values the views write, under the *InfoName
+    /// names.
     /// </summary>
     public class AnalysisViewModel
     {
@@ -208,12 +209,12 @@ namespace CalvaRex.Drawer.ViewModel
             var annotation = analysis.Annotation;
             var values = new Dictionary<Enum, double>();
             var passed = new List<Enum>();
+            var failedViews = new List<Enum>();
             var failedIn = new List<string>();
             void Check(Enum view, IEnumerable<string> failing)
             {
                 var categories = failing.ToList();
-                if (categories.Count == 0)
-                    passed.Add(view);
+                (categories.Count == 0 ? passed : failedViews).Add(view);
                 failedIn.AddRange(categories);
             }
 
@@ -259,6 +260,7 @@ namespace CalvaRex.Drawer.ViewModel
                 var results = Results<PillarInfo>(analysis, pillar).Where(r => Ultimate.Contains(r.Category)).ToList();
                 Check(PillarVerificationView.Vertical, Failing(results, i => i.CompressionRatio));
                 Check(PillarVerificationView.Buckling, Failing(results, i => i.BucklingRatio));
+                values[WallInfoName.PillarLoad] = Max(results, r => r.Info.Sollecitations.PunctualAxialLoad[0]);
             }
             else if (element is Beam || element is Floor)
             {
@@ -292,6 +294,8 @@ namespace CalvaRex.Drawer.ViewModel
                     Check(FloorVerificationView.Shear, Failing(ultimate, i => i.ShearRatio));
                     Check(FloorVerificationView.Instantaneous, instantFailing);
                     Check(FloorVerificationView.Longterm, finalFailing);
+                    if (annotation.TryGetValue(floor, out VibrationInfo vibration, AnnotationPaths.VibrationCheck))
+                        Check(FloorVerificationView.Vibration, vibration.Ratio <= 1 ? new string[0] : new[] { AnnotationPaths.VibrationCheck });
                     var load = StructuralAnalysis.LoadsOf(floor);
                     values[FloorInfoName.Pressure] = Max(ultimate, r => r.Info.LineLoad);
                     values[FloorInfoName.Q] = load.Variable;
@@ -309,13 +313,14 @@ namespace CalvaRex.Drawer.ViewModel
 
             // The views that are no single check (a wall's combined ratio, flange, list, the
             // unverified elements) pass when all of the element's checks pass.
-            if (failedIn.Count == 0)
-                passed.AddRange(element is Wall ? new Enum[] { VerificationView.Symbol2, VerificationView.Symbol3, VerificationView.VerificationList, VerificationView.Unverified }
+            (failedIn.Count == 0 ? passed : failedViews).AddRange(element is Wall ? new Enum[] { VerificationView.Symbol2, VerificationView.Symbol3, VerificationView.VerificationList, VerificationView.Unverified }
                     : element is Beam ? new Enum[] { BeamVerificationView.Unverified } : element is Floor ? new Enum[] { FloorVerificationView.Unverified } : new Enum[0]);
             foreach (var value in values)
                 annotation.SetValue(element, value.Key.ToString(), value.Value);
-            annotation.SetValue(element, AnnotationPaths.Verifications, element is Wall ? (object)passed.Cast<VerificationView>().ToArray()
-                : element is Pillar ? passed.Cast<PillarVerificationView>().ToArray() : element is Beam ? (object)passed.Cast<BeamVerificationView>().ToArray() : passed.Cast<FloorVerificationView>().ToArray());
+            object Typed(List<Enum> views) => element is Wall ? (object)views.Cast<VerificationView>().ToArray()
+                : element is Pillar ? views.Cast<PillarVerificationView>().ToArray() : element is Beam ? (object)views.Cast<BeamVerificationView>().ToArray() : views.Cast<FloorVerificationView>().ToArray();
+            annotation.SetValue(element, AnnotationPaths.Verifications, Typed(passed));
+            annotation.SetValue(element, AnnotationPaths.Failed, Typed(failedViews));
             annotation.SetValue(element, AnnotationPaths.ErrorLevel, failedIn.Count == 0 ? MessageType.Normal : MessageType.Error);
             failedIn.ForEach(c => failed[c] = true);
         }

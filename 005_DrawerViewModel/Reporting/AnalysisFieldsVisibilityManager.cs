@@ -18,19 +18,28 @@ namespace CalvaRex.Drawer.ViewModel.Reporting
         public bool ShowVerifications { get; set; } = true;
 
         /// <summary>
-        /// Shows the field of the selected *LoadsView or *VerificationView alone, paired as
-        /// ShowVerificationConverter pairs them: each view enum runs in order over its fields
-        /// (floor loads Max to Sum all on Loads); a wall's Unverified shows the verifications.
+        /// Shows the field of the selected *LoadsView or *VerificationView alone; a wall's
+        /// Unverified shows the verifications.
         /// </summary>
         public void Show(Enum view)
         {
             hidden.UnionWith(Fields);
-            var i = Convert.ToInt32(view);
             ShowVerifications = view is VerificationView v && v == VerificationView.Unverified;
             if (!ShowVerifications)
-                hidden.Remove(view is VerificationView ? (WallInfoName)i : view is WallLoadsView ? WallInfoName.Self + i : view is PillarLoadsView ? WallInfoName.PillarLoad
-                    : view is PillarVerificationView ? WallInfoName.PillarCheck + i : view is BeamLoadsView ? BeamInfoName.Q + i : view is BeamVerificationView ? BeamInfoName.CombinedBeam + i
-                    : view is FloorLoadsView ? FloorInfoName.Pressure + Math.Min(i, 3) : (Enum)(FloorInfoName.Combined + i));
+                hidden.Remove(FieldOf(view));
+        }
+
+        /// <summary>
+        /// The field of a *LoadsView or *VerificationView, paired as ShowVerificationConverter
+        /// pairs them: each view enum runs in order over its fields (floor loads Max to Sum all on
+        /// Loads).
+        /// </summary>
+        public static Enum FieldOf(Enum view)
+        {
+            var i = Convert.ToInt32(view);
+            return view is VerificationView ? (WallInfoName)i : view is WallLoadsView ? WallInfoName.Self + i : view is PillarLoadsView ? WallInfoName.PillarLoad
+                : view is PillarVerificationView ? WallInfoName.PillarCheck + i : view is BeamLoadsView ? BeamInfoName.Q + i : view is BeamVerificationView ? BeamInfoName.CombinedBeam + i
+                : view is FloorLoadsView ? FloorInfoName.Pressure + Math.Min(i, 3) : (Enum)(FloorInfoName.Combined + i);
         }
 
         public object GetWallInfoVisibility(WallInfoName name) => !hidden.Contains(name);
@@ -53,6 +62,6 @@ namespace CalvaRex.Drawer.ViewModel.Reporting
 
     public enum FloorInfoName
     {
-        Pressure, Q, Qavg, Loads, Combined, Instantaneous, LongTermDeflection, Shear, Verification
+        Pressure, Q, Qavg, Loads, Combined, Instantaneous, LongTermDeflection, Shear, Vibration, Verification
     }
 }

@@ -171,6 +171,67 @@ namespace CalvaRex.Drawer.Model.Algorithm
     }
 
     /// <summary>
+    /// EN 1995-1-1 7.3.3 vibration of a floor: fundamental frequency (Hz), deflection (mm) under a
+    /// 1 kN point load, unit impulse velocity response (m/(N s²)), and the largest ratio of them to
+    /// their limits (passed at most 1): f1 at least 8 Hz, w at most a, v at most b^(f1 ζ - 1).
+    /// </summary>
+    public class VibrationInfo
+    {
+        /// <summary>
+        /// ζ, EN 1995-1-1 7.3.1.
+        /// </summary>
+        private const double Damping = 0.01;
+
+        public double Frequency { get; private set; }
+
+        public double Deflection { get; private set; }
+
+        public double Velocity { get; private set; }
+
+        public double Ratio { get; private set; }
+
+        /// <summary>
+        /// A floor of span l and breadth b (m), mass m (kg/m²) and bending stiffness along and
+        /// across the span (N m²/m), whose strip (m wide) takes the point load alone.
+        /// </summary>
+        public static VibrationInfo Of(double span, double breadth, double mass, double along, double across, double strip, VibrationLimits limits)
+        {
+            var frequency = Math.PI / (2 * span * span) * Math.Sqrt(along / mass);
+            var modes = Math.Pow(Math.Max(0, (Math.Pow(40 / frequency, 2) - 1) * Math.Pow(breadth / span, 4) * along / across), 0.25);
+            var info = new VibrationInfo
+            {
+                Frequency = frequency,
+                Deflection = 1000 * Math.Pow(span, 3) / (48 * along * strip) * 1000,
+                Velocity = 4 * (0.4 + 0.6 * modes) / (mass * breadth * span + 200)
+            };
+            info.Ratio = new[] { 8 / frequency, info.Deflection / limits.Deflection, info.Velocity / Math.Pow(limits.B, frequency * Damping - 1) }.Max();
+            return info;
+        }
+    }
+
+    /// <summary>
+    /// The simple spans a floor is checked on, on a strip (a joist's, or 1 m of panel) of it: its
+    /// own load over its longest span, and for each strip and span that other loads rest on (load
+    /// areas and lines, walls and pillars standing on it), its own load with those.
+    /// </summary>
+    public static class FloorStrips
+    {
+        /// <summary>
+        /// uniform: the floor's load on the strip per metre of span, by load case; resting: each
+        /// load's place across the span direction, the places of its span's supports and its own
+        /// along that direction (m), and its load by case.
+        /// </summary>
+        public static List<(double Length, List<(double X, double[] V)> Loads)> Spans(double longest, double[] uniform, double width,
+            IEnumerable<(double Across, double From, double To, double At, double[] V)> resting)
+        {
+            List<(double X, double[] V)> Spread(double length) =>
+                Enumerable.Range(0, 20).Select(i => ((i + 0.5) * length / 20, uniform.Select(q => q * length / 20).ToArray())).ToList();
+            return new[] { (longest, Spread(longest)) }.Concat(resting.GroupBy(r => (Strip: Math.Floor(r.Across / width), From: Math.Round(r.From, 2), To: Math.Round(r.To, 2)))
+                .Select(g => (g.Key.To - g.Key.From, Spread(g.Key.To - g.Key.From).Concat(g.Select(r => (r.At - r.From, r.V))).ToList()))).ToList();
+        }
+    }
+
+    /// <summary>
     /// Storey motion about the centroid: shifts in metres, turn in radians.
     /// </summary>
     public class FloorMove

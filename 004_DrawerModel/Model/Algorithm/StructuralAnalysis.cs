@@ -240,7 +240,8 @@ namespace CalvaRex.Drawer.Model.Algorithm
         /// <summary>
         /// The floor's loads, sampled on a plan grid, and the loads resting on it go along its
         /// span direction to the nearest support on each side (the walls' tops and beams lying on
-        /// it), shared by the lever rule; with a support on one side only, all go to it.
+        /// it), shared by the lever rule; with a support on one side only, all go to it, the span
+        /// taken as twice the distance. The floor is checked on its strips (FloorStrips).
         /// </summary>
         private void CarryFloor(Floor floor)
         {
@@ -253,8 +254,10 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 .Where(s => OnFloor(s.A) && OnFloor(s.B) && Inside(Point3DHelper.Average(s.A, s.B))).ToList();
             double direction = floor.Direction.ToRadians(), dx = Math.Cos(direction), dy = Math.Sin(direction), maxSpan = 0;
 
-            void Spread(Point3D p, double[] v)
+            // The supports' places along the span direction of the span the load goes to, if any.
+            (double From, double To)? Spread(Point3D p, double[] v)
             {
+                var along = p.X * dx + p.Y * dy;
                 var hits = segments.Select(s =>
                 {
                     double ex = s.B.X - s.A.X, ey = s.B.Y - s.A.Y, denominator = dx * ey - dy * ex;
@@ -271,29 +274,52 @@ namespace CalvaRex.Drawer.Model.Algorithm
                     maxSpan = Math.Max(maxSpan, span);
                     deposited[ahead.E].Add((ahead.P, Scale(v, -behind.T / span)));
                     deposited[behind.E].Add((behind.P, Scale(v, ahead.T / span)));
+                    return (along + behind.T, along + ahead.T);
                 }
                 else if (ahead.E != null || behind.E != null)
                 {
                     var hit = ahead.E != null ? ahead : behind;
                     maxSpan = Math.Max(maxSpan, 2 * Math.Abs(hit.T));
                     deposited[hit.E].Add((hit.P, v));
+                    return (along - Math.Abs(hit.T), along + Math.Abs(hit.T));
                 }
                 else if (segments.Count > 0)
                 {
                     var nearest = segments.OrderBy(s => GeometryHelper.DistanceToSegment(p, s.A, s.B)).First();
                     deposited[nearest.E].Add((nearest.A + (nearest.B - nearest.A) * 0.5, v));
                 }
+                return null;
             }
 
             var samples = Samples(floor.Points, floor.GetZ);
             var cell = Scale(area, GridStep * GridStep);
             samples.ForEach(p => Spread(p, cell));
-            deposited[floor].ForEach(d => Spread(d.P, d.V));
+            var resting = deposited[floor].Select(d => (Across: d.P.Y * dx - d.P.X * dy, At: d.P.X * dx + d.P.Y * dy, Span: Spread(d.P, d.V), d.V)).Where(d => d.Span != null)
+                .Select(d => (d.Across, d.Span.Value.From, d.Span.Value.To, d.At, d.V)).ToList();
 
             var width = floor.FloorSection == null || floor.FloorSection.Width <= 0 ? 1 : floor.FloorSection.Width / 1000;
-            spans[floor] = new List<Span> { new Span(maxSpan, Enumerable.Range(0, 20).Select(i => ((i + 0.5) * maxSpan / 20, Scale(area, width * maxSpan / 20))).ToList()) };
+            spans[floor] = FloorStrips.Spans(maxSpan, Scale(area, width), width, resting).Select(s => new Span(s.Length, s.Loads)).ToList();
+            CheckVibration(floor, maxSpan, width, dx, dy);
             floorData[floor] = (samples.Count == 0 ? floor.Origin : new Point3D(samples.Average(p => p.X), samples.Average(p => p.Y), samples.Average(p => p.Z)),
                 Scale(cell, samples.Count), new HashSet<BaseElement>(segments.Select(s => s.E)));
+        }
+
+        /// <summary>
+        /// EN 1995-1-1 7.3.3 vibration of a floor that is no roof, over its longest span, its mass
+        /// that of its permanent loads; an xlam panel is stiff across by its cross layers, joists
+        /// (whose deck the model does not hold) as much as along.
+        /// </summary>
+        private void CheckVibration(Floor floor, double span, double width, double dx, double dy)
+        {
+            var section = Section(floor, false);
+            if (floor.IsARoof || span <= 0 || section == null)
+                return;
+            var xlam = floor.FloorSection as FloorSectionXlam;
+            var e = Timber.Of(xlam?.Material ?? (floor.FloorSection as FloorSectionBeams)?.Material).E;
+            double along = e * section.Value.I * 1e-6 / width, across = xlam == null ? along : e * Layers(xlam.Xlam.Layers, 1).I * 1e-6;
+            var breadth = floor.Points.Max(p => p.Y * dx - p.X * dy) - floor.Points.Min(p => p.Y * dx - p.X * dy);
+            var mass = (FloorWeight(floor.FloorSection) + LoadsOf(floor).Permanent) * 1000 / Gravity;
+            Annotation.SetValue(floor, AnnotationPaths.VibrationCheck, VibrationInfo.Of(span, breadth, mass, along, across, width, floor.VibrationLimits ?? new VibrationLimits()));
         }
 
         /// <summary>
@@ -650,13 +676,22 @@ namespace CalvaRex.Drawer.Model.Algorithm
                 charred = Math.Max(0, charred - t);
                 return left;
             }).ToArray();
+            var (centre, inertia) = Layers(layers, 0);
+            return inertia <= 0 ? null : ((double, double, double)?)(1000 * layers.Sum(), inertia / Math.Max(centre, layers.Sum() - centre), inertia);
+        }
+
+        /// <summary>
+        /// The inertia (mm⁴) of 1 m of xlam panel from every other layer (mm), from the first
+        /// (i = 0) or the second, about their centre (mm above the bottom).
+        /// </summary>
+        private static (double Centre, double I) Layers(double[] layers, int first)
+        {
             var bottoms = layers.Select((t, i) => layers.Take(i).Sum()).ToArray();
-            var along = Enumerable.Range(0, layers.Length).Where(i => i % 2 == 0 && layers[i] > 0).ToList();
+            var along = Enumerable.Range(0, layers.Length).Where(i => i % 2 == first && layers[i] > 0).ToList();
             if (along.Count == 0)
-                return null;
+                return (0, 0);
             var centre = along.Sum(i => layers[i] * (bottoms[i] + layers[i] / 2)) / along.Sum(i => layers[i]);
-            var inertia = along.Sum(i => 1000 * Math.Pow(layers[i], 3) / 12 + 1000 * layers[i] * Math.Pow(bottoms[i] + layers[i] / 2 - centre, 2));
-            return (1000 * layers.Sum(), inertia / Math.Max(centre, layers.Sum() - centre), inertia);
+            return (centre, along.Sum(i => 1000 * Math.Pow(layers[i], 3) / 12 + 1000 * layers[i] * Math.Pow(bottoms[i] + layers[i] / 2 - centre, 2)));
         }
 
         private static double Ratio(double demand, double capacity) => demand <= 0 ? 0 : capacity > 0 ? demand / capacity : double.PositiveInfinity;
