@@ -312,7 +312,7 @@ namespace CalvaRex.Drawer.ViewModel
                 return;
 
             // The views that are no single check (a wall's combined ratio, flange, list, the
-            // unverified elements) pass when all of the element's checks pass.
+            // unverified elements) pass when all of the element's checks pass, and fail otherwise.
             (failedIn.Count == 0 ? passed : failedViews).AddRange(element is Wall ? new Enum[] { VerificationView.Symbol2, VerificationView.Symbol3, VerificationView.VerificationList, VerificationView.Unverified }
                     : element is Beam ? new Enum[] { BeamVerificationView.Unverified } : element is Floor ? new Enum[] { FloorVerificationView.Unverified } : new Enum[0]);
             foreach (var value in values)
