@@ -5,7 +5,7 @@ namespace CalvaRex.Common.Gui
 {
     /// <summary>
     /// An observable value with validation. Value is set by bindings, ProgramSet by code; both
-    /// notify only when the value changes.
+    /// notify only when the value changes, but ProgramSet asked for Changed runs it even then.
     /// </summary>
     public class Property<T> : INotifyPropertyChanged
     {
@@ -29,8 +29,8 @@ namespace CalvaRex.Common.Gui
         public Func<T, string> Validate { get; set; }
 
         /// <summary>
-        /// Called with the new value on every change made through Value, and through ProgramSet
-        /// when it is asked to.
+        /// Called with the new value on every change made through Value, and on every ProgramSet
+        /// that asks for it, equal value included.
         /// </summary>
         public Action<T> Changed { get; set; }
 
@@ -39,12 +39,23 @@ namespace CalvaRex.Common.Gui
         public T Value
         {
             get { return value; }
-            set { Set(value, true); }
+            set
+            {
+                if (!Equals(this.value, value))
+                    ProgramSet(value);
+            }
         }
 
         public void ProgramSet(T newValue, bool raiseChanged = true)
         {
-            Set(newValue, raiseChanged);
+            if (Equals(value, newValue))
+            {
+                if (raiseChanged)
+                    Changed?.Invoke(value);
+                return;
+            }
+            value = newValue;
+            Notify(raiseChanged);
         }
 
         /// <summary>
@@ -53,14 +64,6 @@ namespace CalvaRex.Common.Gui
         public void ForcePropertyChanged()
         {
             Notify(true);
-        }
-
-        private void Set(T newValue, bool raiseChanged)
-        {
-            if (Equals(value, newValue))
-                return;
-            value = newValue;
-            Notify(raiseChanged);
         }
 
         private void Notify(bool raiseChanged)

@@ -71,5 +71,16 @@ namespace Drawer.Tests.ViewModel
             property.Value = "abc";
             Assert.False(property.HasError);
         }
+
+        [Fact]
+        public void ProgramSetAskedForChangedRunsItOnAnEqualValue()
+        {
+            // Choosing the point of view already current must move the camera again.
+            var runs = 0;
+            var property = new Property<int>("View", 1) { Changed = _ => runs++ };
+            property.ProgramSet(1, true);
+            property.Value = 1;
+            Assert.Equal(1, runs);
+        }
     }
 }
