@@ -365,9 +365,9 @@ namespace Calvarex.Drawer.Main
                         oldModelContext.Dispose();
 
                         // close all the popup tabs
-                        while (this.searchTabCtrl.Items.Count > 1)
+                        foreach (var searchTab in this.searchTabCtrl.Items.OfType<SearchTabItem>().ToList())
                         {
-                            this.searchTabCtrl.Items.RemoveAt(1);
+                            this.searchTabCtrl.Items.Remove(searchTab);
                         }
                     }
 
@@ -400,9 +400,9 @@ namespace Calvarex.Drawer.Main
                         oldModelContext.Dispose();
 
                         // close all the popup tabs
-                        while (this.searchTabCtrl.Items.Count > 1)
+                        foreach (var searchTab in this.searchTabCtrl.Items.OfType<SearchTabItem>().ToList())
                         {
-                            this.searchTabCtrl.Items.RemoveAt(1);
+                            this.searchTabCtrl.Items.Remove(searchTab);
                         }
                     }
 
