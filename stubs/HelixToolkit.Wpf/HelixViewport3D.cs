@@ -1,5 +1,6 @@
 // Stand-in for HelixToolkit.Wpf, which no package registry serves: a plain 3-D viewport with a
-// camera, zoom and camera animation, holding only what DrawerView and the program use.
+// camera, zoom, camera animation and mouse navigation (MouseNavigation.cs), holding only what
+// DrawerView and the program use.
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -11,7 +12,7 @@ namespace HelixToolkit.Wpf
     /// <summary>
     /// A control that holds a Viewport3D seen through a perspective camera.
     /// </summary>
-    public class HelixViewport3D : ContentControl
+    public partial class HelixViewport3D : ContentControl
     {
         public HelixViewport3D()
         {
