@@ -37,10 +37,13 @@ namespace CalvaRex.Drawer.Localization
         /// <summary>The culture of the system, read before any language is set.</summary>
         public static CultureInfo DefaultOSCulture { get; } = CultureInfo.CurrentCulture;
 
+        /// <summary>
+        /// Only the languages whose texts and help pages ship: English alone. The welcome page
+        /// knows Italian too, which is not offered until its texts ship.
+        /// </summary>
         public static readonly LanguageDescriptor[] Languages =
         {
-            new LanguageDescriptor(LanguageDescriptorType.English, "en-US", "English"),
-            new LanguageDescriptor(LanguageDescriptorType.Italian, "it-IT", "Italiano")
+            new LanguageDescriptor(LanguageDescriptorType.English, "en-US", "English")
         };
 
         public static LanguageDescriptor CurrentLanguage { get; private set; } = Languages[0];
