@@ -28,7 +28,8 @@ namespace CalvaRex.Common
         }
 
         /// <summary>
-        /// POSTs the form (url-encoded) and returns the reply text.
+        /// POSTs the form (url-encoded) and returns the reply text. It goes on off the calling
+        /// thread, so a UI thread may wait for it (Stats.Send at exit).
         /// </summary>
         public static async Task<string> SendData(string url, Dictionary<string, string> form)
         {
@@ -36,14 +37,14 @@ namespace CalvaRex.Common
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))));
-            using (Stream stream = await request.GetRequestStreamAsync())
+            using (Stream stream = await request.GetRequestStreamAsync().ConfigureAwait(false))
             {
-                await stream.WriteAsync(body, 0, body.Length);
+                await stream.WriteAsync(body, 0, body.Length).ConfigureAwait(false);
             }
-            using (WebResponse response = await request.GetResponseAsync())
+            using (WebResponse response = await request.GetResponseAsync().ConfigureAwait(false))
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
-                return await reader.ReadToEndAsync();
+                return await reader.ReadToEndAsync().ConfigureAwait(false);
             }
         }
 
