@@ -82,13 +82,26 @@ namespace CalvaRex.Drawer.ViewModel
     }
 
     /// <summary>
-    /// The site of the building, from which the wind and snow loads are taken.
+    /// The site of the building, from which the wind and snow loads are taken, and its seismic
+    /// data; applying puts both into the project as one change.
     /// </summary>
     public class GeoLocalizeViewModel : ProjectPartViewModel<NormAndCoefficients>
     {
         public GeoLocalizeViewModel(DrawerViewModel drawerViewModel)
-            : base(drawerViewModel.ModelProject, drawerViewModel, p => p.NormAndCoefficients, (p, v) => { v.SetSiteLoads(); p.NormAndCoefficients = v; }, Strings.Properties)
+            : this(drawerViewModel, new SeismicPropertiesViewModel(drawerViewModel.ModelProject, drawerViewModel))
         {
+        }
+
+        private GeoLocalizeViewModel(DrawerViewModel drawerViewModel, SeismicPropertiesViewModel seismic)
+            : base(drawerViewModel.ModelProject, drawerViewModel, p => p.NormAndCoefficients, (p, v) =>
+            {
+                v.SetSiteLoads();
+                p.NormAndCoefficients = v;
+                p.SeismicInfo = seismic.Value;
+                seismic.Refresh();
+            }, Strings.Properties)
+        {
+            Seismic = seismic;
             ComputeCommand = new RelayCommand(_ =>
             {
                 Value.SetSiteLoads();
@@ -100,6 +113,11 @@ namespace CalvaRex.Drawer.ViewModel
         /// Shows the loads of the site before they are applied.
         /// </summary>
         public ICommand ComputeCommand { get; }
+
+        /// <summary>
+        /// The working copy of the seismic data, the values the NTC seismic window takes.
+        /// </summary>
+        public SeismicPropertiesViewModel Seismic { get; }
     }
 
     /// <summary>

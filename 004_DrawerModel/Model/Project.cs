@@ -61,12 +61,8 @@ namespace CalvaRex.Drawer.Model
     public class NormAndCoefficients
     {
         /// <summary>
-        /// The site: degrees and metres above sea level.
+        /// The site's altitude, metres above sea level.
         /// </summary>
-        public double Latitude { get; set; }
-
-        public double Longitude { get; set; }
-
         public double Altitude { get; set; }
 
         /// <summary>

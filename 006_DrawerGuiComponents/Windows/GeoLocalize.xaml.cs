@@ -3,7 +3,8 @@ using CalvaRex.Drawer.ViewModel;
 namespace CalvaRex.Drawer.GuiComponents
 {
     /// <summary>
-    /// The site of the building, from which the wind and snow loads are taken.
+    /// The site of the building, from which the wind and snow loads are taken, and its seismic
+    /// data.
     /// </summary>
     public partial class GeoLocalize
     {
