@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.Model.Data;
 
@@ -94,16 +95,36 @@ namespace CalvaRex.Drawer.ViewModel.Catalog
     }
 
     /// <summary>
-    /// The profiles of slotted connections; the catalogue data holds none yet.
+    /// The slot profiles: those of the Airtech shear connections.
     /// </summary>
     public class SlotCatalogViewModel : CatalogViewModel
     {
-        protected override IEnumerable<object> Select(IEnumerable<object> data) => Enumerable.Empty<object>();
+        /// <summary>
+        /// With selection enabled, the selected walls take the catalogue's shear connection on the
+        /// picked profile, as one action.
+        /// </summary>
+        public AirtechProfile Picked
+        {
+            get => null;
+            set
+            {
+                if (!IsSelectionEnabled || value == null)
+                    return;
+                var connection = ModelCopy.Copy(DataRoot.Instance.Templates.ShearConnections.First(c => c.AirtechInConnection?.Airtech == value));
+                DrawerViewModel.Definition.Apply(Strings.SlotProfileWindowTitle, e =>
+                {
+                    if (e is Wall w)
+                        w.ShearConnection = connection;
+                });
+            }
+        }
+
+        protected override IEnumerable<object> Select(IEnumerable<object> data) => data.OfType<AirtechProfile>();
     }
 
     /// <summary>
     /// The hold-downs, plates, strap ties, brackets and profiles of the connections, filtered by
-    /// kind with the Show flags.
+    /// kind with the Show flags; a product (producer and code) fixed in several ways is listed once.
     /// </summary>
     public class ConnectionElementsCatalogViewModel : CatalogViewModel
     {
@@ -121,10 +142,11 @@ namespace CalvaRex.Drawer.ViewModel.Catalog
         public bool ShowAirtech { get; set; }
 
         protected override IEnumerable<object> Select(IEnumerable<object> data) =>
-            data.OfType<TractionConnection>().Where(c => Shows(c.TractionAnchorType)).Select(c => (object)(c.HoldDownInConnection?.HoldDown ?? c.TractionPlateInConnection?.HoldDown
-                ?? c.HoldDownWithGapInConnection?.HoldDown ?? c.RolledStrapTieInConnection?.RolledStrapTie))
-            .Concat(data.OfType<ShearConnection>().Where(c => Shows(c.ShearAnchorType)).Select(c => (object)c.AngleBracketInConnection?.AngleBracket
-                ?? (object)c.AirtechInConnection?.Airtech ?? c.ShearRolledStrapTieInConnection?.RolledStrapTie));
+            data.OfType<TractionConnection>().Where(c => Shows(c.TractionAnchorType)).Select(c => c.HoldDownInConnection?.HoldDown ?? c.TractionPlateInConnection?.HoldDown
+                ?? c.HoldDownWithGapInConnection?.HoldDown ?? c.RolledStrapTieInConnection?.RolledStrapTie)
+            .Concat(data.OfType<ShearConnection>().Where(c => Shows(c.ShearAnchorType)).Select(c => (CatalogItem)c.AngleBracketInConnection?.AngleBracket
+                ?? (CatalogItem)c.AirtechInConnection?.Airtech ?? c.ShearRolledStrapTieInConnection?.RolledStrapTie))
+            .GroupBy(i => new { i?.Producer, i?.Code }).Select(g => g.First());
 
         private bool Shows(TractionAnchorType type)
         {
