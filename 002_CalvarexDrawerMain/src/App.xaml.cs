@@ -36,7 +36,7 @@ namespace Calvarex.Drawer.Main
   {
     static App()
     {
-      singleInstanceMutex = new Mutex(true, "{C6EF8096-1AC6-4E30-A017-9E9A3C26F733}");
+      singleInstanceMutex = new Mutex(false, "{C6EF8096-1AC6-4E30-A017-9E9A3C26F733}");
 
       Thread.CurrentThread.CurrentUICulture = CultureInfo.CurrentCulture;
       FrameworkElement.LanguageProperty.OverrideMetadata(
@@ -55,7 +55,7 @@ namespace Calvarex.Drawer.Main
     {
       try
       {
-        var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegystryFolder);
+        using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegystryFolder);
         if (key == null)
           return;
         var localizeLanguageName = (string)key.GetValue("Culture");
@@ -77,21 +77,21 @@ namespace Calvarex.Drawer.Main
       const string browserEmulation = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
       const string applicationName = "TorreVex.exe";
 
-      var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(browserEmulation,
+      using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(browserEmulation,
                                                                 Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree)
                 ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(browserEmulation,
                                                                      Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
       if (key == null)
         return;
 
-      const int ie8rendering = 0;
+      const int ie8rendering = 8000;
       if (key.GetValue(applicationName) == null)
         key.SetValue(applicationName, ie8rendering, Microsoft.Win32.RegistryValueKind.DWord);
     }
 
     public void SaveSettingsToRegistry()
     {
-        var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegystryFolder, true)
+        using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegystryFolder, true)
               ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegystryFolder);
 
         key.SetValue("Culture", Thread.CurrentThread.CurrentUICulture.Name);
@@ -304,9 +304,8 @@ namespace Calvarex.Drawer.Main
         _ = MessageBox.Show(Localization.Properties.Strings.TypeInitializationException, Localization.Properties.Strings.WindowTitle);
         _ = InternetHelper.OpenUrlInBrowser(
           string.Format(ServerName.Url + "Account/LogOnWithParams?ReturnUrl=%2fHome&" +
-                        "UserName={0}&Password={1}",
-                        Uri.EscapeDataString(LicenceHelper.User),
-                        Uri.EscapeDataString(LicenceHelper.Password)));
+                        "UserName={0}",
+                        Uri.EscapeDataString(LicenceHelper.User ?? string.Empty)));
       }
 
       try
@@ -346,7 +345,7 @@ namespace Calvarex.Drawer.Main
       string parametrs = builder.ToString();
       try
       {
-        SendBugToServer(parametrs);
+        SendBugToServer(parametrs).Close();
       }
       catch (Exception)
       {

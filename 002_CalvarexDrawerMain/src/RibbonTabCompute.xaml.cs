@@ -219,10 +219,10 @@ namespace Calvarex.Drawer.Main
             var execute = variable.Analysis.ExecuteStaticAnalysis.Value
                             || variable.Analysis.ExecuteMultiModalAnalysis.Value;
 
-            // Analysis is allowed when the level is above Warning in MessageType order, or when it
+            // Analysis is allowed when the level is below Warning in MessageType order, or when it
             // is Normal and neither static nor modal analysis is selected. In both cases
             // StaticVerifyCommand must also allow execution.
-            return (level > MessageType.Warning || (!execute && level == MessageType.Normal))
+            return (level < MessageType.Warning || (!execute && level == MessageType.Normal))
                         && variable.Analysis.StaticVerifyCommand.CanExecute(null);
         }
 
@@ -280,9 +280,11 @@ namespace Calvarex.Drawer.Main
                 var optimizerValidator = new OptimizerValidator { HorizontalAnalysis = DrawerViewModel.HorizontalAnalysis };
                 optimizerValidator.Validate(variable.ModelProject);
             }
-
-            BusyWindow.CloseBox();
-            window.IsEnabled = true;
+            finally
+            {
+                BusyWindow.CloseBox();
+                window.IsEnabled = true;
+            }
 
             // False only when cancellation was requested.
             return !options.CancellationToken.IsCancellationRequested;

@@ -272,11 +272,16 @@ namespace Calvarex.Drawer.Main
             {
                 // Export or launch failures are reported to the user and not rethrown. The
                 // temporary file is still removed by the finally block.
+                BusyWindow.CloseBox();
                 MessageBox.Show(e.Message, Strings.WindowTitle,MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
+                // Closing again does nothing when the box is already closed.
+                BusyWindow.CloseBox();
                 File.Delete(temporaryFile);
+                // The empty file GetTempFileName created, without the .ifc suffix.
+                File.Delete(Path.ChangeExtension(temporaryFile, null));
             }
 
         }
@@ -424,9 +429,9 @@ namespace Calvarex.Drawer.Main
                 switch ((BeamLoadsView)values[0])
                 {
                     case (BeamLoadsView.Unselected):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.Q);
-                    case (BeamLoadsView.Q):
                         return drawerVM.GetBeamInfoVisibility(BeamInfoName.self);
+                    case (BeamLoadsView.Q):
+                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.Q);
                     case (BeamLoadsView.Qavg):
                         return drawerVM.GetBeamInfoVisibility(BeamInfoName.Qavg);
                     case BeamLoadsView.QvVer0:

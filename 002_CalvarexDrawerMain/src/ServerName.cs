@@ -61,8 +61,9 @@ namespace Calvarex.Drawer.Main
                     response = (HttpWebResponse)request.GetResponse();
                 }
                 catch { }
-                if (response != null && response.StatusCode == HttpStatusCode.OK)
-                    return name;
+                using (response)
+                    if (response != null && response.StatusCode == HttpStatusCode.OK)
+                        return name;
             }
             return serverList[0];
         }

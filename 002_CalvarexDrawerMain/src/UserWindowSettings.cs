@@ -276,8 +276,8 @@ namespace Calvarex.Drawer.Main
         private static bool IsWindowValidLocation(double x, double y, double width, double height) =>
             x >= SystemParameters.VirtualScreenLeft &&
             y >= SystemParameters.VirtualScreenTop &&
-            x + width <= SystemParameters.VirtualScreenWidth - SystemParameters.VirtualScreenLeft &&
-            y + height <= SystemParameters.VirtualScreenHeight - SystemParameters.VirtualScreenTop;
+            x + width <= SystemParameters.VirtualScreenWidth + SystemParameters.VirtualScreenLeft &&
+            y + height <= SystemParameters.VirtualScreenHeight + SystemParameters.VirtualScreenTop;
 
         /// <summary>
         /// Only these two popups have a stored setting.

@@ -49,10 +49,13 @@ namespace Calvarex.Drawer.Main
 		public WelcomePage()
 		{
 			InitializeComponent();
-			StaticPropertyChanged += delegate
+			PropertyChangedEventHandler handler = delegate
 			{
 				OnPropertyChanged("IsUpdateExpiredVisibility");
 			};
+			StaticPropertyChanged += handler;
+			// Il gestore dell'evento statico terrebbe viva la finestra: lo toglie alla chiusura
+			Closed += delegate { StaticPropertyChanged -= handler; };
 		}
 
 		// Metodo: OnSourceInitialized
@@ -222,9 +225,8 @@ namespace Calvarex.Drawer.Main
 				if (File.Exists(text))
 				{
 					// Legge il file RTF e lo carica nella casella
-					FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read);
-					box.Selection.Load(fileStream, DataFormats.Rtf);
-					fileStream.Close();
+					using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read))
+						box.Selection.Load(fileStream, DataFormats.Rtf);
 				}
 				else
 				{
@@ -551,7 +553,7 @@ namespace Calvarex.Drawer.Main
 		private void UserDetailsClick(object sender, RoutedEventArgs e)
 		{
 			// Apre il sito del server per accedere alla pagina di personalizzazione dell'account
-			InternetHelper.OpenUrlInBrowser(string.Format(ServerName.Url + "Account/LogOnWithParams?UserName={0}&Password={1}", Uri.EscapeDataString(LicenceHelper.User), Uri.EscapeDataString(LicenceHelper.Password)));
+			InternetHelper.OpenUrlInBrowser(string.Format(ServerName.Url + "Account/LogOnWithParams?UserName={0}", Uri.EscapeDataString(LicenceHelper.User)));
 		}
 
 		// Metodo evento: DemoInfoClick 

@@ -38,7 +38,7 @@ namespace CalvaRex.Drawer.ViewModel.Reporting
         {
             var i = Convert.ToInt32(view);
             return view is VerificationView ? (WallInfoName)i : view is WallLoadsView ? WallInfoName.Self + i : view is PillarLoadsView ? WallInfoName.PillarLoad
-                : view is PillarVerificationView ? WallInfoName.PillarCheck + i : view is BeamLoadsView ? BeamInfoName.Q + i : view is BeamVerificationView ? BeamInfoName.CombinedBeam + i
+                : view is PillarVerificationView ? WallInfoName.PillarCheck + i : view is BeamLoadsView ? BeamInfoName.self + i : view is BeamVerificationView ? BeamInfoName.CombinedBeam + i
                 : view is FloorLoadsView ? FloorInfoName.Pressure + Math.Min(i, 3) : (Enum)(FloorInfoName.Combined + i);
         }
 
@@ -57,7 +57,7 @@ namespace CalvaRex.Drawer.ViewModel.Reporting
 
     public enum BeamInfoName
     {
-        Q, self, Qavg, QvVer0, QvVer1, QvVerPercent, CombinedBeam, InstatneousBeam, LongTermDeflectionBeam, Verification
+        self, Q, Qavg, QvVer0, QvVer1, QvVerPercent, CombinedBeam, InstatneousBeam, LongTermDeflectionBeam, Verification
     }
 
     public enum FloorInfoName

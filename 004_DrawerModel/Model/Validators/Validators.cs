@@ -6,13 +6,13 @@ using System.Text;
 namespace CalvaRex.Drawer.Model.Validators
 {
     /// <summary>
-    /// Severity, in increasing order, except that a Warning (what the optimizer or the user must
-    /// still settle) comes before Normal: the Compute tab runs the analysis above Warning.
+    /// Severity, in increasing order: the Compute tab runs the analysis below Warning (what the
+    /// optimizer or the user must still settle).
     /// </summary>
     public enum MessageType
     {
-        Warning,
         Normal,
+        Warning,
         Error,
         Critic,
         UnknowError
