@@ -38,6 +38,8 @@ namespace ModelExport
         public void WriteToStream(Project model, Stream stream)
         {
             var dxf = new DxfDocument();
+            connections.Clear();
+            textEntities.Clear();
             Rect modelRect = GetModelRect(model);
             // The border ignores the model's position and always starts at (-size, -size). For
             // example, a 10 x 6 model with size 1.5 gives (-1.5, -1.5, 13, 9). Every cell
@@ -50,12 +52,13 @@ namespace ModelExport
                 .Concat(model.Elements.OfType<Wall>().Select(w => w.Point2))
                 .Min(i => i.X);
             // Storey heights are wall origin Z values truncated toward zero onto a 0.1 grid, so
-            // 2.87 and 2.81 both become 2.8. The array is ascending, and PrintSection2 and
+            // 2.87 and 2.81 both become 2.8; the quotient is rounded to 6 decimals first, so that
+            // 2.9 / 0.1 = 28.999... stays 2.9. The array is ascending, and PrintSection2 and
             // PrintSection3 rely on that when they read zLevels[floorNumber] as the next storey
             // up.
             double[] zLevels = model.Elements
                 .Where(el => el is Wall)
-                .Select(w => (int)(w.Origin.Z / 0.1) * 0.1)
+                .Select(w => (int)Math.Round(w.Origin.Z / 0.1, 6) * 0.1)
                 .OrderBy(z => z)
                 .Distinct()
                 .ToArray();

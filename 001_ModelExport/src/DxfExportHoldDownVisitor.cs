@@ -252,7 +252,7 @@ namespace ModelExport
                                         connections.OfType<TractionConnectorDescriptor>().Count()))
                 {
                     IsVisible = true,
-                    Color = AciColor.FromCadIndex(ColorIndexes[connections.Count - 1])
+                    Color = AciColor.FromCadIndex(ColorIndexes[(connections.Count - 1) % ColorIndexes.Length])
                 };
             }
             return connections.Find(c => c.Equals(descriptor)).Layer;
@@ -268,7 +268,7 @@ namespace ModelExport
                                         connections.OfType<ShearConnectorDescriptor>().Count()))
                 {
                     IsVisible = true,
-                    Color = AciColor.FromCadIndex(ColorIndexes[connections.Count - 1])
+                    Color = AciColor.FromCadIndex(ColorIndexes[(connections.Count - 1) % ColorIndexes.Length])
                 };
             }
             return connections.Find(c => c.Equals(descriptor)).Layer;

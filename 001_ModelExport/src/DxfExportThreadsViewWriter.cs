@@ -292,10 +292,10 @@ namespace ModelExport
                         var facingAngle = floor.Direction;
                         var threadAngle = thread.Segment.Angle.ToDegrees();
 
-                        // This is a plain absolute difference with no wrap-around at 0 or 180
-                        // degrees. A floor direction of 180 against a thread angle of 0 therefore
-                        // counts as 180 degrees apart.
-                        var angle = Math.Abs(facingAngle - threadAngle);
+                        // Directions are taken modulo 180 degrees, so a floor direction of 180
+                        // against a thread angle of 0, or 175 against -5, counts as parallel.
+                        var angle = Math.Abs(facingAngle - threadAngle) % 180;
+                        angle = Math.Min(angle, 180 - angle);
 
                         if (angle > 20)
                         {

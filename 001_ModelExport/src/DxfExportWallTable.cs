@@ -88,10 +88,9 @@ namespace ModelExport
             walls = walls.OrderBy(i => i.Name).ToList();
             y = origin.Y - rh;
 
-            // Body height assumes a row pitch of 0.3, which only matches th while TextHeight stays
-            // 0.2; with 4 walls this is 1.2 + 0.4 = 1.6. With no walls only the 0.4 padding frame
-            // is drawn.
-            double th2 = 0.3 * walls.Count + offset * 2;
+            // Body height follows the row pitch th; with the default 0.3 and 4 walls this is 1.2 +
+            // 0.4 = 1.6. With no walls only the 0.4 padding frame is drawn.
+            double th2 = th * walls.Count + offset * 2;
             double yMin = y - th2;
 
             LwPolyline poly2 = new LwPolyline(new List<Vector2>

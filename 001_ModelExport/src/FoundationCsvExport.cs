@@ -21,8 +21,8 @@ namespace ModelExport
         /// Node keys in the order they were written, so the index plus one equals the Id column.
         /// </summary>
         private List<string> points = new List<string>();
-        private List<Wall> walls = new List<Wall>();
-        private List<Pillar> pillars = new List<Pillar>();
+        private List<(Wall Wall, Point3D Node1, Point3D Node2)> walls = new List<(Wall, Point3D, Point3D)>();
+        private List<(Pillar Pillar, Point3D Node)> pillars = new List<(Pillar, Point3D)>();
 
         public FoundationCsvExport(FoundationExportConfig config)
         {
@@ -54,19 +54,17 @@ namespace ModelExport
             {
                 sw.WriteLine(FoundationExportHelper.EncodeToCsvRow("Name", "Id1", "Id2"));
 
-                foreach (Pillar p in pillars)
+                foreach (var (p, node) in pillars)
                 {
-                    // The lookup uses unconverted model coordinates while nodes are stored in DXF
-                    // coordinates, so a match depends on the origins and DistanceFactor; a miss
-                    // gives Id 0.
-                    int id1 = points.IndexOf(string.Format("{0},{1},{2}", p.Point2.X, p.Point2.Y, p.Point2.Z)) + 1;
+                    // The lookup uses the DXF coordinates the nodes are stored in; a miss gives Id 0.
+                    int id1 = points.IndexOf(string.Format("{0},{1},{2}", node.X, node.Y, node.Z)) + 1;
                     sw.WriteLine(FoundationExportHelper.EncodeToCsvRow(p.Name, id1.ToString()));
                 }
 
-                foreach (Wall w in walls)
+                foreach (var (w, node1, node2) in walls)
                 {
-                    int id1 = points.IndexOf(string.Format("{0},{1},{2}", w.Point1.X, w.Point1.Y, w.Point1.Z)) + 1;
-                    int id2 = points.IndexOf(string.Format("{0},{1},{2}", w.Point2.X, w.Point2.Y, w.Point2.Z)) + 1;
+                    int id1 = points.IndexOf(string.Format("{0},{1},{2}", node1.X, node1.Y, node1.Z)) + 1;
+                    int id2 = points.IndexOf(string.Format("{0},{1},{2}", node2.X, node2.Y, node2.Z)) + 1;
                     sw.WriteLine(FoundationExportHelper.EncodeToCsvRow(w.Name, id1.ToString(), id2.ToString()));
                 }
             }
@@ -90,8 +88,8 @@ namespace ModelExport
                         sw.WriteLine(FoundationExportHelper.EncodeToCsvRow(ndx++, l.Aggregate(string.Empty, (acc, t) => string.IsNullOrEmpty(acc) ? t.Item1.Name : string.Format("{0} | {1}", acc, t.Item1.Name)),
                             l.Aggregate(string.Empty, (acc, t) => string.IsNullOrEmpty(acc) ? ElementLength(t.Item1) : string.Format("{0} | {1}", acc, ElementLength(t.Item1))), p.X, p.Y, p.Z));
                     },
-                    InsertPillar = (Point3D p, Pillar e) => pillars.Add(e),
-                    InsertWall = (Point3D p1, Point3D p2, Wall e) => walls.Add(e),
+                    InsertPillar = (Point3D p, Pillar e) => pillars.Add((e, p)),
+                    InsertWall = (Point3D p1, Point3D p2, Wall e) => walls.Add((e, p1, p2)),
                 };
 
                 visitor.Run();
@@ -102,10 +100,8 @@ namespace ModelExport
         {
             MemoryStream ms = new MemoryStream();
             WriteToStream(model, ms);
-            // Rewound so the caller reads from the start.
-            ms.Position = 0;
-
-            return ms;
+            // The writer has closed ms; its bytes go to a new stream that reads from the start.
+            return new MemoryStream(ms.ToArray());
         }
     }
 }

@@ -132,8 +132,7 @@ namespace ModelExport
             // A circle with a cross shows each node point, sized to the unit scale.
             dxf.DrawingVariables.PdMode = PointShape.CircleCross;
             dxf.DrawingVariables.PdSize = 0.1 * config.DistanceFactor;
-            // The view shows the model height in plan; with no floor points this becomes negative
-            // infinity.
+            // The view shows the model height in plan; with no floor points this is 0.
             dxf.VPorts["*Active"].ViewHeight = modelRect.SizeY;
 
             dxf.Save(stream);
@@ -167,9 +166,10 @@ namespace ModelExport
                 }
             }
 
-            // The Z size holds the highest foundation level, or 0 when there is none.
+            // The Z size holds the highest foundation level, or 0 when there is none or it is below
+            // zero. Without floor points the sizes are 0 too, as Rect3D takes no negative size.
             return new Rect3D(minX * config.DistanceFactor, minY * config.DistanceFactor, 0,
-                (maxX - minX) * config.DistanceFactor, (maxY - minY) * config.DistanceFactor, model.Elements.OfType<Foundation>().MaxOrDefault(f => f.ZLevel, 0.0) * config.DistanceFactor);
+                Math.Max(0, (maxX - minX) * config.DistanceFactor), Math.Max(0, (maxY - minY) * config.DistanceFactor), Math.Max(0, model.Elements.OfType<Foundation>().MaxOrDefault(f => f.ZLevel, 0.0) * config.DistanceFactor));
         }
 
         public Stream WriteToStream(Project model)

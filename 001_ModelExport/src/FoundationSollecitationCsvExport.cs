@@ -219,9 +219,10 @@ namespace ModelExport
                 sum += weights[ndx];
             }
 
-            double lastOffset = realStop - (int)realStop;
-            // A fractional stop of zero reads nothing past the last slice, so stop equal to L does
-            // not index out of range.
+            // The part of the last slice that is covered: from its start, or from start when both
+            // fall in the same slice. A fractional stop of zero reads nothing past the last slice,
+            // so stop equal to L does not index out of range.
+            double lastOffset = realStop - Math.Max((int)realStop, realStart);
             if (lastOffset != 0)
             {
                 sum += weights[(int)realStop] * lastOffset;
@@ -235,9 +236,8 @@ namespace ModelExport
         {
             var ms = new MemoryStream();
             WriteToStream(vm, ms);
-            // Rewound so callers read from the start.
-            ms.Position = 0;
-            return ms;
+            // The writer has closed ms; its bytes go to a new stream that reads from the start.
+            return new MemoryStream(ms.ToArray());
         }
 
     }

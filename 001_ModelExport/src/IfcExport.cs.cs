@@ -54,51 +54,62 @@ namespace ModelExport
 
             // A validation failure during initialisation means no file is written.
             if (model == null) return;
-            IfcBuilding building = CreateBuilding(model);
-
-            foreach (var wall in project.Elements.Where(e => e.ShowInIfc).OfType<Wall>())
+            try
             {
-                CreateWall(model, building, wall, detailedView);
-            }
+                IfcBuilding building = CreateBuilding(model);
 
-            foreach (var beam in project.Elements.Where(e => e.ShowInIfc).OfType<Beam>())
-            {
-                var element = CreateBeam(model, beam);
-
-                using (XbimReadWriteTransaction txn = model.BeginTransaction("Add Beam"))
+                foreach (var wall in project.Elements.Where(e => e.ShowInIfc).OfType<Wall>())
                 {
-                    building.AddElement(element);
-                    txn.Commit();
+                    CreateWall(model, building, wall, detailedView);
                 }
-            }
 
-            foreach (var pillar in project.Elements.Where(e => e.ShowInIfc).OfType<Pillar>())
-            {
-                var element = CreatePillar(model, pillar);
-
-                using (XbimReadWriteTransaction txn = model.BeginTransaction("Add Pillar"))
+                foreach (var beam in project.Elements.Where(e => e.ShowInIfc).OfType<Beam>())
                 {
-                    building.AddElement(element);
-                    txn.Commit();
+                    var element = CreateBeam(model, beam);
+                    // A beam that fails validation is left out of the file.
+                    if (element == null) continue;
+
+                    using (XbimReadWriteTransaction txn = model.BeginTransaction("Add Beam"))
+                    {
+                        building.AddElement(element);
+                        txn.Commit();
+                    }
                 }
-            }
 
-            foreach (var floor in project.Elements.Where(e => e.ShowInIfc).OfType<Floor>())
+                foreach (var pillar in project.Elements.Where(e => e.ShowInIfc).OfType<Pillar>())
+                {
+                    var element = CreatePillar(model, pillar);
+                    // A pillar that fails validation is left out of the file.
+                    if (element == null) continue;
+
+                    using (XbimReadWriteTransaction txn = model.BeginTransaction("Add Pillar"))
+                    {
+                        building.AddElement(element);
+                        txn.Commit();
+                    }
+                }
+
+                foreach (var floor in project.Elements.Where(e => e.ShowInIfc).OfType<Floor>())
+                {
+                    CreateFloor(model, building, floor, detailedView);
+                }
+
+                model.SaveAs(path, XbimStorageType.IFC);
+            }
+            finally
             {
-                CreateFloor(model, building, floor, detailedView);
+                // On every path, also when an element or the file cannot be written. The database
+                // name is captured before Close, while the model still exposes it.
+                var tmpdatabase = model.DatabaseName;
+                model.Close();
+                model.Dispose();
+
+                // The temporary database and its .jfm file beside it are deleted only after Close
+                // and Dispose have released the model.
+                var jiFile = Path.ChangeExtension(tmpdatabase, "jfm");
+                File.Delete(tmpdatabase);
+                File.Delete(jiFile);
             }
-
-            model.SaveAs(path, XbimStorageType.IFC);
-            // The database name is captured before Close, while the model still exposes it.
-            var tmpdatabase = model.DatabaseName;
-            model.Close();
-            model.Dispose();
-
-            // The temporary database and its .jfm file beside it are deleted only after Close and
-            // Dispose have released the model.
-            var jiFile = Path.ChangeExtension(tmpdatabase, "jfm");
-            File.Delete(tmpdatabase);
-            File.Delete(jiFile);
         }
 
         /// <summary>
@@ -1475,7 +1486,7 @@ namespace ModelExport
                     siu.Prefix = IfcSIPrefix.MILLI;
                     siu.Name = IfcSIUnitName.SQUARE_METRE;
                     siu.Dimensions = model.Instances.New<IfcDimensionalExponents>(de => {
-                        de.LengthExponent = 1;
+                        de.LengthExponent = 2;
                         de.MassExponent = 0;
                         de.TimeExponent = 0;
                         de.ElectricCurrentExponent = 0;

@@ -34,129 +34,144 @@ namespace ModelExport
         public Project ReadFromFile(string inputFile)
         {
             var project = new Project();
+            // Each file starts again from plain metres; only its own prefix changes that.
+            UnitConversion = 1;
 
             var m = new XbimModel();
-            // An unreadable file yields an empty Project rather than an exception.
-            if (!m.CreateFrom(inputFile, Path.GetTempFileName(), null, true, false))
+            var database = Path.GetTempFileName();
+            try
+            {
+                // An unreadable file yields an empty Project rather than an exception.
+                if (!m.CreateFrom(inputFile, database, null, true, false))
+                    return project;
+
+                var m3D = new Xbim3DModelContext(m, "model", "body");
+
+                m3D.CreateContext(XbimGeometryType.PolyhedronBinary, null, false);
+
+                // Throws if the file declares no unit assignment or no metre-based length unit;
+                // nothing has been added to the project at that point.
+                var firstAssignment = m.Instances.OfType<IfcUnitAssignment>().First();
+                var meter = firstAssignment.Units.OfType<IfcSIUnit>().First(u => u.Name == IfcSIUnitName.METRE);
+
+                // Example: a MILLI prefix gives 0.001, so 2500 file units become 2.5 m. Prefixes not
+                // listed here throw out of ReadFromFile.
+                if (meter.Prefix.HasValue)
+                {
+                    switch (meter.Prefix.Value)
+                    {
+                        case IfcSIPrefix.KILO:
+                            UnitConversion = 1000.0;
+                            break;
+                        case IfcSIPrefix.HECTO:
+                            UnitConversion = 100.0;
+                            break;
+                        case IfcSIPrefix.DECA:
+                            UnitConversion = 10.0;
+                            break;
+                        case IfcSIPrefix.DECI:
+                            UnitConversion = 0.1;
+                            break;
+                        case IfcSIPrefix.CENTI:
+                            UnitConversion = 0.01;
+                            break;
+                        case IfcSIPrefix.MILLI:
+                            UnitConversion = 0.001;
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
+
+                }
+
+                // Checks run in the order wall, then beam/column/member, then slab, then roof; a
+                // geometry shared by several product types is imported only as the first match.
+                foreach (var shapeGeom in m3D.ShapeGeometries())
+                {
+                    try
+                    {
+                        // IsAssignableFrom also matches subtypes, so standard-case walls are included.
+                        var shapeInstanceInWall = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcWall).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
+                        if (shapeInstanceInWall != null)
+                        {
+                            var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInWall.Transformation);
+                            if (result != null)
+                            {
+                                var vertices = GetWallPoints(result.Item1);
+
+                                CreateWall(project, vertices, GetLabel(m, shapeInstanceInWall.IfcProductLabel));
+                            }
+
+                            continue;
+                        }
+
+                        var shapeInstanceInBeam = m3D.ShapeInstancesOf(shapeGeom)
+                            .FirstOrDefault(i => typeof(IfcBeam).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)) ||
+                                                 typeof(IfcColumn).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)) ||
+                                                 typeof(IfcMember).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
+
+                        if (shapeInstanceInBeam != null)
+                        {
+                            var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInBeam.Transformation);
+                            if (result != null)
+                            {
+                                // Reduces the solid to two axis points: the centroids of the two
+                                // halves closest to each of its two farthest-apart vertices.
+                                var vertices = ClusterOnTwoClasses(result.Item1);
+
+                                CreateBeam(project, vertices, GetLabel(m, shapeInstanceInBeam.IfcProductLabel));
+                            }
+
+                            continue;
+                        }
+
+                        var shapeInstanceInSlab = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcSlab).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
+                        if (shapeInstanceInSlab != null)
+                        {
+                            var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInSlab.Transformation);
+                            if (result != null)
+                            {
+                                var vertices = GetFloorPoints(result.Item1, result.Item2);
+
+                                CreateFloor(project, vertices, GetLabel(m, shapeInstanceInSlab.IfcProductLabel));
+                            }
+
+                            continue;
+                        }
+
+                        // Roofs go through the same floor builder; the Z test in CreateFloor marks
+                        // them as roofs.
+                        var shapeInstanceInRoof = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcRoof).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
+                        if (shapeInstanceInRoof != null)
+                        {
+                            var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInRoof.Transformation);
+                            if (result != null)
+                            {
+                                var vertices = GetFloorPoints(result.Item1, result.Item2);
+
+                                CreateFloor(project, vertices, GetLabel(m, shapeInstanceInRoof.IfcProductLabel));
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+
+                // Alignment runs once, after all elements are added.
+                new ModelAutoAligner().Run(project);
+
                 return project;
-
-            var m3D = new Xbim3DModelContext(m, "model", "body");
-
-            m3D.CreateContext(XbimGeometryType.PolyhedronBinary, null, false);
-
-            // Throws if the file declares no unit assignment or no metre-based length unit;
-            // nothing has been added to the project at that point.
-            var firstAssignment = m.Instances.OfType<IfcUnitAssignment>().First();
-            var meter = firstAssignment.Units.OfType<IfcSIUnit>().First(u => u.Name == IfcSIUnitName.METRE);
-
-            // Example: a MILLI prefix gives 0.001, so 2500 file units become 2.5 m. Prefixes not
-            // listed here throw out of ReadFromFile.
-            if (meter.Prefix.HasValue)
-            {
-                switch (meter.Prefix.Value)
-                {
-                    case IfcSIPrefix.KILO:
-                        UnitConversion = 1000.0;
-                        break;
-                    case IfcSIPrefix.HECTO:
-                        UnitConversion = 100.0;
-                        break;
-                    case IfcSIPrefix.DECA:
-                        UnitConversion = 10.0;
-                        break;
-                    case IfcSIPrefix.DECI:
-                        UnitConversion = 0.1;
-                        break;
-                    case IfcSIPrefix.CENTI:
-                        UnitConversion = 0.01;
-                        break;
-                    case IfcSIPrefix.MILLI:
-                        UnitConversion = 0.001;
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException();
-                }
-
             }
-
-            // Checks run in the order wall, then beam/column/member, then slab, then roof; a
-            // geometry shared by several product types is imported only as the first match.
-            foreach (var shapeGeom in m3D.ShapeGeometries())
+            finally
             {
-                try
-                {
-                    // IsAssignableFrom also matches subtypes, so standard-case walls are included.
-                    var shapeInstanceInWall = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcWall).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
-                    if (shapeInstanceInWall != null)
-                    {
-                        var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInWall.Transformation);
-                        if (result != null)
-                        {
-                            var vertices = GetWallPoints(result.Item1);
-
-                            CreateWall(project, vertices, GetLabel(m, shapeInstanceInWall.IfcProductLabel));
-                        }
-
-                        continue;
-                    }
-
-                    var shapeInstanceInBeam = m3D.ShapeInstancesOf(shapeGeom)
-                        .FirstOrDefault(i => typeof(IfcBeam).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)) ||
-                                             typeof(IfcColumn).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)) ||
-                                             typeof(IfcMember).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
-
-                    if (shapeInstanceInBeam != null)
-                    {
-                        var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInBeam.Transformation);
-                        if (result != null)
-                        {
-                            // Reduces the solid to two axis points: the centroids of the two
-                            // halves closest to each of its two farthest-apart vertices.
-                            var vertices = ClusterOnTwoClasses(result.Item1);
-
-                            CreateBeam(project, vertices, GetLabel(m, shapeInstanceInBeam.IfcProductLabel));
-                        }
-
-                        continue;
-                    }
-
-                    var shapeInstanceInSlab = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcSlab).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
-                    if (shapeInstanceInSlab != null)
-                    {
-                        var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInSlab.Transformation);
-                        if (result != null)
-                        {
-                            var vertices = GetFloorPoints(result.Item1, result.Item2);
-
-                            CreateFloor(project, vertices, GetLabel(m, shapeInstanceInSlab.IfcProductLabel));
-                        }
-
-                        continue;
-                    }
-
-                    // Roofs go through the same floor builder; the Z test in CreateFloor marks
-                    // them as roofs.
-                    var shapeInstanceInRoof = m3D.ShapeInstancesOf(shapeGeom).FirstOrDefault(i => typeof(IfcRoof).IsAssignableFrom(IfcMetaData.GetType(i.IfcTypeId)));
-                    if (shapeInstanceInRoof != null)
-                    {
-                        var result = ReadVertices(((IXbimShapeGeometryData)shapeGeom).ShapeData, shapeInstanceInRoof.Transformation);
-                        if (result != null)
-                        {
-                            var vertices = GetFloorPoints(result.Item1, result.Item2);
-
-                            CreateFloor(project, vertices, GetLabel(m, shapeInstanceInRoof.IfcProductLabel));
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
+                // Closed on every path, then its temporary database and the .jfm file beside it
+                // are deleted, as the export does.
+                m.Close();
+                m.Dispose();
+                File.Delete(database);
+                File.Delete(Path.ChangeExtension(database, "jfm"));
             }
-
-            // Alignment runs once, after all elements are added.
-            new ModelAutoAligner().Run(project);
-
-            return project;
         }
 
         /// <summary>
@@ -291,7 +306,7 @@ namespace ModelExport
                 // A missing top point falls back to the opposite top's height, or to 0.2 m above
                 // the base when that is unknown.
                 if (p3 == default(Point3D))                
-                    p3 = p1.Add(p4.Z > 0 ? p4.Z - p1.Z : 0.2, Dimension3D.Z);
+                    p3 = p1.Add(p4 != default(Point3D) ? p4.Z - p1.Z : 0.2, Dimension3D.Z);
                 if (p4 == default(Point3D))
                     p4 = p2.Add(p3.Z - p1.Z, Dimension3D.Z);
 
@@ -365,7 +380,7 @@ namespace ModelExport
                 var closestDist = double.MaxValue;
                 for (int j = 0; j < vertices.Count; j++)
                 {
-                    if (i == j || visitedVertices.Contains(vertices[i])) continue;
+                    if (i == j || visitedVertices.Contains(vertices[j])) continue;
 
                     var value = (vertices[i] - vertices[j]).Length;
                     if (value < closestDist)
@@ -404,7 +419,7 @@ namespace ModelExport
                 var closestDist = double.MaxValue;
                 for (int j = 0; j < vertices.Count; j++)
                 {
-                    if (i == j || visitedVertices.Contains(vertices[i])) continue;
+                    if (i == j || visitedVertices.Contains(vertices[j])) continue;
 
                     var value = (vertices[i] - vertices[j]).Length;
                     if (value < closestDist)

@@ -56,12 +56,12 @@ namespace Drawer.Tests.BillOfQty
             Assert.Equal(new[] { "1", "Walls" }, rows[1]);
             Assert.Equal(new[] { "", "", "Wall 1", "", "2.50", "", "", "7.50" }, rows[2]);
             Assert.Equal("Wall 2", rows[3][2]);
-            Assert.Equal(new[] { "=SUM(H3:H4)", "0", "=H5*I5" }, rows[4].Skip(7));
+            Assert.Equal(new[] { "SUM(H3:H4)", "0", "H5*I5" }, rows[4].Skip(7));
             Assert.Equal("m2", rows[4][3]);
             Assert.Equal(new[] { "2", "Anchors" }, rows[5]);
-            Assert.Equal("=SUM(H7:H7)", rows[7][7]);
+            Assert.Equal("SUM(H7:H7)", rows[7][7]);
             Assert.Empty(rows[8]);
-            Assert.Equal("=SUM(J2:J8)", rows[9].Last());
+            Assert.Equal("SUM(J2:J8)", rows[9].Last());
         }
 
         [Fact]
@@ -72,8 +72,8 @@ namespace Drawer.Tests.BillOfQty
             Assert.Equal(Strings.CatalogProducer, rows[0][1]);
             Assert.Equal(new[] { "1", "Mill", "W1", "Walls" }, rows[1]);
             Assert.Equal(new[] { "", "", "", "", "Wall 1", "", "2.50", "", "", "7.50" }, rows[2]);
-            Assert.Equal("=SUM(J3:J4)", rows[4][9]);
-            Assert.Equal("=SUM(L2:L8)", rows[9].Last());
+            Assert.Equal("SUM(J3:J4)", rows[4][9]);
+            Assert.Equal("SUM(L2:L8)", rows[9].Last());
         }
 
         [Fact]

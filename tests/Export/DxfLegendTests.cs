@@ -1,13 +1,20 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
 using ModelExport;
+using netDxf;
+using netDxf.Tables;
 using Xunit;
 
 namespace Drawer.Tests.Export
 {
     public class DxfLegendTests
     {
-        private static ShearConnectorDescriptor Strap(bool interFloor) => new ShearConnectorDescriptor(new ShearConnection
+        private static ShearConnectorDescriptor Strap(bool interFloor) => new ShearConnectorDescriptor(StrapConnection(interFloor, 5));
+
+        private static ShearConnection StrapConnection(bool interFloor, int connectorPerRow) => new ShearConnection
         {
             InterFloor = interFloor,
             ShearAnchorType = ShearAnchorType.RolledStrapTie,
@@ -15,10 +22,10 @@ namespace Drawer.Tests.Export
             {
                 RolledStrapTie = new CatalogItem { LocalizedName = "Strap" },
                 Nail = new RingNailConnector { LocalizedName = "Nail" },
-                ConnectorPerRow = 5,
+                ConnectorPerRow = connectorPerRow,
                 ConnectorRowsCount = 2
             }
-        });
+        };
 
         [Fact]
         public void ConnectionsWithTheSameTextShareOneLegendEntryTitledByTheirStorey()
@@ -30,6 +37,18 @@ namespace Drawer.Tests.Export
             Assert.Equal(Strings.DxfInterfloorRolledStrapTie, upper.Title);
             Assert.Equal(Strings.DxfBaseRolledStrapTie, Strap(false).Title);
             Assert.EndsWith(string.Format(Strings.DxfRolledStrapTieDescription, 10, "Nail", Strings.DxfSub), upper.Description);
+        }
+
+        [Fact]
+        public void MoreConnectionsThanColoursEachGetALayer()
+        {
+            // The plans give each distinct connection its own layer; the 25 colours repeat.
+            var connections = new List<IConnectorDescriptor>();
+            var visitor = new DxfExportHoldDownVisitor(new DxfDocument(), connections);
+            var layerOf = typeof(DxfExportHoldDownVisitor).GetMethod("GetConnectionLayer", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(ShearConnection) }, null);
+            var layers = Enumerable.Range(1, 26).Select(perRow => (Layer)layerOf.Invoke(visitor, new object[] { StrapConnection(true, perRow) })).ToList();
+            Assert.Equal(26, connections.Count);
+            Assert.Equal(26, layers.Distinct().Count());
         }
     }
 }

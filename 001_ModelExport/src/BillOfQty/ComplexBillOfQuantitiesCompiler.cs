@@ -131,7 +131,7 @@ namespace ModelExport.BillOfQty
                         CellFormula =
                             new CellFormula(
                             string.Format(
-                                "=SUM(J{0}:J{1})", firsElementRowNdx + 1, rowNdx)),
+                                "SUM(J{0}:J{1})", firsElementRowNdx + 1, rowNdx)),
                         StyleIndex = boldNumberNdx,
                     });
             // The unit price is written as 0 and styled as currency, so it is left to be filled in
@@ -150,7 +150,7 @@ namespace ModelExport.BillOfQty
                         CellFormula =
                             new CellFormula(
                             string.Format(
-                                "=J{0}*K{0}", rowNdx + 1)),
+                                "J{0}*K{0}", rowNdx + 1)),
                         StyleIndex = currencyNdx,
                     });
 
@@ -306,7 +306,7 @@ namespace ModelExport.BillOfQty
                         CellFormula =
                             new CellFormula(
                             string.Format(
-                                "=SUM(L2:L{0})", rowNdx - 1)),
+                                "SUM(L2:L{0})", rowNdx - 1)),
                         StyleIndex = currencyNdx,
                     });
             sheetData.AppendChild(

@@ -115,7 +115,7 @@ namespace ModelExport.BillOfQty
             // Column H sums the quantity cells of this category's element rows.
             rowAss.AppendChild(new Cell()
             {
-                CellFormula = new CellFormula($"=SUM(H{firsElementRowNdx + 1}:H{rowNdx})"),
+                CellFormula = new CellFormula($"SUM(H{firsElementRowNdx + 1}:H{rowNdx})"),
                 StyleIndex = boldNumberNdx,
             });
             // The unit price is written as 0. Column J multiplies by it, so totals stay 0 until it
@@ -129,7 +129,7 @@ namespace ModelExport.BillOfQty
             // Uses rowNdx + 1 because rowNdx is only advanced below, after the formulas are built.
             rowAss.AppendChild(new Cell()
             {
-                CellFormula = new CellFormula($"=H{rowNdx + 1}*I{rowNdx + 1}"),
+                CellFormula = new CellFormula($"H{rowNdx + 1}*I{rowNdx + 1}"),
                 StyleIndex = currencyNdx,
             });
             rowNdx++;
@@ -230,7 +230,7 @@ namespace ModelExport.BillOfQty
             // on row 8. Only subtotal rows fill column J, so the sum picks up only those.
             rowAss.AppendChild(new Cell()
             {
-                CellFormula = new CellFormula($"=SUM(J2:J{rowNdx - 1})"),
+                CellFormula = new CellFormula($"SUM(J2:J{rowNdx - 1})"),
                 StyleIndex = currencyNdx,
             });
             sheetData.AppendChild(rowAss);
