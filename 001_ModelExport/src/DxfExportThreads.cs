@@ -66,16 +66,16 @@ namespace ModelExport
             this.project = project;
 
             // clusterize walls
-            HierarchicalClustering<ElementsCluster> m = new HierarchicalClustering<ElementsCluster>();
+            HierarchicalClustering<ElementsCluster> clustering = new HierarchicalClustering<ElementsCluster>();
             // Only visible walls are clustered, with .3 passed as the clustering threshold. Each
             // resulting cluster becomes one grid line.
-            m.Run(project.Elements.Where(e => e.ShowInDxf).OfType<Wall>().Select(w => new ElementsCluster(w)).ToList(), .3);
+            clustering.Run(project.Elements.Where(e => e.ShowInDxf).OfType<Wall>().Select(w => new ElementsCluster(w)).ToList(), .3);
 
             // trace threads
             List<Segment> l = new List<Segment>();
             Dictionary<Segment, ElementsCluster> clusters = new Dictionary<Segment, ElementsCluster>();
 
-            foreach (ElementsCluster cluster in m.Clusters)
+            foreach (ElementsCluster cluster in clustering.Clusters)
             {
                 // t is perpendicular to the cluster normal, so each line runs along the walls
                 // through their centroid.

@@ -257,7 +257,7 @@ namespace ModelExport
                 // drawing metres.
                 var floorThickness = getFloorthickness(floor) / 1000;
 
-                foreach (var segment in points.OrderBy(ds).Pairs(false).Select(t => new Segment(t.Item1, t.Item2)).Where((s) =>
+                foreach (var segment in points.OrderBy(GetDxfX).Pairs(false).Select(t => new Segment(t.Item1, t.Item2)).Where((s) =>
                 {
                     var mid = s.Point1 + ((s.Point2 - s.Point1) / 2d);
                     return Point3DHelper.IsPointInsidePolygon3D(floor.Points, mid, true);
@@ -278,9 +278,7 @@ namespace ModelExport
 
                     entity.Layer = GetFloorLayer(floor);
 
-                    var layer = entity;
-
-                    document.AddEntity(layer);
+                    document.AddEntity(entity);
 
                     AddFloorBeamLabel(floor, floorThickness, p2, p3);
 
@@ -316,8 +314,7 @@ namespace ModelExport
 
                             foreach (var seg in intersections) 
                             {
-                                var inters = seg.Value;
-                                var p = PointModelToDxf(inters);
+                                var p = PointModelToDxf(seg.Value);
 
                                 //rettangolo della sezione della trave
                                 var sectionHeigth = section.Height;
@@ -367,14 +364,14 @@ namespace ModelExport
         /// </summary>
         private void AddFloorBeamLabel(Floor floor, double thickness, Point p2, Point p3)
         {
-            var p2_p3 = Point3DHelper.FromPoint(p2.Y > p3.Y ? p2 : p3);
-            var p3_p2 = Point3DHelper.FromPoint(p2.Y > p3.Y ? p3 : p2);
+            var highEnd = Point3DHelper.FromPoint(p2.Y > p3.Y ? p2 : p3);
+            var lowEnd = Point3DHelper.FromPoint(p2.Y > p3.Y ? p3 : p2);
 
             // The offset from the lower edge is half of thickness plus 5 cm, plus 8 cm more, which
             // clears the slab top. For a 0.2 m slab that is 0.125 + 0.08 = 0.205 m above the
             // bottom edge.
             var height = thickness + .05;
-            var vector = p3_p2 - p2_p3;
+            var vector = lowEnd - highEnd;
             var length = vector.Length;
             vector.Normalize();
             var normal = new Vector3D(-vector.Y, vector.X, vector.Z);
@@ -391,7 +388,7 @@ namespace ModelExport
                 angle += 180;
             }
 
-            var centerHeight = p2_p3 + vector * length / 2 + normal * (height / 2 + .08);
+            var centerHeight = highEnd + vector * length / 2 + normal * (height / 2 + .08);
 
             var textEntity = new MText(floor.Name, new Vector2(centerHeight.X, centerHeight.Y), TextHeight, length * .9)
             {
@@ -402,8 +399,7 @@ namespace ModelExport
             textEntity.AttachmentPoint = MTextAttachmentPoint.BottomCenter;
             textEntity.Rotation = angle;
 
-            var layer = textEntity;
-            textEntities.Add(layer);
+            textEntities.Add(textEntity);
         }
 
         /// <summary>
@@ -414,7 +410,7 @@ namespace ModelExport
         /// </summary>
         private void DrawBeams()
         {
-            var timberBeamsOnThread = new List<Beam>();
+            var beamsOnThread = new List<Beam>();
 
             var beamsInterseca = new Dictionary<Beam, Point3D>();
             
@@ -431,7 +427,7 @@ namespace ModelExport
                     var dist2 = Math.Abs(distP2.X * thread.Normal.X + distP2.Y * thread.Normal.Y + distP2.Z * thread.Normal.Z);
                     if (Math.Min(dist1, dist2) < .2)  //se la distanza tra i punti della trave e i piani del thread è minore di 20cm
                     {
-                        timberBeamsOnThread.Add(b);
+                        beamsOnThread.Add(b);
                     }
                 }
                 else
@@ -447,65 +443,61 @@ namespace ModelExport
                 }
             }
 
-            foreach (var item in timberBeamsOnThread)
+            foreach (var item in beamsOnThread)
             {
-                double halfBase;
+                double sectionHeight;
                 
                 if (item.LinearSection is CircularSection)
                 {
                     // For a circular section the full diameter is used in place of a height here.
-                    halfBase = ((CircularSection)item.LinearSection).Diameter;
+                    sectionHeight = ((CircularSection)item.LinearSection).Diameter;
                 }
                 else
                 {
-                    halfBase = item.LinearSection is LinearSection ? ((LinearSection)item.LinearSection).Height : ((SteelLinearSection)item.LinearSection).Profile.ProfileHeigth;
+                    sectionHeight = item.LinearSection is LinearSection ? ((LinearSection)item.LinearSection).Height : ((SteelLinearSection)item.LinearSection).Profile.ProfileHeigth;
                 }
 
                 //trave in acciaio
                 var isSteel = item.LinearSection is SteelLinearSection;
 
                 //trave linea segment
-                var volume = item.ToSegment();
+                var beamSegment = item.ToSegment();
 
                 //normale alla trave nel caso non fosse perpendicolare al piano z=0
-                var normal3D = new Vector3D(volume.Direction.X, volume.Direction.Y, 0);
+                var normal3D = new Vector3D(beamSegment.Direction.X, beamSegment.Direction.Y, 0);
                 normal3D.Normalize();
 
                 // Splits the section across the axis according to the side half-widths. When both
                 // are 0 the split falls back to centred (0.5). For SxHalfWidth 0.1 and DxHalfWidth
                 // 0.3, the weight is 0.25.
-                double weight = volume.SxHalfWidth + volume.DxHalfWidth > 0 ? volume.SxHalfWidth / (volume.SxHalfWidth + volume.DxHalfWidth) : .5;
+                double weight = beamSegment.SxHalfWidth + beamSegment.DxHalfWidth > 0 ? beamSegment.SxHalfWidth / (beamSegment.SxHalfWidth + beamSegment.DxHalfWidth) : .5;
 
-                var beamV1H = PointModelToDxf(volume.Point1.Add(weight * halfBase * Constants.MmToMeter, new Vector3D(normal3D.Y, -normal3D.X, 1)));
-                var beamV1L = PointModelToDxf(volume.Point1.Add(-((1 - weight) * halfBase * Constants.MmToMeter), new Vector3D(normal3D.Y, -normal3D.X, 1)));
-                var beamV2L = PointModelToDxf(volume.Point2.Add(-((1 - weight) * halfBase * Constants.MmToMeter), new Vector3D(normal3D.Y, -normal3D.X, 1)));
-                var beamV2H = PointModelToDxf(volume.Point2.Add(weight * halfBase * Constants.MmToMeter, new Vector3D(normal3D.Y, -normal3D.X, 1)));
+                var beamV1H = PointModelToDxf(beamSegment.Point1.Add(weight * sectionHeight * Constants.MmToMeter, new Vector3D(normal3D.Y, -normal3D.X, 1)));
+                var beamV1L = PointModelToDxf(beamSegment.Point1.Add(-((1 - weight) * sectionHeight * Constants.MmToMeter), new Vector3D(normal3D.Y, -normal3D.X, 1)));
+                var beamV2L = PointModelToDxf(beamSegment.Point2.Add(-((1 - weight) * sectionHeight * Constants.MmToMeter), new Vector3D(normal3D.Y, -normal3D.X, 1)));
+                var beamV2H = PointModelToDxf(beamSegment.Point2.Add(weight * sectionHeight * Constants.MmToMeter, new Vector3D(normal3D.Y, -normal3D.X, 1)));
 
                 //trasformo in metri
-                halfBase /= 1000;
+                sectionHeight /= 1000;
 
-                var entity = new LwPolyline(new List<Vector2>
+                var lw = new LwPolyline(new List<Vector2>
                 {
-                   Point2DHelper.ShiftY(beamV1H, -halfBase / 2).ToVector2(),
-                   Point2DHelper.ShiftY(beamV1L, -halfBase / 2).ToVector2(),
-                   Point2DHelper.ShiftY(beamV2L, -halfBase / 2).ToVector2(),
-                   Point2DHelper.ShiftY(beamV2H, -halfBase / 2).ToVector2(),
+                   Point2DHelper.ShiftY(beamV1H, -sectionHeight / 2).ToVector2(),
+                   Point2DHelper.ShiftY(beamV1L, -sectionHeight / 2).ToVector2(),
+                   Point2DHelper.ShiftY(beamV2L, -sectionHeight / 2).ToVector2(),
+                   Point2DHelper.ShiftY(beamV2H, -sectionHeight / 2).ToVector2(),
 
                 }, true);
-                entity.Layer = isSteel ? steelBeamsLayer : timberBeamsLayer;
+                lw.Layer = isSteel ? steelBeamsLayer : timberBeamsLayer;
 
-                var lw = entity;
-
-                var entity1 = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath>
+                var hatch = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath>
                 {
                     new HatchBoundaryPath(new List<EntityObject>
                     {
                         lw
                     })
                 }, false);
-                entity1.Layer = isSteel ? steelBeamHatchesLayer : timberBeamHatchesLayer;
-
-                var hatch = entity1;
+                hatch.Layer = isSteel ? steelBeamHatchesLayer : timberBeamHatchesLayer;
 
                 // The hatch is added before the outline, so the outline is drawn over the fill.
                 document.AddEntity(hatch);
@@ -513,24 +505,24 @@ namespace ModelExport
 
                 // The label is placed above the lower long edge, starting from its higher end, and
                 // follows the same orientation rules as floor labels.
-                var p_beamV1L_beamV2L = beamV1L.Y > beamV2L.Y ? beamV1L : beamV2L;
-                var p_beamV2L_beamV1L = beamV1L.Y > beamV2L.Y ? beamV2L : beamV1L;
+                var highEnd = beamV1L.Y > beamV2L.Y ? beamV1L : beamV2L;
+                var lowEnd = beamV1L.Y > beamV2L.Y ? beamV2L : beamV1L;
 
-                var normal_p1_p2 = p_beamV2L_beamV1L.FromPoint() - p_beamV1L_beamV2L.FromPoint();
-                var width = normal_p1_p2.Length;
-                normal_p1_p2.Normalize();
-                var normal = new Vector3D(-normal_p1_p2.Y, normal_p1_p2.X, normal_p1_p2.Z);
+                var direction = lowEnd.FromPoint() - highEnd.FromPoint();
+                var width = direction.Length;
+                direction.Normalize();
+                var normal = new Vector3D(-direction.Y, direction.X, direction.Z);
 
-                var angle = Vector3D.AngleBetween(normal_p1_p2, new Vector3D(1, 0, 0));
-                if (normal_p1_p2.Y < 0) angle = -angle;
+                var angle = Vector3D.AngleBetween(direction, new Vector3D(1, 0, 0));
+                if (direction.Y < 0) angle = -angle;
 
-                if (normal_p1_p2.X < 0)
+                if (direction.X < 0)
                 {
                     normal.Negate();
                     angle += 180;
                 }
 
-                var centerWidth = Point3D.Add(Point3D.Add(p_beamV1L_beamV2L.FromPoint(), normal_p1_p2 * width / 2), normal * (halfBase / 2 + .02));
+                var centerWidth = Point3D.Add(Point3D.Add(highEnd.FromPoint(), direction * width / 2), normal * (sectionHeight / 2 + .02));
                 var textEntity = new MText(item.Name, new Vector2(centerWidth.X, centerWidth.Y), TextHeight, width)
                 {
                     Style = DxfExportHelper.TextStyle,
@@ -548,44 +540,42 @@ namespace ModelExport
                 var intersection = el.Value;
                 var p = PointModelToDxf(intersection);
 
-                double halfBase;
-                double halfHeight;
+                double sectionHeight;
+                double sectionBase;
 
                 // For circular sections both sides take the diameter, which gives a square section
                 // mark.
                 if (beam.LinearSection is CircularSection)
                 {
-                    halfBase = ((CircularSection)beam.LinearSection).Diameter;
-                    halfHeight = ((CircularSection)beam.LinearSection).Diameter;
+                    sectionHeight = ((CircularSection)beam.LinearSection).Diameter;
+                    sectionBase = ((CircularSection)beam.LinearSection).Diameter;
                 }
                 else
                 {
-                    halfBase = beam.LinearSection is LinearSection ? ((LinearSection)beam.LinearSection).Height : ((SteelLinearSection)beam.LinearSection).Profile.ProfileHeigth;
-                    halfHeight = beam.LinearSection is LinearSection ? ((LinearSection)beam.LinearSection).Base : ((SteelLinearSection)beam.LinearSection).Profile.ProfileBase;
+                    sectionHeight = beam.LinearSection is LinearSection ? ((LinearSection)beam.LinearSection).Height : ((SteelLinearSection)beam.LinearSection).Profile.ProfileHeigth;
+                    sectionBase = beam.LinearSection is LinearSection ? ((LinearSection)beam.LinearSection).Base : ((SteelLinearSection)beam.LinearSection).Profile.ProfileBase;
                 }
 
                 //trasformo in metri
-                halfBase /= 1000;
-                halfHeight /= 1000;
+                sectionHeight /= 1000;
+                sectionBase /= 1000;
 
                 //trave in acciaio
                 var isSteel = beam.LinearSection is SteelLinearSection;
 
-                var entity = new LwPolyline(new List<Vector2>
+                var lw = new LwPolyline(new List<Vector2>
                 {
-                    new Vector2(p.X - halfHeight / 2, p.Y),
-                    new Vector2(p.X + halfHeight / 2, p.Y),
-                    new Vector2(p.X + halfHeight / 2, p.Y - halfBase),
-                    new Vector2(p.X - halfHeight / 2, p.Y - halfBase),
+                    new Vector2(p.X - sectionBase / 2, p.Y),
+                    new Vector2(p.X + sectionBase / 2, p.Y),
+                    new Vector2(p.X + sectionBase / 2, p.Y - sectionHeight),
+                    new Vector2(p.X - sectionBase / 2, p.Y - sectionHeight),
                 }, true)
                 {
                     Layer = isSteel ? steelBeamsLayer : timberBeamsLayer
                 };
-                var lw = entity;
 
-                var entity1 = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { lw }) }, false);
-                entity1.Layer = isSteel ? steelBeamHatchesLayer : timberBeamHatchesLayer;
-                var hatch = entity1;
+                var hatch = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { lw }) }, false);
+                hatch.Layer = isSteel ? steelBeamHatchesLayer : timberBeamHatchesLayer;
                 document.AddEntity(hatch);
                 document.AddEntity(lw);
 
@@ -608,7 +598,7 @@ namespace ModelExport
         /// </summary>
         private void DrawPillars()
         {
-            var threadOnPillar = new List<Pillar>();
+            var pillarsOnThread = new List<Pillar>();
 
             //prendo tutti i pillar
             foreach (var b in project.Elements.OfType<Pillar>().Where((b) => b.ShowInDxf).ToList())
@@ -618,10 +608,10 @@ namespace ModelExport
                 //se la distanza è < 20 cm allora lo aggiungo alla lista
                 if (dist2 <= .2)
                 {
-                    threadOnPillar.Add(b);
+                    pillarsOnThread.Add(b);
                 }
             }
-            foreach (var pillar in threadOnPillar)
+            foreach (var pillar in pillarsOnThread)
             {
                 var maxBase = DxfExportHelper.GetPillarWidth(pillar);
                 var width = Math.Max(maxBase.Item1, maxBase.Item2);
@@ -634,7 +624,7 @@ namespace ModelExport
 
                 //mi ricavo gli angoli della polilinea che sarà poi trasformate in rettangolo
 
-                var entity = new LwPolyline(new List<Vector2>
+                var lw = new LwPolyline(new List<Vector2>
                 {
                     new Vector2(p2.X - width / 2, p2.Y),
                     new Vector2(p2.X + width / 2, p2.Y),
@@ -645,14 +635,12 @@ namespace ModelExport
                     Color = Color.ByLayer,
                     Layer = isSteel ? steelPillarsLayer : woodPillarsLayer
                 };
-                var lw = entity;
 
-                var entity1 = new Hatch(pillarPattern, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { lw }) }, false)
+                var hatch = new Hatch(pillarPattern, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { lw }) }, false)
                 {
                     Color = Color.ByLayer,
                     Layer = isSteel ? steelPillarsHatchesLayer : woodPillarsHatchesLayer
                 };
-                var hatch = entity1;
 
                 document.AddEntity(hatch);
                 document.AddEntity(lw);
@@ -700,7 +688,7 @@ namespace ModelExport
                     var floorB1 = PointModelToDxf(wallBelow.ToZ(wallBelow.Z + pillarHeightFloor));
 
                     //mi ricavo gli angoli della polilinea che sarà poi trasformate in rettangolo
-                    var entityB1 = new LwPolyline(new List<Vector2>
+                    var lineB1 = new LwPolyline(new List<Vector2>
                     {
                         new Vector2(floorIntersB.X - wallWidth / 2, floorIntersB.Y),
                         new Vector2(floorIntersB.X + wallWidth /2, floorIntersB.Y),
@@ -711,8 +699,6 @@ namespace ModelExport
                         Color = Color.ByLayer,
                         Layer = outOfPlaneWallsLayer
                     };
-                    var lineB1 = entityB1;
-
                     document.AddEntity(lineB1);
 
                     //Aggiungo testo parete
@@ -819,9 +805,9 @@ namespace ModelExport
                     pillarHeight = .1;
                 }
 
-                var ds = wallPoints[0] + ((wallPoints[1] - wallPoints[0]) / 2);
-                ds.Z += pillarHeight;
-                var centerHeight = PointModelToDxf(ds).Y;
+                var midTop = wallPoints[0] + ((wallPoints[1] - wallPoints[0]) / 2);
+                midTop.Z += pillarHeight;
+                var centerHeight = PointModelToDxf(midTop).Y;
                 pillarHeight = centerHeight - dxfpoints[0].Y;
                 centerHeight -= pillarHeight / 2;
                 var centerWidth = (dxfpoints[1].X + dxfpoints[0].X) / 2;
@@ -1063,30 +1049,30 @@ namespace ModelExport
             }
 
 
-            var pillarWalls = WallVerificationHelper.EnumerateInternalPillarPositions(wall);
+            var pillarPositions = WallVerificationHelper.EnumerateInternalPillarPositions(wall);
 
-            foreach (var item in pillarWalls)
+            foreach (var item in pillarPositions)
             {
                 var floorBelowPillarBaseSI = WallVerificationHelper.GetPillarHeight(wall, item - pillarInternalBase / 2) / 1000 - thickness;  //altezza muro rispetto al pavimento
                 var floorBelowPillarBaseDI = WallVerificationHelper.GetPillarHeight(wall, item + pillarInternalBase / 2) / 1000 - thickness;  //altezza muro rispetto al pavimento
 
-                var yliv1 = new LwPolyline(new List<Vector2>
+                var studEdge1 = new LwPolyline(new List<Vector2>
                 {
                     new Vector2(dPoints[0].X + ltr * (item - pillarInternalBase / 2), dPoints[0].Y + trav),
                     new Vector2(dPoints[0].X + ltr * (item - pillarInternalBase / 2), dPoints[0].Y + floorBelowPillarBaseSI - trav),
                 }, false);
 
-                yliv1.Layer = wallsFwLayer;
-                document.AddEntity(yliv1);
+                studEdge1.Layer = wallsFwLayer;
+                document.AddEntity(studEdge1);
 
-                var yliv2 = new LwPolyline(new List<Vector2>
+                var studEdge2 = new LwPolyline(new List<Vector2>
                 {
                     new Vector2(dPoints[0].X + ltr * (item + pillarInternalBase / 2), dPoints[0].Y + trav),
                     new Vector2(dPoints[0].X + ltr * (item + pillarInternalBase / 2), dPoints[0].Y + floorBelowPillarBaseDI - trav),
                 }, false);
 
-                yliv2.Layer = wallsFwLayer;
-                document.AddEntity(yliv2);
+                studEdge2.Layer = wallsFwLayer;
+                document.AddEntity(studEdge2);
 
             }
 
@@ -1224,7 +1210,7 @@ namespace ModelExport
         /// Sort key used by DrawFloors to order the floor cut points from left to right along the
         /// drawing.
         /// </summary>
-        private double ds(Point3D i)
+        private double GetDxfX(Point3D i)
         {
             return PointModelToDxf(i).X;
         }
@@ -1294,16 +1280,14 @@ namespace ModelExport
         {
             shearLayer = new Layer(Strings.DxfShearConnections) { IsVisible = true, Linetype = Linetype.Dashed };
 
-            var entity = new LwPolyline(new List<LwPolylineVertex>
+            var lwPolyline = new LwPolyline(new List<LwPolylineVertex>
             {
                 new LwPolylineVertex( 0, 0, 0),
                 new LwPolylineVertex( 0.3*shearScale*2, 0, 0),
                 new LwPolylineVertex( 0.3*shearScale, 0.52*shearScale, 0),
             }, true);
-            entity.Layer = shearLayer;
-            entity.Color = Color.ByBlock;
-
-            var lwPolyline = entity;
+            lwPolyline.Layer = shearLayer;
+            lwPolyline.Color = Color.ByBlock;
 
             angleBlock = new Block("AngleBracket");
             angleBlock.Entities.Add(lwPolyline);
@@ -1318,18 +1302,14 @@ namespace ModelExport
         {
             holdDownLayer = new Layer(Strings.DxfTractionConnections) { IsVisible = true, Linetype = Linetype.Dashed };
 
-            var entity = new Circle(new Vector2(0, 0), .1);
-            entity.Layer = holdDownLayer;
-            entity.Color = Color.ByBlock;
+            var circle = new Circle(new Vector2(0, 0), .1);
+            circle.Layer = holdDownLayer;
+            circle.Color = Color.ByBlock;
 
-            var circle = entity;
+            var hatch = new Hatch(new HatchPattern("SOLID"), new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { circle }) }, false);
 
-            var entity4 = new Hatch(new HatchPattern("SOLID"), new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { circle }) }, false);
-
-            entity4.Color = Color.ByBlock;
-            entity4.Layer = holdDownLayer;
-
-            var hatch = entity4;
+            hatch.Color = Color.ByBlock;
+            hatch.Layer = holdDownLayer;
 
             hdBlock = new Block("HoldDown");
             hdBlock.Entities.Add(hatch);
@@ -1392,15 +1372,15 @@ namespace ModelExport
         private void PrintShearConnection(Wall wall, Layer layer)
         {
             //mi ricavo il p1_p2
-            var p2_p3 = wall.Point1.Y > wall.Point2.Y ? wall.Point1 : wall.Point2;
-            var p3_p2 = wall.Point1.Y > wall.Point2.Y ? wall.Point2 : wall.Point1;
+            var highEnd = wall.Point1.Y > wall.Point2.Y ? wall.Point1 : wall.Point2;
+            var lowEnd = wall.Point1.Y > wall.Point2.Y ? wall.Point2 : wall.Point1;
 
-            var normal_p1_p2 = p3_p2 - p2_p3;
+            var direction = lowEnd - highEnd;
 
-            var width = normal_p1_p2.Length;
-            normal_p1_p2.Normalize();
+            var width = direction.Length;
+            direction.Normalize();
 
-            var centerWidth = Point3D.Add(p2_p3, normal_p1_p2 * width / 2);
+            var centerWidth = Point3D.Add(highEnd, direction * width / 2);
 
             var point2 = Point2DHelper.ShiftY(PointModelToDxf(centerWidth), -0.169);
 
@@ -1433,43 +1413,43 @@ namespace ModelExport
         /// <param name="wall">Il muro di cui è necessario disegnare la connessione di anchoraggio</param>
         private void PrintHoldDown(Wall wall, Layer layer)
         {
-            var p_wait1_wait2 = wall.Point1;
-            var p_wait2_wait1 = wall.Point2;
+            var p1 = wall.Point1;
+            var p2 = wall.Point2;
 
-            Vector3D normal_p1_p2 = p_wait2_wait1 - p_wait1_wait2;
-            normal_p1_p2.Normalize();
+            Vector3D direction = p2 - p1;
+            direction.Normalize();
 
-            Vector3D normal = new Vector3D(-normal_p1_p2.Y, normal_p1_p2.X, normal_p1_p2.Z);
+            Vector3D normal = new Vector3D(-direction.Y, direction.X, direction.Z);
 
             // The signed angle and the 180 degree flip follow the same rule as the labels,
             // although the circle block looks the same at any rotation.
-            double angle = Vector3D.AngleBetween(normal_p1_p2, new Vector3D(1, 0, 0));
-            if (normal_p1_p2.Y < 0) angle = -angle;
+            double angle = Vector3D.AngleBetween(direction, new Vector3D(1, 0, 0));
+            if (direction.Y < 0) angle = -angle;
 
-            if (normal_p1_p2.X < 0)
+            if (direction.X < 0)
             {
                 normal.Negate();
                 angle += 180;
             }
 
-            var script1ra = PointModelToDxf(Point3D.Add(p_wait1_wait2, normal_p1_p2 * .2));
-            var script1rb = PointModelToDxf(Point3D.Add(p_wait2_wait1, -normal_p1_p2 * .2));
+            var startInsertPoint = PointModelToDxf(Point3D.Add(p1, direction * .2));
+            var endInsertPoint = PointModelToDxf(Point3D.Add(p2, -direction * .2));
 
-            var entity = new Insert(hdBlock, new Vector2(script1ra.X, script1ra.Y));
+            var entity = new Insert(hdBlock, new Vector2(startInsertPoint.X, startInsertPoint.Y));
             entity.Color = Color.ByLayer;
             entity.Rotation = angle;
             entity.Layer = layer;
             document.AddEntity(entity);
 
-            var entity1 = new Insert(hdBlock, new Vector2(script1rb.X, script1rb.Y));
+            var entity1 = new Insert(hdBlock, new Vector2(endInsertPoint.X, endInsertPoint.Y));
             entity1.Color = Color.ByLayer;
             entity1.Rotation = angle;
             entity1.Layer = layer;
             document.AddEntity(entity1);
 
-            var script1dx = PointModelToDxf(Point3D.Add(p_wait1_wait2, normal_p1_p2 * .2));
+            var startTextPoint = PointModelToDxf(Point3D.Add(p1, direction * .2));
 
-            var textEntity = new MText(ConnectionHelper.GetTractionAnchorsNumber(wall.TractionConnection).ToString(), new Vector2(script1dx.X, script1dx.Y), .1, 3)
+            var textEntity = new MText(ConnectionHelper.GetTractionAnchorsNumber(wall.TractionConnection).ToString(), new Vector2(startTextPoint.X, startTextPoint.Y), .1, 3)
             {
                 Style = DxfExportHelper.TextStyle,
             };
@@ -1479,9 +1459,9 @@ namespace ModelExport
             document.AddEntity(textEntity);
 
 
-            var script1sx = PointModelToDxf(Point3D.Add(p_wait2_wait1, -normal_p1_p2 * .2));
+            var endTextPoint = PointModelToDxf(Point3D.Add(p2, -direction * .2));
 
-            var textEntity2 = new MText(ConnectionHelper.GetTractionAnchorsNumber(wall.TractionConnection).ToString(), new Vector2(script1sx.X, script1sx.Y), .1, 3)
+            var textEntity2 = new MText(ConnectionHelper.GetTractionAnchorsNumber(wall.TractionConnection).ToString(), new Vector2(endTextPoint.X, endTextPoint.Y), .1, 3)
             {
                 Style = DxfExportHelper.TextStyle,
             };

@@ -51,7 +51,7 @@ namespace ModelExport
             double offset = 0.2;
             double lateral = 3;
             // Width of the type column: with width 10 and lateral 3 this is 7.
-            double anslut = width - lateral;
+            double typeColumnWidth = width - lateral;
 
             double xMin = origin.X;
             double xMax = origin.X + width;
@@ -79,7 +79,7 @@ namespace ModelExport
             document.AddEntity(new netDxf.Entities.MText(Strings.Wall.ToUpper(), new Vector2(xMin + lateral / 2, y - rh * 3 / 4), TextHeight, width)
             { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleCenter });
 
-            document.AddEntity(new netDxf.Entities.MText(Strings.Type.ToUpper(), new Vector2(xMin + lateral + anslut / 2, y - rh * 3 / 4), TextHeight, width)
+            document.AddEntity(new netDxf.Entities.MText(Strings.Type.ToUpper(), new Vector2(xMin + lateral + typeColumnWidth / 2, y - rh * 3 / 4), TextHeight, width)
             { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleCenter });
 
             // Only walls flagged for DXF are listed, sorted by name so the order matches across
@@ -113,7 +113,7 @@ namespace ModelExport
                 document.AddEntity(new netDxf.Entities.MText(wall.Name, new Vector2(xMin + offset, y - offset - th * k - 0.1), TextHeight, lateral)
                 { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleLeft });
 
-                document.AddEntity(new netDxf.Entities.MText(wall.WallSection.Name, new Vector2(xMin + lateral + offset, y - offset - th * k - 0.1), TextHeight, anslut)
+                document.AddEntity(new netDxf.Entities.MText(wall.WallSection.Name, new Vector2(xMin + lateral + offset, y - offset - th * k - 0.1), TextHeight, typeColumnWidth)
                 {
                     Style = DxfExportHelper.TextStyle,
                     AttachmentPoint = MTextAttachmentPoint.MiddleLeft
@@ -128,7 +128,7 @@ namespace ModelExport
         {
             // Distinct relies on the section reference equality, so walls sharing one section
             // instance yield one row each per type.
-            List<WallSection> wallSections1 = project.Elements.Where(e => e.ShowInDxf).OfType<Wall>().ToList()
+            List<WallSection> wallSections = project.Elements.Where(e => e.ShowInDxf).OfType<Wall>().ToList()
                 .Select(i => i.WallSection)
                 .Distinct()
                 .OrderBy(i => i.Name).ToList();
@@ -139,9 +139,9 @@ namespace ModelExport
             double th = 0.2;
             double th2 = th + 0.1;
             double offset = 0.2;
-            double properties = 7;
+            double typeColumnWidth = 7;
             // Properties column width: 25 - 7 = 18.
-            double anslut = width - properties;
+            double propertiesColumnWidth = width - typeColumnWidth;
 
             double xMin = origin.X;
             double xMax = origin.X + width;
@@ -158,27 +158,27 @@ namespace ModelExport
                 new Vector2(xMin, origin.Y - rh/2),
                 new Vector2(xMax, origin.Y - rh/2),
                 new Vector2(xMax, y2 - rh),
-                new Vector2(xMin + properties, y2 - rh),
-                new Vector2(xMin + properties, y2 - rh / 2)
+                new Vector2(xMin + typeColumnWidth, y2 - rh),
+                new Vector2(xMin + typeColumnWidth, y2 - rh / 2)
             }, false);
             document.AddEntity(poly);
 
             document.AddEntity(new netDxf.Entities.MText(Strings.TypesDescription.ToUpper(), new Vector2(xMin + width / 2, y2 - rh / 4), th, width)
             { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleCenter });
 
-            document.AddEntity(new netDxf.Entities.MText(Strings.Type.ToUpper(), new Vector2(xMin + properties / 2, y2 - rh * 3 / 4), th, width)
+            document.AddEntity(new netDxf.Entities.MText(Strings.Type.ToUpper(), new Vector2(xMin + typeColumnWidth / 2, y2 - rh * 3 / 4), th, width)
             { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleCenter });
 
-            document.AddEntity(new netDxf.Entities.MText(Strings.Properties.ToUpper(), new Vector2(xMin + properties + anslut / 2, y2 - rh * 3 / 4), th, width)
+            document.AddEntity(new netDxf.Entities.MText(Strings.Properties.ToUpper(), new Vector2(xMin + typeColumnWidth + propertiesColumnWidth / 2, y2 - rh * 3 / 4), th, width)
             { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleCenter });
 
             y2 = origin.Y - rh;
             // Each section falls in exactly one of the four groups, and each group has a fixed
             // height, so the frame height can be computed before any text is drawn.
-            int count1 = wallSections1.FindAll(i => IsFramework1(i)).Count;
-            int count2 = wallSections1.FindAll(i => IsFramework2(i)).Count;
-            int count3 = wallSections1.FindAll(i => IsXlam(i)).Count;
-            int count4 = wallSections1.FindAll(i => IsJointedXlam(i)).Count;
+            int count1 = wallSections.FindAll(i => IsFramework1(i)).Count;
+            int count2 = wallSections.FindAll(i => IsFramework2(i)).Count;
+            int count3 = wallSections.FindAll(i => IsXlam(i)).Count;
+            int count4 = wallSections.FindAll(i => IsJointedXlam(i)).Count;
 
             // Heights in text lines plus top and bottom padding: one-sided framework 5 lines,
             // two-sided 8, plain laminated 2, jointed 5. One-sided gives 0.4 + 5 * 0.3 = 1.9.
@@ -197,15 +197,15 @@ namespace ModelExport
                 new Vector2(xMax, y2Min),
                 new Vector2(xMin, y2Min),
                 new Vector2(xMin, y2),
-                new Vector2(xMin + properties, y2),
-                new Vector2(xMin + properties, y2Min)
+                new Vector2(xMin + typeColumnWidth, y2),
+                new Vector2(xMin + typeColumnWidth, y2Min)
             }, false);
             document.AddEntity(poly2);
 
             double ycur = y2;
-            foreach (WallSection section in wallSections1)
+            foreach (WallSection section in wallSections)
             {
-                document.AddEntity(new netDxf.Entities.MText(section.Name, new Vector2(xMin + offset, ycur - offset - 0.1), th, properties)
+                document.AddEntity(new netDxf.Entities.MText(section.Name, new Vector2(xMin + offset, ycur - offset - 0.1), th, typeColumnWidth)
                 { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.MiddleLeft });
 
                 // Any section not recognised as framework is cast to the laminated type below, so
@@ -238,7 +238,7 @@ namespace ModelExport
 
 
                     }
-                    document.AddEntity(new netDxf.Entities.MText(text, new Vector2(xMin + properties + offset, ycur - offset), th, anslut)
+                    document.AddEntity(new netDxf.Entities.MText(text, new Vector2(xMin + typeColumnWidth + offset, ycur - offset), th, propertiesColumnWidth)
                     { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.TopLeft });
                     // Advances by the same height used for the frame, chosen on BothSidesCladding
                     // like IsFramework2.
@@ -266,7 +266,7 @@ namespace ModelExport
                             text += $"\\P{Strings.WallConnector} {connector.Connector.LocalizedName} {Strings.DxfWallConnectorSpacing} {connector.Spacing} mm";
                         }
                     }
-                    document.AddEntity(new netDxf.Entities.MText(text, new Vector2(xMin + properties + offset, ycur - offset), th, anslut)
+                    document.AddEntity(new netDxf.Entities.MText(text, new Vector2(xMin + typeColumnWidth + offset, ycur - offset), th, propertiesColumnWidth)
                     { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.TopLeft });
                     // A jointed section advances 5 lines even though only some joint kinds add the
                     // board or connector line.
