@@ -106,9 +106,9 @@ namespace ModelExport
 
                 // The temporary database and its .jfm file beside it are deleted only after Close
                 // and Dispose have released the model.
-                var jiFile = Path.ChangeExtension(tmpdatabase, "jfm");
+                var jfmFile = Path.ChangeExtension(tmpdatabase, "jfm");
                 File.Delete(tmpdatabase);
-                File.Delete(jiFile);
+                File.Delete(jfmFile);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ModelExport
             return ifcBuilding;
         }
 
-        private static XbimModel CreateandInitModel(Project ttProject)
+        private static XbimModel CreateandInitModel(Project project)
         {
             // The random four-character suffix gives each export its own temporary database name.
             XbimModel model = XbimModel.CreateModel("CalvaRex Buildings Export " + CalvaRex.Common.TempFiles.RandomString(4), XbimDBAccess.ReadWrite);
@@ -155,11 +155,11 @@ namespace ModelExport
             {
                 // A blank customer falls back to the default name, and both person name fields
                 // receive the same value.
-                model.DefaultOwningUser.ThePerson.GivenName = String.IsNullOrWhiteSpace(ttProject.ProjectInfo.Customer) ? Strings.IfcDefaultName : ttProject.ProjectInfo.Customer;
+                model.DefaultOwningUser.ThePerson.GivenName = String.IsNullOrWhiteSpace(project.ProjectInfo.Customer) ? Strings.IfcDefaultName : project.ProjectInfo.Customer;
                 model.DefaultOwningUser.ThePerson.FamilyName = model.DefaultOwningUser.ThePerson.GivenName;
 
                 // Get the name of the company that is building the project
-                model.DefaultOwningUser.TheOrganization.Name = string.IsNullOrWhiteSpace(ttProject.ProjectInfo.BuildingCompany) ? Strings.IfcDefaultOrganization : ttProject.ProjectInfo.BuildingCompany;
+                model.DefaultOwningUser.TheOrganization.Name = string.IsNullOrWhiteSpace(project.ProjectInfo.BuildingCompany) ? Strings.IfcDefaultOrganization : project.ProjectInfo.BuildingCompany;
 
                 // Used by Revit to identify the application that originally created the IFC file with all the IFC entities
                 // no particular string is required
@@ -187,12 +187,12 @@ namespace ModelExport
 
         private void CreateWall(XbimModel model, IfcBuilding building, Wall wall, bool detailedView)
         {
-            double height;
+            double thickness;
             var doDetailed = detailedView;
             var framework = wall.WallSection as WallSectionFramework;
             if (framework != null)
             {
-                height = 10;
+                thickness = 10;
             }
             else
             {
@@ -202,7 +202,7 @@ namespace ModelExport
                 doDetailed = false;
                 // Xlam walls are extruded by the total layer thickness, taken as model millimetres
                 // like every other Depth here.
-                height = ((WallSectionXlam)wall.WallSection).Xlam.LayersTotalThickness;
+                thickness = ((WallSectionXlam)wall.WallSection).Xlam.LayersTotalThickness;
             }
 
             Vector3D orientation = wall.Point2 - wall.Point1;
@@ -235,12 +235,12 @@ namespace ModelExport
                     foreach (var point in wall.GetRoofPoints().Reverse())
                     {
                         var fpN = model.Instances.New<IfcCartesianPoint>();
-                        var withLength = wall.Point1.DistanceTo2D(point);
+                        var distanceFromPoint1 = wall.Point1.DistanceTo2D(point);
                         // Each roof point becomes a profile coordinate in millimetres. X is its
                         // plan distance from Point1 minus half the length, and Y is its rise above
                         // Point1. A point 1.5 m along a 6 m wall and 2.4 m up maps to (-1500,
                         // 2400).
-                        fpN.SetXY((withLength - wall.Length / 2) * 1000 ,(point.Z - wall.Point1.Z) * 1000);
+                        fpN.SetXY((distanceFromPoint1 - wall.Length / 2) * 1000 ,(point.Z - wall.Point1.Z) * 1000);
                         plFootPrint.Points.Add(fpN);
                     }
                 }
@@ -263,7 +263,7 @@ namespace ModelExport
 
                 //model as a swept area solid
                 IfcExtrudedAreaSolid body = model.Instances.New<IfcExtrudedAreaSolid>();
-                body.Depth = height;
+                body.Depth = thickness;
                 body.SweptArea = ifcFootPrint;
 
                 body.ExtrudedDirection = model.Instances.New<IfcDirection>();
@@ -506,10 +506,10 @@ namespace ModelExport
         /// </summary>
         private static IfcMember CreatePillar(XbimModel model, Segment segment, double halfBase, double halfHeight, string name, string materialLabel, Vector3D direction)
         {
-            var beamType = model.Instances.New<IfcMember>();
-            beamType.Name = name;
-            beamType.OwnerHistory.OwningUser = model.DefaultOwningUser;
-            beamType.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
+            var ifcMember = model.Instances.New<IfcMember>();
+            ifcMember.Name = name;
+            ifcMember.OwnerHistory.OwningUser = model.DefaultOwningUser;
+            ifcMember.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
 
             var plFootPrint = model.Instances.New<IfcPolyline>();
 
@@ -567,7 +567,7 @@ namespace ModelExport
             //Create a Product Definition and add the model geometry to the wall
             var prodShape = model.Instances.New<IfcProductDefinitionShape>();
             prodShape.Representations.Add(shape);
-            beamType.Representation = prodShape;
+            ifcMember.Representation = prodShape;
 
             //now place the wall into the model
             var lp = model.Instances.New<IfcLocalPlacement>();
@@ -581,14 +581,14 @@ namespace ModelExport
             ax3d.Axis = model.Instances.New<IfcDirection>();
             ax3d.Axis.SetXYZ(0, 0, 1);
             lp.RelativePlacement = ax3d;
-            beamType.ObjectPlacement = lp;
+            ifcMember.ObjectPlacement = lp;
 
             // Set material
             var material = model.Instances.New<IfcMaterial>();
             material.Name = materialLabel;
             var rel = model.Instances.New<IfcRelAssociatesMaterial>();
             rel.RelatingMaterial = material;
-            rel.RelatedObjects.Add(beamType);
+            rel.RelatedObjects.Add(ifcMember);
 
             var ifcPresentationLayerAssignment = model.Instances.New<IfcPresentationLayerAssignment>();
             ifcPresentationLayerAssignment.Name = DefaultLayer;
@@ -610,7 +610,7 @@ namespace ModelExport
 
             prodShape.Representations.Add(ifcShapeRepresentation2);
 
-            return beamType;
+            return ifcMember;
         }
 
         /// <summary>
@@ -624,15 +624,10 @@ namespace ModelExport
             var orientation = beam.Point2 - beam.Point1;
             orientation.Normalize();
 
-            var ortho = Vector3D.CrossProduct(new Vector3D(0, 0, 1), orientation);
-            ortho.Normalize();
-            var left = orientation.RotateOnAxes(ortho, -Math.PI / 2);
-            left.Normalize();
-
-            var beamType = model.Instances.New<IfcMember>();
-            beamType.Name = label;
-            beamType.OwnerHistory.OwningUser = model.DefaultOwningUser;
-            beamType.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
+            var ifcMember = model.Instances.New<IfcMember>();
+            ifcMember.Name = label;
+            ifcMember.OwnerHistory.OwningUser = model.DefaultOwningUser;
+            ifcMember.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
 
             var plFootPrint = model.Instances.New<IfcPolyline>();
 
@@ -684,14 +679,13 @@ namespace ModelExport
             //Create a Product Definition and add the model geometry to the wall
             var prodShape = model.Instances.New<IfcProductDefinitionShape>();
             prodShape.Representations.Add(shape);
-            beamType.Representation = prodShape;
+            ifcMember.Representation = prodShape;
 
             //now place the wall into the model
             var lp = model.Instances.New<IfcLocalPlacement>();
             var ax3d = model.Instances.New<IfcAxis2Placement3D>();
 
             var orig = model.Instances.New<IfcCartesianPoint>();
-            var middle = Point3DHelper.Average(beam.Point1, beam.Point2);
             // The placement origin is Point1 in millimetres, so the extrusion starts at Point1 and
             // runs along the beam for Length × 1000.
             orig.SetXYZ(startPoint.X * 1000, startPoint.Y * 1000, startPoint.Z * 1000);
@@ -703,19 +697,17 @@ namespace ModelExport
             // becomes the vertical size. Example: a beam from (0,0,3) to (4,0,3) is placed at
             // (0,0,3000) with axis (1,0,0), local Y (0,-1,0) and depth 4000.
             ax3d.RefDirection.SetXYZ(0, 0, 1);
-            var normal =orientation;
-            normal.Normalize();
             ax3d.Axis = model.Instances.New<IfcDirection>();
             ax3d.Axis.SetXYZ(orientation.X, orientation.Y, orientation.Z);
             lp.RelativePlacement = ax3d;
-            beamType.ObjectPlacement = lp;
+            ifcMember.ObjectPlacement = lp;
 
             // Set material
             var material = model.Instances.New<IfcMaterial>();
             material.Name = materialLabel;
             var rel = model.Instances.New<IfcRelAssociatesMaterial>();
             rel.RelatingMaterial = material;
-            rel.RelatedObjects.Add(beamType);
+            rel.RelatedObjects.Add(ifcMember);
 
             var ifcPresentationLayerAssignment = model.Instances.New<IfcPresentationLayerAssignment>();
             ifcPresentationLayerAssignment.Name = DefaultLayer;
@@ -736,7 +728,7 @@ namespace ModelExport
             ifcShapeRepresentation2.Items.Add(polyLine);
 
             prodShape.Representations.Add(ifcShapeRepresentation2);
-            return beamType;
+            return ifcMember;
         }
 
         private void DrawConnection(XbimModel model, IfcBuilding building, Point3D position, Vector3D direction,
@@ -768,11 +760,11 @@ namespace ModelExport
                 var txn =
                     model.BeginTransaction("Create Connection"))
             {
-                var beam = model.Instances.New<IfcBuildingElementPart>();
-                beam.Name = label;
-                beam.Description = description;
-                beam.OwnerHistory.OwningUser = model.DefaultOwningUser;
-                beam.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
+                var connector = model.Instances.New<IfcBuildingElementPart>();
+                connector.Name = label;
+                connector.Description = description;
+                connector.OwnerHistory.OwningUser = model.DefaultOwningUser;
+                connector.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
 
                 var plFootPrint = model.Instances.New<IfcPolyline>();
                 foreach (var point in points)
@@ -814,7 +806,7 @@ namespace ModelExport
                 //Create a Product Definition and add the model geometry to the wall
                 var prodShape = model.Instances.New<IfcProductDefinitionShape>();
                 prodShape.Representations.Add(shape);
-                beam.Representation = prodShape;
+                connector.Representation = prodShape;
 
                 //now place the wall into the model
                 var lp = model.Instances.New<IfcLocalPlacement>();
@@ -830,7 +822,7 @@ namespace ModelExport
                 ax3d.Axis.SetXYZ(0, 0, 1);
                 
                 lp.RelativePlacement = ax3d;
-                beam.ObjectPlacement = lp;
+                connector.ObjectPlacement = lp;
 
                 var ifcPresentationLayerAssignment = model.Instances.New<IfcPresentationLayerAssignment>();
                 ifcPresentationLayerAssignment.Name = DefaultLayer;
@@ -861,7 +853,7 @@ namespace ModelExport
                 // transaction is not committed.
                 if (model.Validate(txn.Modified(), Console.Out) == 0)
                 {
-                    building.AddElement(beam);
+                    building.AddElement(connector);
                     txn.Commit();
                 }
             }

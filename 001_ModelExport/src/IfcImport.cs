@@ -76,7 +76,7 @@ namespace ModelExport
                             UnitConversion = 0.01;
                             break;
                         case IfcSIPrefix.MILLI:
-                            UnitConversion = 0.001;
+                            UnitConversion = Constants.MmToMeter;
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -227,8 +227,8 @@ namespace ModelExport
             if (Math.Abs(vertices[0].X - vertices[1].X) < Epsilon && Math.Abs(vertices[0].Y - vertices[1].Y) < Epsilon)
             {
                 // Pillar points are ordered top first: Point1 gets the higher Z, Point2 the lower.
-                var ymin = Math.Min(vertices[0].Z, vertices[1].Z);
-                var ymax = Math.Max(vertices[0].Z, vertices[1].Z);
+                var zMin = Math.Min(vertices[0].Z, vertices[1].Z);
+                var zMax = Math.Max(vertices[0].Z, vertices[1].Z);
 
                 var prop = new Pillar
                 {
@@ -236,8 +236,8 @@ namespace ModelExport
                     Owner = project,
                     LinearSection = DataRoot.Instance.Templates.LinearSections.First(),
 
-                    Point1 = new Point3D(vertices[0].X, vertices[0].Y, ymax).RoundToStandardPrecision(), 
-                    Point2 = new Point3D(vertices[0].X, vertices[0].Y, ymin).RoundToStandardPrecision()
+                    Point1 = new Point3D(vertices[0].X, vertices[0].Y, zMax).RoundToStandardPrecision(), 
+                    Point2 = new Point3D(vertices[0].X, vertices[0].Y, zMin).RoundToStandardPrecision()
                 };
                 project.Elements.Add(prop);
 
@@ -275,18 +275,18 @@ namespace ModelExport
 
                 var baseZ = vertices.Select(p => p.Z).Min();
 
-                var xp = vertices.Where(p => Math.Abs(p.Z - baseZ) < EPSILON).ToArray();
+                var basePoints = vertices.Where(p => Math.Abs(p.Z - baseZ) < EPSILON).ToArray();
                 Point3D p1, p2;
-                if (xp.Length == 2)
+                if (basePoints.Length == 2)
                 {
-                    p1 = xp[0];
-                    p2 = xp[1];
+                    p1 = basePoints[0];
+                    p2 = basePoints[1];
                 }
-                else if (xp.Length > 2)
+                else if (basePoints.Length > 2)
                 {
                     // With more than two base points, the outermost two along the base direction
                     // become the wall ends.
-                    var newPoints = xp.SortAlongVector(xp[0] - xp[1]).ToArray();
+                    var newPoints = basePoints.SortAlongVector(basePoints[0] - basePoints[1]).ToArray();
                     p1 = newPoints[0];
                     p2 = newPoints[newPoints.Length - 1];
                 }
@@ -572,41 +572,41 @@ namespace ModelExport
             }
 
             using (var inMs = new MemoryStream(mesh))
-            using (var br = new BinaryReader((Stream)inMs))
+            using (var br = new BinaryReader(inMs))
             {
                 byte formatByte = br.ReadByte();
-                var loops = br.ReadInt32(); //number of loops in the file
+                var vertexCount = br.ReadInt32(); //number of vertices in the file
                 int triangleCount = br.ReadInt32();
-                var vertices = new List<Point3D>(loops);
+                var vertices = new List<Point3D>(vertexCount);
                 var triangles = new List<int>(triangleCount * 3);
 
-                for (int i = 0; i < loops; i++) //read the vertices
+                for (int i = 0; i < vertexCount; i++) //read the vertices
                 {
                     var x = br.ReadSingle();
                     var y = br.ReadSingle();
                     var z = br.ReadSingle();
 
-                    var loop = new Point3D(x, y, z);
+                    var point = new Point3D(x, y, z);
                     if (matrix.HasValue)
                     {
-                        loop = matrix.Value.Transform(loop);
+                        point = matrix.Value.Transform(point);
                     }
                     // Scaling comes after the transform, so the translation is converted too.
-                    vertices.Add(new Point3D(loop.X * UnitConversion, loop.Y * UnitConversion, loop.Z * UnitConversion));
+                    vertices.Add(new Point3D(point.X * UnitConversion, point.Y * UnitConversion, point.Z * UnitConversion));
                 }
 
                 var fCount = br.ReadInt32();
                 for (int i = 0; i < fCount; i++)
                 {
-                    int triangles1 = br.ReadInt32();
+                    int faceTriangleCount = br.ReadInt32();
                     // A positive count means one packed normal for the whole face; a negative
                     // count means a normal after every index. The normals must still be read to
                     // keep the stream aligned.
-                    if (triangles1 == 0)
+                    if (faceTriangleCount == 0)
                         continue;
-                    bool orientation = triangles1 > 0;
-                    triangles1 = Math.Abs(triangles1);
-                    if (orientation)
+                    bool isPlanar = faceTriangleCount > 0;
+                    faceTriangleCount = Math.Abs(faceTriangleCount);
+                    if (isPlanar)
                     {
                         var n = br.ReadPackedNormal().Normal;
                         var normal = new Vector3D(n.X, n.Y, n.Z);
@@ -615,22 +615,22 @@ namespace ModelExport
                             normal = rotateTransform3D.Transform(normal);
                         }
 
-                        for (int tt = 0; tt < triangles1; tt++)
+                        for (int tt = 0; tt < faceTriangleCount; tt++)
                         {
                             for (int ins = 0; ins < 3; ins++)
                             {
-                                var index = ReadIndex(br, loops);
+                                var index = ReadIndex(br, vertexCount);
                                 triangles.Add(index);
                             }
                         }
                     }
                     else
                     {
-                        for (int tt = 0; tt < triangles1; tt++)
+                        for (int tt = 0; tt < faceTriangleCount; tt++)
                         {
                             for (int ins = 0; ins < 3; ins++)
                             {
-                                var index = ReadIndex(br, loops);
+                                var index = ReadIndex(br, vertexCount);
                                 var n = br.ReadPackedNormal().Normal;
 
                                 triangles.Add(index);
