@@ -15,7 +15,7 @@ namespace ModelExport.BillOfQty
         /// list changes what every cell looks like.
         /// </summary>
         private uint boldNumberNdx = 8;
-        private uint rowNumber = 7;
+        private uint numberNdx = 7;
         private uint currencyNdx = 6;
         private uint boldRightNdx = 5;
         private uint footerNdx = 4;
@@ -56,7 +56,7 @@ namespace ModelExport.BillOfQty
 
         private void AddHeader()
         {
-            Row elementRow = new Row();
+            Row headerRow = new Row();
 
             foreach (string s in
             new[]
@@ -82,10 +82,10 @@ namespace ModelExport.BillOfQty
                                    StyleIndex = headerNdx,
                                };
 
-                elementRow.AppendChild(cell);
+                headerRow.AppendChild(cell);
             }
 
-            sheetData.AppendChild(elementRow);
+            sheetData.AppendChild(headerRow);
         }
 
         /// <summary>
@@ -109,8 +109,7 @@ namespace ModelExport.BillOfQty
                     {
                         DataType = CellValues.String,
                         CellValue = new CellValue(Strings.BoQSimpleSum),
-                        StyleIndex = Convert.ToUInt32(
-                            boldRightNdx),
+                        StyleIndex = boldRightNdx,
                     });
             categoryRow.AppendChild(
                 new Cell()
@@ -230,7 +229,7 @@ namespace ModelExport.BillOfQty
                 new Cell
                     {
                         DataType = CellValues.Number,
-                        StyleIndex = rowNumber,
+                        StyleIndex = numberNdx,
                         CellValue = new CellValue(element.X.HasValue ? element.X.Value.ToString(
                             "F2", System.Globalization.CultureInfo.InvariantCulture) : null),
                     });
@@ -238,21 +237,21 @@ namespace ModelExport.BillOfQty
                 new Cell
                     {
                         DataType = CellValues.Number,
-                        StyleIndex = rowNumber,
+                        StyleIndex = numberNdx,
                         CellValue = new CellValue(element.Y.HasValue  ? element.Y.Value.ToString("F2",System.Globalization.CultureInfo.InvariantCulture):null),
                     });
             elementRow.AppendChild(
                 new Cell
                     {
                         DataType = CellValues.Number,
-                        StyleIndex = rowNumber,
+                        StyleIndex = numberNdx,
                        CellValue = new CellValue(element.Z.HasValue  ? element.Z.Value.ToString("F2",System.Globalization.CultureInfo.InvariantCulture):null),
                     });
             elementRow.AppendChild(
                 new Cell
                     {
                         DataType = CellValues.Number,
-                        StyleIndex = rowNumber,
+                        StyleIndex = numberNdx,
                         CellValue = new CellValue(
                         element.Qty.ToString("F2",System.Globalization.CultureInfo.InvariantCulture)),
                     });
@@ -297,8 +296,7 @@ namespace ModelExport.BillOfQty
                         DataType = CellValues.String,
                         CellValue = new CellValue(
                         Strings.BoQSimpleSum),
-                        StyleIndex = Convert.ToUInt32(
-                            footerNdx),
+                        StyleIndex = footerNdx,
                     });
             lastRow.AppendChild(
                 new Cell

@@ -87,7 +87,7 @@ namespace ModelExport.BillOfQty
             // The diameter is in mm. Y and Z are converted to m with 0.001, and the 0.000001
             // factor turns mm² into m². For example, a 2 m beam with a diameter of 200 gives 2 × π
             // × 100 × 100 × 1e-6 ≈ 0.0628 m³.
-            category.Elements.Add(new BillOfQtysElement() { Name = beam.Name, X = beam.Length, Y = section.Diameter * 0.001, Z = section.Diameter * 0.001, Qty = beam.Length * System.Math.PI * (section.Diameter / 2d) * (section.Diameter / 2d) * 0.000001 });
+            category.Elements.Add(new BillOfQtysElement() { Name = beam.Name, X = beam.Length, Y = section.Diameter * Constants.MmToMeter, Z = section.Diameter * Constants.MmToMeter, Qty = beam.Length * System.Math.PI * (section.Diameter / 2d) * (section.Diameter / 2d) * 0.000001 });
         }
 
         private void Visit(Beam beam, LinearSection section)
@@ -101,7 +101,7 @@ namespace ModelExport.BillOfQty
             }
             // Base and Height are in mm. For example, a 3 m beam of 100 × 200 gives 3 × 100 × 200
             // × 1e-6 = 0.06 m³.
-            category.Elements.Add(new BillOfQtysElement() { Name = beam.Name, X = beam.Length, Y = section.Base * 0.001, Z = section.Height * 0.001, Qty = beam.Length * section.Base * section.Height * 0.000001 });
+            category.Elements.Add(new BillOfQtysElement() { Name = beam.Name, X = beam.Length, Y = section.Base * Constants.MmToMeter, Z = section.Height * Constants.MmToMeter, Qty = beam.Length * section.Base * section.Height * 0.000001 });
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace ModelExport.BillOfQty
             }
             // Volume in m³ from height in m and the mm section. For example, 2.7 m × 120 × 120 ×
             // 1e-6 ≈ 0.0389 m³.
-            category.Elements.Add(new BillOfQtysElement() { Name = pillar.Name, X = pillar.Height, Y = section.Base * 0.001, Z = section.Height * 0.001, Qty = pillar.Height * section.Base * section.Height * 0.000001 });
+            category.Elements.Add(new BillOfQtysElement() { Name = pillar.Name, X = pillar.Height, Y = section.Base * Constants.MmToMeter, Z = section.Height * Constants.MmToMeter, Qty = pillar.Height * section.Base * section.Height * 0.000001 });
         }
 
         private void Visit(Pillar pillar, CircularSection section)
@@ -154,7 +154,7 @@ namespace ModelExport.BillOfQty
                 Rows.Add(category);
             }
             // Circular volume, computed with the same mm-to-m² conversion as the round beam.
-            category.Elements.Add(new BillOfQtysElement() { Name = pillar.Name, X = pillar.Height, Y = section.Diameter * 0.001, Z = section.Diameter * 0.001, Qty = pillar.Height * System.Math.PI * (section.Diameter / 2d) * (section.Diameter / 2d) * 0.000001 });
+            category.Elements.Add(new BillOfQtysElement() { Name = pillar.Name, X = pillar.Height, Y = section.Diameter * Constants.MmToMeter, Z = section.Diameter * Constants.MmToMeter, Qty = pillar.Height * System.Math.PI * (section.Diameter / 2d) * (section.Diameter / 2d) * 0.000001 });
         }
 
         /// <summary>
@@ -175,12 +175,12 @@ namespace ModelExport.BillOfQty
         {
             // The section width is passed in metres. The summed beam lengths give a total running
             // length in m, not a number of pieces.
-            var count = GeometryHelper.EnumerateFloorBeams(floor, section.Width * 0.001).Sum(s => s.Length);
+            var totalLength = GeometryHelper.EnumerateFloorBeams(floor, section.Width * Constants.MmToMeter).Sum(s => s.Length);
             // Total running length times the mm section converted to m², so the result is a volume
             // in m³. For example, 40 m × 100 × 200 × 1e-6 = 0.8 m³.
-            var area = count * section.Base * section.Height * 0.000001;
+            var volume = totalLength * section.Base * section.Height * 0.000001;
             var description = string.Format(Strings.BoQSimpleFloorSectionBeams, section.Material.LocalizedName, section.Base, section.Height, section.Spacing);
-            AddRow(new BillOfQtysRow() { Uom = Strings.UOMCubeMeter, Description = description, RowType = RowType.Floor }, new BillOfQtysElement() { Name = floor.Name, X = count, Y = section.Base * 0.001, Z = section.Height * 0.001, Qty = area }, r => r.Description == description);
+            AddRow(new BillOfQtysRow() { Uom = Strings.UOMCubeMeter, Description = description, RowType = RowType.Floor }, new BillOfQtysElement() { Name = floor.Name, X = totalLength, Y = section.Base * Constants.MmToMeter, Z = section.Height * Constants.MmToMeter, Qty = volume }, r => r.Description == description);
         }
 
         private void Visit(Floor floor, FloorSectionXlam section)
@@ -195,11 +195,11 @@ namespace ModelExport.BillOfQty
         {
             // Uses the same beam enumeration as the beam floor, so the result is again a total
             // length in m.
-            var count = GeometryHelper.EnumerateFloorBeams(floor, section.Width * 0.001).Sum(s => s.Length);
+            var totalLength = GeometryHelper.EnumerateFloorBeams(floor, section.Width * Constants.MmToMeter).Sum(s => s.Length);
             // Both dimensions are converted from mm to m. For example, 30 m × 0.6 × 0.2 = 3.6 m³.
-            var volume = count * section.Width * 0.001 * section.Height * 0.001;
+            var volume = totalLength * section.Width * Constants.MmToMeter * section.Height * Constants.MmToMeter;
             var description = string.Format(Strings.BoQSimpleFloorSectionLaminar, section.Material.LocalizedName, section.Base, section.Height);
-            AddRow(new BillOfQtysRow() { Uom = Strings.UOMCubeMeter, Description = description, RowType = RowType.Floor }, new BillOfQtysElement() { Name = floor.Name, X = count, Y = section.Width * 0.001, Z = section.Height * 0.001, Qty = volume }, r => r.Description == description);
+            AddRow(new BillOfQtysRow() { Uom = Strings.UOMCubeMeter, Description = description, RowType = RowType.Floor }, new BillOfQtysElement() { Name = floor.Name, X = totalLength, Y = section.Width * Constants.MmToMeter, Z = section.Height * Constants.MmToMeter, Qty = volume }, r => r.Description == description);
         }
 
         /// <summary>
@@ -451,13 +451,13 @@ namespace ModelExport.BillOfQty
             var pillarPositions = WallVerificationHelper.EnumerateInternalPillarPositions(wall).Count();
             // Two Htrav members run the full wall length. For example, 0.1 × 0.16 × 5 × 2 = 0.16
             // m³.
-            var count = framework.Htrav / 1000 * framework.FrameworkDepth / 1000 * wall.Length * 2;
+            var volume = framework.Htrav / 1000 * framework.FrameworkDepth / 1000 * wall.Length * 2;
             // Two BmontExt uprights, one at each wall end.
-            count += framework.BmontExt / 1000 * framework.FrameworkDepth / 1000 * height * 2;
+            volume += framework.BmontExt / 1000 * framework.FrameworkDepth / 1000 * height * 2;
             // One BmontInt upright for each internal pillar position.
-            count += framework.BmontInt / 1000 * framework.FrameworkDepth / 1000 * height * pillarPositions;
+            volume += framework.BmontInt / 1000 * framework.FrameworkDepth / 1000 * height * pillarPositions;
             var m = framework.FrameworkMaterial.LocalizedName;
-            AddRow(new BillOfQtysRow() { Description = Strings.BoqFramedWallElems + " - " + m, RowType = RowType.Beam, Uom = Strings.UOMCubeMeter }, new BillOfQtysElement() { Name = wall.Name, Qty = count }, r => r.Description == Strings.BoqFramedWallElems + " - " + m);
+            AddRow(new BillOfQtysRow() { Description = Strings.BoqFramedWallElems + " - " + m, RowType = RowType.Beam, Uom = Strings.UOMCubeMeter }, new BillOfQtysElement() { Name = wall.Name, Qty = volume }, r => r.Description == Strings.BoqFramedWallElems + " - " + m);
         }
 
         /// <summary>
@@ -483,9 +483,9 @@ namespace ModelExport.BillOfQty
                 var panelCount = System.Math.Ceiling(wall.Length * 1000 / joint.PanelBase);
                 // Unlike the framed wall, this value is the average height in m and not a
                 // connector count.
-                var connectorLR = GeometryHelper.GetWallAverageHeight(wall);
+                var averageHeight = GeometryHelper.GetWallAverageHeight(wall);
                 // Connectors along one joint line. For example, 3 m at a spacing of 250 gives 12.
-                var connectorLS = System.Math.Ceiling(connectorLR * 1000 / joint.Spacing);
+                var connectorLS = System.Math.Ceiling(averageHeight * 1000 / joint.Spacing);
                 // A coplanar double joint counts four lines per joint.
                 if (section.JointType == XlamJointType.CoplanarDouble)
                     connectorLS = connectorLS * 4;
@@ -498,7 +498,7 @@ namespace ModelExport.BillOfQty
                 // end, so 3 m at 250 gives floor(2500 / 250) + 1 = 11 per joint.
                 if (section.JointType == XlamJointType.TongueAndGroove)
                 {
-                    var connectorsNumberPerPanelWidth = System.Math.Floor((connectorLR * 1000 - 2 * joint.Spacing) / joint.Spacing) + 1;
+                    var connectorsNumberPerPanelWidth = System.Math.Floor((averageHeight * 1000 - 2 * joint.Spacing) / joint.Spacing) + 1;
                     var panelWidthNumber = panelCount - 1;
                     connectorCount = connectorsNumberPerPanelWidth * panelWidthNumber;
                 }

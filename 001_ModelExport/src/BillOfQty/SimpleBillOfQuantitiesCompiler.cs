@@ -16,7 +16,7 @@ namespace ModelExport.BillOfQty
         /// Reordering that list changes what each of these fields means.
         /// </summary>
         uint boldNumberNdx = 8;
-        uint rowNumber = 7;
+        uint numberNdx = 7;
         uint currencyNdx = 6;
         uint boldRightNdx = 5;
         uint footerNdx = 4;
@@ -94,111 +94,111 @@ namespace ModelExport.BillOfQty
         /// </summary>
         private int AddCategoryFooter(BillOfQtysRow row, int firsElementRowNdx, ref int rowNdx)
         {
-            var rowAss = new Row();
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell()
+            var categoryRow = new Row();
+            categoryRow.AppendChild(new Cell());
+            categoryRow.AppendChild(new Cell());
+            categoryRow.AppendChild(new Cell()
             {
                 DataType = CellValues.String,
                 CellValue = new CellValue(Strings.BoQSimpleSum),
-                StyleIndex = Convert.ToUInt32(boldRightNdx)
+                StyleIndex = boldRightNdx
             });
-            rowAss.AppendChild(new Cell()
+            categoryRow.AppendChild(new Cell()
             {
                 DataType = CellValues.String,
                 CellValue = new CellValue(row.Uom),
                 StyleIndex = boldNdx
             });
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
+            categoryRow.AppendChild(new Cell());
+            categoryRow.AppendChild(new Cell());
+            categoryRow.AppendChild(new Cell());
             // Column H sums the quantity cells of this category's element rows.
-            rowAss.AppendChild(new Cell()
+            categoryRow.AppendChild(new Cell()
             {
                 CellFormula = new CellFormula($"SUM(H{firsElementRowNdx + 1}:H{rowNdx})"),
                 StyleIndex = boldNumberNdx,
             });
             // The unit price is written as 0. Column J multiplies by it, so totals stay 0 until it
             // is edited in the sheet.
-            rowAss.AppendChild(new Cell()
+            categoryRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
                 CellValue = new CellValue("0"),
                 StyleIndex = currencyNdx,
             });
             // Uses rowNdx + 1 because rowNdx is only advanced below, after the formulas are built.
-            rowAss.AppendChild(new Cell()
+            categoryRow.AppendChild(new Cell()
             {
                 CellFormula = new CellFormula($"H{rowNdx + 1}*I{rowNdx + 1}"),
                 StyleIndex = currencyNdx,
             });
             rowNdx++;
-            sheetData.AppendChild(rowAss);
+            sheetData.AppendChild(categoryRow);
             return rowNdx;
         }
 
         private void AddCategoryHeader(BillOfQtysRow row, ref int rowNdx)
         {
-            var rowAss = new Row();
-            rowAss.AppendChild(new Cell()
+            var categoryRow = new Row();
+            categoryRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
                 CellValue = new CellValue(row.Id.ToString()),
                 StyleIndex = boldNdx
             });
-            rowAss.AppendChild(new Cell()
+            categoryRow.AppendChild(new Cell()
             {
                 DataType = CellValues.String,
                 CellValue = new CellValue(row.Description),
                 StyleIndex = boldNdx
             });
             rowNdx++;
-            sheetData.AppendChild(rowAss);
+            sheetData.AppendChild(categoryRow);
         }
 
         private void AddElementRow(BillOfQtysElement element, ref int rowNdx)
         {
-            var rowAss = new Row();
+            var elementRow = new Row();
             // Outline level 1 lets the element rows of a category be grouped and collapsed under
             // its title.
-            rowAss.SetAttribute(new OpenXmlAttribute("outlineLevel", string.Empty, "1"));
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell()
+            elementRow.SetAttribute(new OpenXmlAttribute("outlineLevel", string.Empty, "1"));
+            elementRow.AppendChild(new Cell());
+            elementRow.AppendChild(new Cell());
+            elementRow.AppendChild(new Cell()
             {
                 DataType = CellValues.String,
                 CellValue = new CellValue(element.Name)
             });
-            rowAss.AppendChild(new Cell());
+            elementRow.AppendChild(new Cell());
             // F2 with the invariant culture keeps '.' as the decimal separator, which the stored
             // numeric value requires. When X, Y or Z is null, the cell gets a null value.
-            rowAss.AppendChild(new Cell()
+            elementRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
-                StyleIndex = rowNumber,
+                StyleIndex = numberNdx,
                 CellValue = (new CellValue(element.X?.ToString("F2", CultureInfo.InvariantCulture)))
             });
-            rowAss.AppendChild(new Cell()
+            elementRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
-                StyleIndex = rowNumber,
+                StyleIndex = numberNdx,
                 CellValue = (new CellValue(element.Y?.ToString("F2", CultureInfo.InvariantCulture)))
             });
-            rowAss.AppendChild(new Cell()
+            elementRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
-                StyleIndex = rowNumber,
+                StyleIndex = numberNdx,
                 CellValue = (new CellValue(element.Z?.ToString("F2", CultureInfo.InvariantCulture)))
             });
-            rowAss.AppendChild(new Cell()
+            elementRow.AppendChild(new Cell()
             {
                 DataType = CellValues.Number,
-                StyleIndex = rowNumber,
+                StyleIndex = numberNdx,
                 CellValue = new CellValue(element.Qty.ToString("F2", CultureInfo.InvariantCulture))
             });
 
 
-            sheetData.AppendChild(rowAss);
+            sheetData.AppendChild(elementRow);
             rowNdx++;
         }
 
@@ -210,30 +210,30 @@ namespace ModelExport.BillOfQty
             sheetData.AppendChild(new Row());
             rowNdx++;
 
-            var rowAss = new Row();
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell());
-            rowAss.AppendChild(new Cell()
+            var lastRow = new Row();
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell());
+            lastRow.AppendChild(new Cell()
             {
                 DataType = CellValues.String,
                 CellValue = new CellValue(Strings.BoQSimpleSum),
-                StyleIndex = Convert.ToUInt32(footerNdx)
+                StyleIndex = footerNdx
             });
             // Here rowNdx is the spacer row, so rowNdx - 1 is the last category footer. For
             // example, with the last subtotal on row 6 and the spacer on row 7, this is SUM(J2:J6)
             // on row 8. Only subtotal rows fill column J, so the sum picks up only those.
-            rowAss.AppendChild(new Cell()
+            lastRow.AppendChild(new Cell()
             {
                 CellFormula = new CellFormula($"SUM(J2:J{rowNdx - 1})"),
                 StyleIndex = currencyNdx,
             });
-            sheetData.AppendChild(rowAss);
+            sheetData.AppendChild(lastRow);
         }
 
         public void CreateExcelDoc(WorkbookPart workbookPart, IEnumerable<BillOfQtysRow> rows)
@@ -443,8 +443,8 @@ namespace ModelExport.BillOfQty
 
             // The children are passed in the schema's order (numFmts, fonts, fills, borders,
             // cellXfs). A different order yields a stylesheet that Excel may reject.
-            Stylesheet styleshp = new Stylesheet(numbertFormats, fonts1, fills1, borders1, cellFormats1);
-            return styleshp;
+            Stylesheet stylesheet = new Stylesheet(numbertFormats, fonts1, fills1, borders1, cellFormats1);
+            return stylesheet;
         }
     }
 }

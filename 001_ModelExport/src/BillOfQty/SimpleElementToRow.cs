@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CalvaRex.Common;
 using CalvaRex.Drawer.Localization.Properties;
 using CalvaRex.Drawer.Model;
 using CalvaRex.Drawer.Model.Data;
@@ -52,7 +53,7 @@ namespace ModelExport.BillOfQty
             else if (beam.LinearSection is CircularSection)
                 Visit(beam, (CircularSection)beam.LinearSection); 
             else 
-                Visit(beam, (LinearSection)beam.LinearSection); 
+                Visit(beam, beam.LinearSection); 
         }
 
         private  void Visit(Beam beam, SteelLinearSection section)
@@ -104,8 +105,8 @@ namespace ModelExport.BillOfQty
             {
                 Name = beam.Name,
                 X = beam.Length,
-                Y = section.Base * 0.001,
-                Z = section.Height * 0.001,
+                Y = section.Base * Constants.MmToMeter,
+                Z = section.Height * Constants.MmToMeter,
                 Qty = beam.Length * section.Base * section.Height * 0.000001,
             }); 
         }
@@ -132,8 +133,8 @@ namespace ModelExport.BillOfQty
             {
                 Name = beam.Name,
                 X = beam.Length,
-                Y = section.Diameter*0.001,
-                Z = section.Diameter * 0.001,
+                Y = section.Diameter*Constants.MmToMeter,
+                Z = section.Diameter * Constants.MmToMeter,
                 Qty = beam.Length * Math.PI*(section.Diameter/2.0)*(section.Diameter/2.0)*0.000001,
             }); 
         }
@@ -150,7 +151,7 @@ namespace ModelExport.BillOfQty
             else if (pillar.LinearSection is CircularSection)
                 Visit(pillar, (CircularSection)pillar.LinearSection);
             else
-                Visit(pillar, (LinearSection)pillar.LinearSection);
+                Visit(pillar, pillar.LinearSection);
         }
 
         private void Visit(Pillar pillar, SteelLinearSection section)
@@ -196,8 +197,8 @@ namespace ModelExport.BillOfQty
             {
                 Name = pillar.Name,
                 X = pillar.Height,
-                Y = section.Base * 0.001,
-                Z = section.Height * 0.001,
+                Y = section.Base * Constants.MmToMeter,
+                Z = section.Height * Constants.MmToMeter,
                 Qty = pillar.Height * section.Base * section.Height * 0.000001,
             }); 
         }
@@ -220,8 +221,8 @@ namespace ModelExport.BillOfQty
             {
                 Name = pillar.Name,
                 X = pillar.Height,
-                Y = section.Diameter * 0.001,
-                Z = section.Diameter * 0.001,
+                Y = section.Diameter * Constants.MmToMeter,
+                Z = section.Diameter * Constants.MmToMeter,
                 Qty = pillar.Height * Math.PI * (section.Diameter / 2.0) * (section.Diameter / 2.0) * 0.000001,
             }); 
         }
