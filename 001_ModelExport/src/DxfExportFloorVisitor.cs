@@ -126,11 +126,11 @@ namespace ModelExport
             // Centre of the bounding box, not the polygon centroid; for a concave outline it can
             // fall outside the floor.
             Point centerDxf = new Point(xMin + ((xMax - xMin) / 2), yMin + (yMax - yMin) / 2);
-            LwPolyline fm;
+            LwPolyline outline;
 
             if (floor.FloorSection is FloorSectionLaminar laminar)
             {
-                fm = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
+                outline = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
                     )
                 { Color = AciColor.ByLayer, Layer = floorSolidLayer };
 
@@ -152,7 +152,7 @@ namespace ModelExport
             }
             else if (floor.FloorSection is FloorSectionBeams beamsFloor)
             {
-                fm = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
+                outline = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
                     )
                 { Color = AciColor.ByLayer, Layer = floorBeamsLayer };
 
@@ -171,10 +171,10 @@ namespace ModelExport
             }
             else
             {
-                fm = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
+                outline = new LwPolyline(vertexes, true //adiacent points are connected by a straight segment
                     )
                 { Color = AciColor.ByLayer, Layer = floorXlamLayer };
-                Hatch hatch = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { fm }) }, false) { Color = floorColor, Layer = floorXlamHatchesLayer };
+                Hatch hatch = new Hatch(HatchPattern.Solid, new List<HatchBoundaryPath> { new HatchBoundaryPath(new List<EntityObject> { outline }) }, false) { Color = floorColor, Layer = floorXlamHatchesLayer };
                 // The fill angle follows the external layer direction, turned 90 degrees when that
                 // layer is not vertical; the arrow below uses the same angle.
                 hatch.Pattern.Angle = floor.Direction + (XlamProperties.IsExternalVertical((IXlamSection)floor.FloorSection) ? 0 : 90);
@@ -188,12 +188,12 @@ namespace ModelExport
                 string descr = $@"{xlamSection.Xlam.Name}\P{Strings.Thick} {xlamSection.Xlam.LayersTotalThickness} {xlamSection.Xlam.LayersNumber} s\P{xlamSection.Xlam.LayersText.Replace(" ", "")}";
 
                 //find angle description center point:
-                double beamAngle = floor.Direction + (XlamProperties.IsExternalVertical((IXlamSection)floor.FloorSection) ? 0 : 90);
-                Line baseline = new Line(Point3DHelper.FromPoint(centerDxf), Point3DHelper.ToRadians(beamAngle));
-                List<Point3D> mp3 = ptsDxf.Select(p => Point3DHelper.ToZetaZero(Point3DHelper.FromPoint(p))).ToList();
+                double directionAngle = floor.Direction + (XlamProperties.IsExternalVertical((IXlamSection)floor.FloorSection) ? 0 : 90);
+                Line baseline = new Line(Point3DHelper.FromPoint(centerDxf), Point3DHelper.ToRadians(directionAngle));
+                List<Point3D> outlinePoints = ptsDxf.Select(p => Point3DHelper.ToZetaZero(Point3DHelper.FromPoint(p))).ToList();
                 // Keeps the longest chord the direction line cuts through the outline; First
                 // throws if the line misses the polygon.
-                Segment arrowSegment = baseline.GetIntersections2D(mp3).OrderByDescending(i => i.Length).First();
+                Segment arrowSegment = baseline.GetIntersections2D(outlinePoints).OrderByDescending(i => i.Length).First();
                 AddArrow(arrowSegment, floorXlamLayer);
 
                 // The xlam description and the floor name are placed at the arrow midpoint rather
@@ -207,7 +207,7 @@ namespace ModelExport
             };
 
             // The outline is added after the xlam hatch, which only references it as a boundary.
-            document.AddEntity(fm);
+            document.AddEntity(outline);
 
             // Anchored at its bottom one text height above the description's top, so the name sits
             // above the description without overlapping.
@@ -252,17 +252,17 @@ namespace ModelExport
 
         private void PrintBeam(Segment beam, double width, Layer layer, Layer hatchesLayer)
         {
-            Vector3D perpendicularVector = new Vector3D(beam.Direction.X, beam.Direction.Y, 0);
-            perpendicularVector.Normalize();
+            Vector3D direction = new Vector3D(beam.Direction.X, beam.Direction.Y, 0);
+            direction.Normalize();
             // Fraction of the width on the left side; when both half widths are zero the strip is
             // centred with 0.5.
             double alignment = beam.SxHalfWidth + beam.DxHalfWidth > 0 ? beam.SxHalfWidth / (beam.SxHalfWidth + beam.DxHalfWidth) : 0.5;
             // Offsets run along the normal of the beam direction; width is in millimetres and
             // converted to metres here.
-            Point p1 = PointModelToDxf(Point3DHelper.Add(beam.Point1, (alignment * width * Constants.MmToMeter), new Vector3D(perpendicularVector.Y, -perpendicularVector.X, 0)));
-            Point p2 = PointModelToDxf(Point3DHelper.Add(beam.Point1, -(1 - alignment) * width * Constants.MmToMeter, new Vector3D(perpendicularVector.Y, -perpendicularVector.X, 0)));
-            Point p3 = PointModelToDxf(Point3DHelper.Add(beam.Point2, -(1 - alignment) * width * Constants.MmToMeter, new Vector3D(perpendicularVector.Y, -perpendicularVector.X, 0)));
-            Point p4 = PointModelToDxf(Point3DHelper.Add(beam.Point2, alignment * width * Constants.MmToMeter, new Vector3D(perpendicularVector.Y, -perpendicularVector.X, 0)));
+            Point p1 = PointModelToDxf(Point3DHelper.Add(beam.Point1, (alignment * width * Constants.MmToMeter), new Vector3D(direction.Y, -direction.X, 0)));
+            Point p2 = PointModelToDxf(Point3DHelper.Add(beam.Point1, -(1 - alignment) * width * Constants.MmToMeter, new Vector3D(direction.Y, -direction.X, 0)));
+            Point p3 = PointModelToDxf(Point3DHelper.Add(beam.Point2, -(1 - alignment) * width * Constants.MmToMeter, new Vector3D(direction.Y, -direction.X, 0)));
+            Point p4 = PointModelToDxf(Point3DHelper.Add(beam.Point2, alignment * width * Constants.MmToMeter, new Vector3D(direction.Y, -direction.X, 0)));
 
             LwPolyline lwPolyline = new LwPolyline(new List<LwPolylineVertex>{
                     new LwPolylineVertex(p1.X, p1.Y),
@@ -280,7 +280,7 @@ namespace ModelExport
 
         }
 
-        private void AddFoorBeamLabel(Segment beam, double beamWidth, FloorSectionBeams floor, string label, bool atCenter)
+        private void AddFoorBeamLabel(Segment beam, double beamWidth, FloorSectionBeams section, string label, bool atCenter)
         {
             // Always orders the ends from higher Y to lower, so labels read the same way whichever
             // end comes first.

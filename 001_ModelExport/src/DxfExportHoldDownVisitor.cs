@@ -131,12 +131,12 @@ namespace ModelExport
 
         private void PrintShearConnection(Wall wall, Layer layer)
         {
-            // Despite the names, "lowest" is the end with the larger Y; v1 therefore points toward
-            // smaller Y, which fixes which side the bracket is offset to.
-            Point3D lowestWallPoint = wall.Point1.Y > wall.Point2.Y ? wall.Point1 : wall.Point2;
-            Point3D heighestWallPoint = wall.Point1.Y > wall.Point2.Y ? wall.Point2 : wall.Point1;
+            // startPoint is the end with the larger Y; v1 therefore points toward smaller Y, which
+            // fixes which side the bracket is offset to.
+            Point3D startPoint = wall.Point1.Y > wall.Point2.Y ? wall.Point1 : wall.Point2;
+            Point3D endPoint = wall.Point1.Y > wall.Point2.Y ? wall.Point2 : wall.Point1;
             double d = 0.01;
-            Vector3D v1 = heighestWallPoint - lowestWallPoint;
+            Vector3D v1 = endPoint - startPoint;
             double l = v1.Length;
             v1.Normalize();
             Vector3D v2 = new Vector3D(-v1.Y, v1.X, v1.Z);
@@ -162,7 +162,7 @@ namespace ModelExport
                 angle += 180;
             }
 
-            Point3D p1 = Point3D.Add(lowestWallPoint, (v1 * l / 2));
+            Point3D p1 = Point3D.Add(startPoint, (v1 * l / 2));
             // Moves the insertion half of d plus half the triangle height (0.26 * shearScale) off
             // the wall axis along v2, so the bracket sits beside the wall line instead of on it.
             p1 = Point3D.Add(p1, (v2 * (-d / 2 - 0.26 * shearScale)));

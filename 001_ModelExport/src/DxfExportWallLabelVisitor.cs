@@ -115,8 +115,8 @@ namespace ModelExport
             // line, and wraps within 90% of the wall length.
             Point3D textPoint = Point3D.Add(point1, vector * length / 2);
             textPoint = Point3D.Add(textPoint, horizontalNormal * 0.1);
-            Point modelTextPoint = PointModelToDxf(textPoint);
-            textEntities.Add(new MText(wall.Name, new Vector2(modelTextPoint.X, modelTextPoint.Y), TextHeight, length * 0.9)
+            Point dxfTextPoint = PointModelToDxf(textPoint);
+            textEntities.Add(new MText(wall.Name, new Vector2(dxfTextPoint.X, dxfTextPoint.Y), TextHeight, length * 0.9)
             { Style = DxfExportHelper.TextStyle, Layer = layer, AttachmentPoint = MTextAttachmentPoint.BottomCenter, Rotation = angle});
         }
     }

@@ -173,15 +173,15 @@ namespace ModelExport
 
             // Item1 is the X extent and Item2 the Y extent. Each corner below offsets Point2 by
             // these with factor .5, giving a rectangle centred on Point2.
-            Tuple<double, double> a = DxfExportHelper.GetPillarWidth(pillar);
+            Tuple<double, double> size = DxfExportHelper.GetPillarWidth(pillar);
             bool steel = pillar.LinearSection is SteelLinearSection;
 
             // Corners are listed in turn around the rectangle, signs (+,+), (-,+), (-,-), (+,-).
             // Reordering them would make the outline cross itself and break the hatch boundary.
-            Point p1 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(a.Item1, a.Item2, 0)));
-            Point p2 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(-a.Item1, a.Item2, 0)));
-            Point p3 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(-a.Item1, -a.Item2, 0)));
-            Point p4 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(a.Item1, -a.Item2, 0)));
+            Point p1 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(size.Item1, size.Item2, 0)));
+            Point p2 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(-size.Item1, size.Item2, 0)));
+            Point p3 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(-size.Item1, -size.Item2, 0)));
+            Point p4 = PointModelToDxf(Point3DHelper.Add(pillar.Point2, .5, new System.Windows.Media.Media3D.Vector3D(size.Item1, -size.Item2, 0)));
 
             LwPolyline p = new LwPolyline(
                 new List<LwPolylineVertex>
@@ -218,7 +218,7 @@ namespace ModelExport
 
             // The Y extent sets how far labels sit from the centre, keeping them clear of the
             // outline.
-            Double textOffset = a.Item2;
+            Double textOffset = size.Item2;
 
             if (MaterialLabels)
             {

@@ -45,7 +45,7 @@ namespace ModelExport
 
             // Offset of the other centroid along this normal; it is zero when the other centroid
             // lies in this plane, wherever along the plane it is.
-            double t2 = Point3DHelper.Abs(Vector3D.DotProduct(other.Centroid - Centroid, Normal)); // distance between the planes.
+            double planeDistance = Point3DHelper.Abs(Vector3D.DotProduct(other.Centroid - Centroid, Normal)); // distance between the planes.
 
             double angle = Vector3D.AngleBetween(Normal, other.Normal);
             // Normals pointing opposite ways describe the same plane, so the angle is folded into
@@ -54,24 +54,24 @@ namespace ModelExport
 
             // Every 15 degrees adds 0.2, so two walls at 45 degrees through the same centroid are
             // 0.6 apart.
-            return t2 + (angle / 15.0) * 0.2; // angle part also increase the distance.
+            return planeDistance + (angle / 15.0) * 0.2; // angle part also increase the distance.
         }
 
         public ElementsCluster MergeWith(ElementsCluster other)
         {
             // The merged cluster recomputes everything from the combined wall list; both inputs
             // stay unchanged.
-            ElementsCluster t = new ElementsCluster() { Walls = Walls.Concat(other.Walls).ToList() };
+            ElementsCluster merged = new ElementsCluster() { Walls = Walls.Concat(other.Walls).ToList() };
 
             // Running mean of wall midpoints, each wall weighted equally whatever its length:
             // midpoints (0,0) and (4,2) give (2,1); Z is always 0.
-            t.Centroid = t.Walls.Skip(1).Select(w => Point3DHelper.Average(w.Point1, w.Point2))
-                .Aggregate(Tuple.Create(Point3DHelper.Average(t.Walls.First().Point1, t.Walls.First().Point2), 1),
+            merged.Centroid = merged.Walls.Skip(1).Select(w => Point3DHelper.Average(w.Point1, w.Point2))
+                .Aggregate(Tuple.Create(Point3DHelper.Average(merged.Walls.First().Point1, merged.Walls.First().Point2), 1),
                 (ave, p) => Tuple.Create(
                     new Point3D((ave.Item1.X* ave.Item2 + p.X) / (ave.Item2 + 1), (ave.Item1.Y * ave.Item2 + p.Y) / (ave.Item2 + 1), 0),
                     ave.Item2 + 1)).Item1;
 
-            IEnumerable<Vector3D> normals = t.Walls.Select(w => Point3DHelper.Normal(w.Point1, w.Point2, Point3DHelper.Add(w.Point1, 2.0, Dimension3D.Z)));
+            IEnumerable<Vector3D> normals = merged.Walls.Select(w => Point3DHelper.Normal(w.Point1, w.Point2, Point3DHelper.Add(w.Point1, 2.0, Dimension3D.Z)));
             // Throws when the merged list is empty, which cannot happen when both clusters came
             // from the wall constructor.
             Vector3D sum = normals.First();
@@ -90,9 +90,9 @@ namespace ModelExport
             // Only the direction is kept; the sum length grows with the wall count.
             sum.Normalize();
 
-            t.Normal = sum;
+            merged.Normal = sum;
 
-            return t;
+            return merged;
 
         }
     }

@@ -123,14 +123,14 @@ namespace ModelExport
             // Base points are converted before lookup so they match the pillar keys.
             foreach (var t in FoundationExportHelper.GetWallBasePoints(wall, config).Select(t => Tuple.Create(PointModelToDxf(t.Item1), t.Item2, t.Item3)))
             {
-                Tuple<BaseElement, double, double> tt = Tuple.Create((BaseElement)wall, t.Item2, t.Item3);
+                Tuple<BaseElement, double, double> entry = Tuple.Create((BaseElement)wall, t.Item2, t.Item3);
                 if (!points.ContainsKey(t.Item1))
                 {
-                    points.Add(t.Item1, new List<Tuple<BaseElement, double, double>>() { tt });
+                    points.Add(t.Item1, new List<Tuple<BaseElement, double, double>>() { entry });
                 }
                 else
                 {
-                    points[t.Item1].Add(tt);
+                    points[t.Item1].Add(entry);
                 }
             }
 

@@ -31,7 +31,7 @@ namespace ModelExport
 
         private void WriteToStream(DrawerViewModel vm, FileStream fs)
         {
-            bool isHeader = false;
+            bool headerWritten = false;
             int loadsCount = 0;
 
             using (StreamWriter sw = new StreamWriter(fs))
@@ -44,9 +44,9 @@ namespace ModelExport
                     {
                         // The header takes its load names from the first combination found, so
                         // later ones are assumed to share that load list.
-                        if (!isHeader)
+                        if (!headerWritten)
                         {
-                            isHeader = true;
+                            headerWritten = true;
                             loadsCount = combination.LoadNames.Length;
                             sw.WriteLine(FoundationExportHelper.EncodeToCsvRow(new[] { "Name", "Category" }.Concat(combination.LoadNames).ToArray()));
                         }

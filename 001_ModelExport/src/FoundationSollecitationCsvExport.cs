@@ -108,10 +108,8 @@ namespace ModelExport
                 double T = sign * sollecitazioni.TotalShearOnPlaneAbs * combinationCategory.HorizontalFactor;
                 double M = sign * sollecitazioni.TotalMomentumOnPlaneAbs * combinationCategory.HorizontalFactor;
 
-                var pesoParzialeSolleci = sollecitazioni.PunctualAxialLoad;
-              
                 // Vertical load is negated so downward weight is exported as negative Fz.
-                es.Fz = - GetPartialWeightSum(el.Item1, pesoParzialeSolleci, el.Item2, el.Item3) * combinationCategory.VerticalFactor;
+                es.Fz = - GetPartialWeightSum(el.Item1, sollecitazioni.PunctualAxialLoad, el.Item2, el.Item3) * combinationCategory.VerticalFactor;
                 // Shear is shared in proportion to strip length over wall length.
                 es.Fx = Math.Cos(wall.Angle) * T * (el.Item3 - el.Item2) / wall.Length;
                 es.Fy = Math.Sin(wall.Angle) * T * (el.Item3 - el.Item2) / wall.Length;
