@@ -1,4 +1,3 @@
-using ModelConverter;
 using netDxf;
 using netDxf.Entities;
 using netDxf.Tables;

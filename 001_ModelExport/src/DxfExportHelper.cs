@@ -1,4 +1,3 @@
-using ModelConverter;
 using netDxf;
 using System;
 using System.Windows;

@@ -13,10 +13,3 @@ namespace CalvaRex.Drawer.Model.BuildingElemenents
     {
     }
 }
-
-namespace ModelConverter
-{
-    public static class ModelConverterNamespace
-    {
-    }
-}
