@@ -1371,7 +1371,7 @@ namespace ModelExport
         /// <param name="wall">Il muro di cui è necessario disegnare la connessione a taglio</param>
         private void PrintShearConnection(Wall wall, Layer layer)
         {
-            //mi ricavo il p1_p2
+            //mi ricavo la direzione
             var highEnd = wall.Point1.Y > wall.Point2.Y ? wall.Point1 : wall.Point2;
             var lowEnd = wall.Point1.Y > wall.Point2.Y ? wall.Point2 : wall.Point1;
 

@@ -406,8 +406,8 @@ namespace ModelExport.BillOfQty
             connectorCount += (panelCount - 1) * System.Math.Ceiling(connectorLS * connectorLR * 0.5);
             // Internal pillar positions not covered by the full panels are counted for the last
             // panel.
-            var leftCladdingWidth = pillarPositions - (connectorLS + 1) * (panelCount - 1);
-            connectorCount += System.Math.Ceiling(leftCladdingWidth * connectorLR * 0.5);
+            var lastPanelPillarPositions = pillarPositions - (connectorLS + 1) * (panelCount - 1);
+            connectorCount += System.Math.Ceiling(lastPanelPillarPositions * connectorLR * 0.5);
             // Rounded up once more, because the edge lines added above were left fractional.
             connectorCount = System.Math.Ceiling(connectorCount);
             // When both sides are clad identically, side 1's count is doubled here and side 2 is
@@ -429,8 +429,8 @@ namespace ModelExport.BillOfQty
                 connectorCount = System.Math.Ceiling(wall.Length * 1000 / section.Side2.ConnectorInterAx * 2);
                 connectorCount += panelCount * connectorLR * 2;
                 connectorCount += (panelCount - 1) * System.Math.Ceiling(connectorLS2 * connectorLR * 0.5);
-                leftCladdingWidth = pillarPositions - (connectorLS2 + 1) * (panelCount - 1);
-                connectorCount += System.Math.Ceiling(leftCladdingWidth * connectorLR * 0.5);
+                lastPanelPillarPositions = pillarPositions - (connectorLS2 + 1) * (panelCount - 1);
+                connectorCount += System.Math.Ceiling(lastPanelPillarPositions * connectorLR * 0.5);
                 connectorCount = System.Math.Ceiling(connectorCount);
                 AddRow(new BillOfQtysRow() { Code = section.Side2.Connector.Code, Description = section.Side2.Connector.LocalizedName, Producer = section.Side2.Connector.Producer, RowType = RowType.Connectors, Uom = Strings.UomPieces }, new BillOfQtysElement() { Name = wall.Name, Qty = connectorCount }, r => r.Code == section.Side2.Connector.Code);
                 var cladding2 = string.Format(Strings.BoQCladding, section.Side2.CladdingMaterial.LocalizedName, section.Side2.CladdingDepth);
