@@ -164,10 +164,10 @@ namespace ModelExport
             var base1Freccia = 0.228;
             var base2Freccia = 0.7;
 
-            foreach (var kvp2 in heights)
+            foreach (var height in heights)
             {
                 var x = xMax + 1;
-                var y = kvp2.Value.Y;
+                var y = height.Value.Y;
 
                 document.AddEntity(new LwPolyline(new List<Vector2>
                 {
@@ -206,7 +206,7 @@ namespace ModelExport
                     Pattern = HatchPattern.Solid,
                 });
 
-                textEntities.Add(new MText($"+{kvp2.Key:0.00}", new Vector2(x + lungInizialeLinea + base1Freccia + base2Freccia, y + altezzaFreccia), 0.2, 5)
+                textEntities.Add(new MText($"+{height.Key:0.00}", new Vector2(x + lungInizialeLinea + base1Freccia + base2Freccia, y + altezzaFreccia), 0.2, 5)
                 {
                     AttachmentPoint = MTextAttachmentPoint.BottomRight,
                     Style = DxfExportHelper.TextStyle,

@@ -212,28 +212,28 @@ namespace ModelExport
                 // only those two section kinds may reach this method.
                 if (IsFramework1(section) || IsFramework2(section))
                 {
-                    var section1 = (WallSectionFramework)section;
-                    var framework = section1.Framework;
+                    var frameworkSection = (WallSectionFramework)section;
+                    var framework = frameworkSection.Framework;
                     string text = $"{Strings.Studs}: {framework.FrameworkMaterial.LocalizedShortName} - {Strings.Internal} {framework.BmontInt}x{framework.FrameworkDepth} mm; {Strings.External} {framework.BmontExt}x{framework.FrameworkDepth} mm";
                     // \P is the MText paragraph break; each one adds a line and must stay in step
                     // with the section heights above.
                     text += $"\\P{FirstCharToUpper(Strings.DxfWallSpacing)}: {framework.AvgInter} mm";
                     text += $"\\P{Strings.TopAndBottomPlates}: {framework.FrameworkMaterial.LocalizedShortName} - {framework.Htrav}x{framework.FrameworkDepth} mm";
-                    text += $"\\P{Strings.CladdingMaterialSide1}: {section1.Side1.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {section1.Side1.CladdingDepth} mm";
-                    text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 1: {getConnectorTypeName(section1.Side1.Connector.GetType().Name)} {section1.Side1.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {section1.Side1.ConnectorInterAx} mm";
+                    text += $"\\P{Strings.CladdingMaterialSide1}: {frameworkSection.Side1.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {frameworkSection.Side1.CladdingDepth} mm";
+                    text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 1: {getConnectorTypeName(frameworkSection.Side1.Connector.GetType().Name)} {frameworkSection.Side1.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {frameworkSection.Side1.ConnectorInterAx} mm";
 
                     if (IsFramework2(section))
                     {
                         // When both sides are identical only Side1 is read for side 2 as well.
-                        if (section1.BothSidesIdentical)
+                        if (frameworkSection.BothSidesIdentical)
                         {
-                            text += $"\\P{Strings.CladdingMaterialSide2}: {section1.Side1.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {section1.Side1.CladdingDepth} mm";
-                            text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 2: {getConnectorTypeName(section1.Side1.Connector.GetType().Name)} {section1.Side1.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {section1.Side1.ConnectorInterAx} mm";
+                            text += $"\\P{Strings.CladdingMaterialSide2}: {frameworkSection.Side1.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {frameworkSection.Side1.CladdingDepth} mm";
+                            text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 2: {getConnectorTypeName(frameworkSection.Side1.Connector.GetType().Name)} {frameworkSection.Side1.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {frameworkSection.Side1.ConnectorInterAx} mm";
                         }
                         else
                         {
-                            text += $"\\P{Strings.CladdingMaterialSide2}: {section1.Side2.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {section1.Side2.CladdingDepth} mm";
-                            text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 2: {getConnectorTypeName(section1.Side2.Connector.GetType().Name)} {section1.Side2.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {section1.Side2.ConnectorInterAx} mm";
+                            text += $"\\P{Strings.CladdingMaterialSide2}: {frameworkSection.Side2.CladdingMaterial.LocalizedName.TrimNorm()} {Strings.Thick} {frameworkSection.Side2.CladdingDepth} mm";
+                            text += $"\\P{Strings.PanelFrameConnector} {Strings.Side} 2: {getConnectorTypeName(frameworkSection.Side2.Connector.GetType().Name)} {frameworkSection.Side2.Connector.LocalizedName}, {Strings.DxfWallConnectorSpacing} {frameworkSection.Side2.ConnectorInterAx} mm";
                         }
 
 
@@ -242,7 +242,7 @@ namespace ModelExport
                     { Style = DxfExportHelper.TextStyle, AttachmentPoint = MTextAttachmentPoint.TopLeft });
                     // Advances by the same height used for the frame, chosen on BothSidesCladding
                     // like IsFramework2.
-                    ycur -= section1.BothSidesCladding ? sectionH2 : sectionH1;
+                    ycur -= frameworkSection.BothSidesCladding ? sectionH2 : sectionH1;
                 }
                 else
                 {
