@@ -342,15 +342,15 @@ namespace Calvarex.Drawer.Main
         ex = ex.InnerException;
       }
 
-      string parametrs = builder.ToString();
+      string report = builder.ToString();
       try
       {
-        SendBugToServer(parametrs).Close();
+        SendBugToServer(report).Close();
       }
       catch (Exception)
       {
         //если не получилось отправить дамп ошибки записать в папку с приожением.
-        File.WriteAllText(Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(typeof(App)).Location), "log.txt"), parametrs);
+        File.WriteAllText(Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(typeof(App)).Location), "log.txt"), report);
       }
     }
 

@@ -26,7 +26,7 @@ namespace Calvarex.Drawer.Main
         /// Rebuilds the grid columns whenever the bound target updates. The first two columns are
         /// kept and every column after them is regenerated.
         /// </summary>
-        private void FrameworkElement_OnSourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        private void FrameworkElement_OnTargetUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
         {
             var grid = (DataGrid)Template.FindName("grid", this);
             if (grid == null)
@@ -57,7 +57,7 @@ namespace Calvarex.Drawer.Main
         private void Grid_OnLoaded(object sender, RoutedEventArgs e)
         {
             // The datacontext may not be properly initialized so the first time we need to do this
-            FrameworkElement_OnSourceUpdated(this, null);
+            FrameworkElement_OnTargetUpdated(this, null);
         }
 
     }

@@ -81,20 +81,19 @@ namespace Calvarex.Drawer.Main
             else if (url == null && previous is CatalogTabContainer)
             {
                 // For a catalog container, the view model behind the tab chooses the anchor.
-                FrameworkElement tab = previous;
-                if (tab.DataContext is WoodCatalogViewModel)
+                if (previous.DataContext is WoodCatalogViewModel)
                     url = "4Definisci.html#Wood";
-                if (tab.DataContext is CladdingCatalogViewModel)
+                if (previous.DataContext is CladdingCatalogViewModel)
                     url = "4Definisci.html#Panels";
-                if (tab.DataContext is ConnectorCatalogViewModel)
+                if (previous.DataContext is ConnectorCatalogViewModel)
                     url = "4Definisci.html#Connectors";
-                if (tab.DataContext is AnchorsCatalogViewModel)
+                if (previous.DataContext is AnchorsCatalogViewModel)
                     url = "4Definisci.html#ConcreteAnchors";
-                if (tab.DataContext is XlamCatalogViewModel)
+                if (previous.DataContext is XlamCatalogViewModel)
                     url = "4Definisci.html#Xlam";
-                if (tab.DataContext is ConnectionElementsCatalogViewModel)
+                if (previous.DataContext is ConnectionElementsCatalogViewModel)
                     url = "4Definisci.html#Anchors";
-                if (tab.DataContext is SteelCatalogViewModel)
+                if (previous.DataContext is SteelCatalogViewModel)
                     url = "4Definisci.html#SteelSections";
             }
             else if (url == null && previous is Window)

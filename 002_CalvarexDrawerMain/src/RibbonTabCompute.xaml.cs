@@ -82,13 +82,13 @@ namespace Calvarex.Drawer.Main
         /// <returns></returns>
         public bool CanOptimize()
         {
-            DrawerViewModel variable = DataContext as DrawerViewModel;
-            if (variable == null)
+            DrawerViewModel viewModel = DataContext as DrawerViewModel;
+            if (viewModel == null)
                 return false;
 
             // A project with OriginalProject set is already an optimized derivative, so optimizing
             // it again is refused.
-            if (variable.OriginalProject != null)
+            if (viewModel.OriginalProject != null)
                 return false;
 
             var level = GetErrorLevel();
@@ -136,12 +136,12 @@ namespace Calvarex.Drawer.Main
         /// <returns></returns>
         MessageType GetErrorLevel()
         {
-            var variable = DataContext as DrawerViewModel;
-            if (variable == null || variable.ModelProject == null || variable.ModelProject.Annotation == null)
+            var viewModel = DataContext as DrawerViewModel;
+            if (viewModel == null || viewModel.ModelProject == null || viewModel.ModelProject.Annotation == null)
                 return MessageType.UnknowError;
 
             MessageType level;
-            if (!variable.ModelProject.Annotation.TryGetValue(variable.ModelProject, out level, AnnotationPaths.ErrorLevel))
+            if (!viewModel.ModelProject.Annotation.TryGetValue(viewModel.ModelProject, out level, AnnotationPaths.ErrorLevel))
                 return MessageType.UnknowError;
 
             return  level;
@@ -208,22 +208,22 @@ namespace Calvarex.Drawer.Main
 
         private bool CanRunAnalysis()
         {
-            var variable = DataContext as DrawerViewModel;
-            if (variable == null || variable.ModelProject == null || variable.ModelProject.Annotation == null)
+            var viewModel = DataContext as DrawerViewModel;
+            if (viewModel == null || viewModel.ModelProject == null || viewModel.ModelProject.Annotation == null)
                 return false;
 
             MessageType level;
-            if (!variable.ModelProject.Annotation.TryGetValue(variable.ModelProject, out level, AnnotationPaths.ErrorLevel))
+            if (!viewModel.ModelProject.Annotation.TryGetValue(viewModel.ModelProject, out level, AnnotationPaths.ErrorLevel))
                 return false;
 
-            var execute = variable.Analysis.ExecuteStaticAnalysis.Value
-                            || variable.Analysis.ExecuteMultiModalAnalysis.Value;
+            var execute = viewModel.Analysis.ExecuteStaticAnalysis.Value
+                            || viewModel.Analysis.ExecuteMultiModalAnalysis.Value;
 
             // Analysis is allowed when the level is below Warning in MessageType order, or when it
             // is Normal and neither static nor modal analysis is selected. In both cases
             // StaticVerifyCommand must also allow execution.
             return (level < MessageType.Warning || (!execute && level == MessageType.Normal))
-                        && variable.Analysis.StaticVerifyCommand.CanExecute(null);
+                        && viewModel.Analysis.StaticVerifyCommand.CanExecute(null);
         }
 
         /// <summary>
@@ -234,16 +234,16 @@ namespace Calvarex.Drawer.Main
         /// </summary>
         public static bool StopDueToAttenuation(Project project)
         {
-            var stope = false;
+            var hasAttenuation = false;
 
             if (project.NormAndCoefficients.AutomaticLoads)
             {
-                if (project.SeismicInfo.UsageClass > 1) stope = project.SeismicInfo.AttenuationSLO.HasValue && project.SeismicInfo.AttenuationSLO.Value != 1;
-                else stope = project.SeismicInfo.AttenuationSLD.HasValue && project.SeismicInfo.AttenuationSLD.Value != 1;
-                stope |= project.SeismicInfo.AttenuationSLV.HasValue && project.SeismicInfo.AttenuationSLV.Value != 1;
+                if (project.SeismicInfo.UsageClass > 1) hasAttenuation = project.SeismicInfo.AttenuationSLO.HasValue && project.SeismicInfo.AttenuationSLO.Value != 1;
+                else hasAttenuation = project.SeismicInfo.AttenuationSLD.HasValue && project.SeismicInfo.AttenuationSLD.Value != 1;
+                hasAttenuation |= project.SeismicInfo.AttenuationSLV.HasValue && project.SeismicInfo.AttenuationSLV.Value != 1;
             }
 
-            return stope && MessageBox.Show(Strings.AttenuationAnalysisRunQuestion
+            return hasAttenuation && MessageBox.Show(Strings.AttenuationAnalysisRunQuestion
                                     , Strings.WindowTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No;
         }
 

@@ -54,26 +54,24 @@ namespace Calvarex.Drawer.Main
 
         private void ShowImportDxf()
         {
-            var variable = DataContext as DrawerViewModel;
-            if (variable == null)
+            var viewModel = DataContext as DrawerViewModel;
+            if (viewModel == null)
                 return;
 
             // The dialog works on the current view model; Applyed and Model are read after it
             // closes.
-            var wnd = new ImportDxfWindow { DataContext = variable };
+            var wnd = new ImportDxfWindow { DataContext = viewModel };
             wnd.SetResourceReference(BackgroundProperty, SystemColors.ControlBrushKey);
             wnd.ShowDialog();
 
             if (wnd.Applyed)
             {
-                var last = variable;
-                
                 // The action is recorded on the current storyboard, which is then handed to the
                 // new view model, so the history continues across the swap.
-                variable.Storyboard.AddAction(Strings.ImportDxf, wnd.Model);
+                viewModel.Storyboard.AddAction(Strings.ImportDxf, wnd.Model);
 
                 //Create new View Model
-                var drawerViewModel = new DrawerViewModel(wnd.Model, variable.Storyboard);//attach old to new
+                var drawerViewModel = new DrawerViewModel(wnd.Model, viewModel.Storyboard);//attach old to new
                 drawerViewModel.FireAnalysis = (CheckLicence.Options & LicenceOptions.Fire) != 0;
 				drawerViewModel.UpdateExpired = CheckLicence.UpdateExpired;
 
@@ -83,11 +81,11 @@ namespace Calvarex.Drawer.Main
                 // Elements whose model is not in the previous view model come from the import.
                 // They are highlighted in both the old and the new view model. oldElements is a
                 // deferred query and is enumerated again for each candidate.
-                var oldElements = variable.Items.Select(i => i.Model);
+                var oldElements = viewModel.Items.Select(i => i.Model);
                 drawerViewModel.Items.Where(i => !oldElements.Contains(i.Model)).ForEach(i =>
                 {
                     drawerViewModel.HighLight.Add(i);
-                    last.HighLight.Add(i);
+                    viewModel.HighLight.Add(i);
                     i.HighLight = true;
                 });
             }
@@ -158,10 +156,10 @@ namespace Calvarex.Drawer.Main
 
                         try
                         {
-                            var DrawerViewModel = (DrawerViewModel)DataContext;
+                            var viewModel = (DrawerViewModel)DataContext;
                             // A DataContext that is not a DrawerViewModel throws here and ends in
                             // the generic error message. IO errors show their own text.
-                            new ModelExport.DxfExport().WriteToFile(DrawerViewModel.ModelProject, filename);
+                            new ModelExport.DxfExport().WriteToFile(viewModel.ModelProject, filename);
                         }
                         catch (IOException ex)
                         {
@@ -193,8 +191,8 @@ namespace Calvarex.Drawer.Main
                             // path.
                             path = TempFiles.GetTempFileName(System.IO.Path.GetTempPath(), "dxf");
 
-                            var DrawerViewModel = (DrawerViewModel)DataContext;
-                            new ModelExport.DxfExport().WriteToFile(DrawerViewModel.ModelProject, path);
+                            var viewModel = (DrawerViewModel)DataContext;
+                            new ModelExport.DxfExport().WriteToFile(viewModel.ModelProject, path);
 
                             System.Diagnostics.Process.Start(path);
                         }
@@ -213,8 +211,8 @@ namespace Calvarex.Drawer.Main
                 return renameAllElementsCommand ?? (renameAllElementsCommand = new RelayCommand(
                     _ =>
                     {
-                        var variable = DataContext as DrawerViewModel;
-                        if (variable == null)
+                        var viewModel = DataContext as DrawerViewModel;
+                        if (viewModel == null)
                             return;
 
                         // Any answer other than Yes cancels the rename.
@@ -222,12 +220,12 @@ namespace Calvarex.Drawer.Main
                             return;
 
                         //ricalcola il nome di ogni elemento INCLUSI QUELLI NON VISIBILI SUL PIANO.
-                        variable.SelectNone();
-                        variable.ModelProject.NameHelper.RenameAllElement();
+                        viewModel.SelectNone();
+                        viewModel.ModelProject.NameHelper.RenameAllElement();
                         // The action is recorded after renaming, so it carries the renamed
                         // project. UpdateAspect then refreshes the view.
-                        variable.Storyboard.AddAction(Strings.RenameElements, variable.ModelProject);
-                        variable.UpdateAspect();
+                        viewModel.Storyboard.AddAction(Strings.RenameElements, viewModel.ModelProject);
+                        viewModel.UpdateAspect();
                     }));
             }
         }

@@ -73,7 +73,7 @@ namespace Calvarex.Drawer.Main
             // Any change of ExitStateDefined closes the window, so the view model ends the dialog
             // by setting it.
             vm.ExitStateDefined.Changed = (_) => seismicWin.Close();
-            seismicWin.Closing += (s, ex) =>
+            seismicWin.Closing += (s, e) =>
             {
                 vm.ExitStateDefined.Changed = _ => { };      //  potrebbero capitare loop di chiusure
                 // Closing from the title bar leaves the flag false, which runs CancelCommand.

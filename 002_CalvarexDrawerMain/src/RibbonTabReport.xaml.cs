@@ -44,17 +44,17 @@ namespace Calvarex.Drawer.Main
 		/// </summary>
 		private bool AlertForHideElementsAndProceed(Func<BaseElement, bool> selector, Func<BaseViewModelItem, string> clusteringCriteria)
 		{
-			var prop = (DrawerViewModel)DataContext;
+			var viewModel = (DrawerViewModel)DataContext;
 
-			int beamsCount = prop.ModelProject.Elements.Where(i => i is Floor || i is Wall || i is Pillar || i is Beam).Count(selector);
+			int hiddenCount = viewModel.ModelProject.Elements.Where(i => i is Floor || i is Wall || i is Pillar || i is Beam).Count(selector);
 
-			if (beamsCount > 0 &&
+			if (hiddenCount > 0 &&
 				CustomMessageBox.Show(Localization.Properties.Strings.WindowTitle,
-					string.Format(Localization.Properties.Strings.QuestionHideElements, beamsCount),
+					string.Format(Localization.Properties.Strings.QuestionHideElements, hiddenCount),
 					new [] { Localization.Properties.Strings.QuestionHideElementsOk, Localization.Properties.Strings.QuestionHideElementsCancel }) == Localization.Properties.Strings.QuestionHideElementsCancel
 			)
 			{
-				prop.ClusteringManager.ApplyProgrammatically(clusteringCriteria);
+				viewModel.ClusteringManager.ApplyProgrammatically(clusteringCriteria);
 				return false;
 			}
 			return true;
@@ -62,8 +62,8 @@ namespace Calvarex.Drawer.Main
 
 		private bool ValidAnalysis()
 		{
-			var prop = (DrawerViewModel)DataContext;
-			return prop.Analysis.CombinationCategories.Value.All(cc => !cc.Item2.HasValue || cc.Item2.Value);
+			var viewModel = (DrawerViewModel)DataContext;
+			return viewModel.Analysis.CombinationCategories.Value.All(cc => !cc.Item2.HasValue || cc.Item2.Value);
 		}
 
 		/// <summary>
@@ -151,8 +151,8 @@ namespace Calvarex.Drawer.Main
 			BusyWindow.OpenBox(Localization.Properties.Strings.DxfExportInProgress);
 			try
 			{
-				var prop = (DataContext as DrawerViewModel);
-				new DxfExport().WriteToFile(prop.ModelProject, fileName);
+				var viewModel = (DataContext as DrawerViewModel);
+				new DxfExport().WriteToFile(viewModel.ModelProject, fileName);
 			}
 			catch (IOException exc)
 			{
@@ -191,8 +191,8 @@ namespace Calvarex.Drawer.Main
 				parentWin.IsEnabled = false;
 				BusyWindow.OpenBox(Localization.Properties.Strings.DxfExportInProgress);
 				tempFile = TempFiles.GetTempFileName(System.IO.Path.GetTempPath(), "dxf");
-				var prop = (DataContext as DrawerViewModel);
-				new DxfExport().WriteToFile(prop.ModelProject, tempFile);
+				var viewModel = (DataContext as DrawerViewModel);
+				new DxfExport().WriteToFile(viewModel.ModelProject, tempFile);
 				// The UI is restored before the shell launch; the catch restores it again if
 				// anything above throws.
 				parentWin.Cursor = Cursors.Arrow;
@@ -229,8 +229,8 @@ namespace Calvarex.Drawer.Main
 
 			try
 			{
-				var prop = (DataContext as DrawerViewModel);
-				new IfcExport().WriteToFile(prop.ModelProject, fileName, detailedView);
+				var viewModel = (DataContext as DrawerViewModel);
+				new IfcExport().WriteToFile(viewModel.ModelProject, fileName, detailedView);
 			}
 			catch (IOException exc)
 			{

@@ -37,57 +37,57 @@ namespace Calvarex.Drawer.Main
             {
                 // Each item carries its enum value as the CommandParameter, one item per value, in
                 // the order Enum.GetValues returns them (sorted by value).
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = loadView };
-                SplitButtonWallLoads.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = loadView };
+                SplitButtonWallLoads.Items.Add(menuItem);
             }
 
             //Load and add the button to check pillar loads
             foreach (PillarLoadsView loadView in Enum.GetValues(typeof(PillarLoadsView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = loadView };
-                SplitButtonPillarLoads.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = loadView };
+                SplitButtonPillarLoads.Items.Add(menuItem);
             }
 
             //Load and add the button to check floor loads
             foreach (FloorLoadsView loadView in Enum.GetValues(typeof(FloorLoadsView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = loadView };
-                SplitButtonFloorLoads.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = loadView };
+                SplitButtonFloorLoads.Items.Add(menuItem);
             }
 
             //Load and add the button to check beam loads
             foreach (BeamLoadsView loadView in Enum.GetValues(typeof(BeamLoadsView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = loadView };
-                SplitButtonBeamLoads.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = loadView };
+                SplitButtonBeamLoads.Items.Add(menuItem);
             }
 
             //Load and add the button to check verification
             foreach (VerificationView verificationView in Enum.GetValues(typeof(VerificationView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = verificationView };
-                SplitButtonVerification.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = verificationView };
+                SplitButtonVerification.Items.Add(menuItem);
             }
 
             //Load and add the button to check pillar verification
             foreach (PillarVerificationView verificationView in Enum.GetValues(typeof(PillarVerificationView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = verificationView };
-                SplitButtonPillarVerification.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = verificationView };
+                SplitButtonPillarVerification.Items.Add(menuItem);
             }
 
             //Load and add the button to check floor verification
             foreach (FloorVerificationView verificationView in Enum.GetValues(typeof(FloorVerificationView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = verificationView };
-                SplitButtonFloorVerification.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = verificationView };
+                SplitButtonFloorVerification.Items.Add(menuItem);
             }
 
             //Load and add the button to check beam verification
             foreach (BeamVerificationView verificationView in Enum.GetValues(typeof(BeamVerificationView)))
             {
-                RibbonMenuItem buttonBase = new RibbonMenuItem() { CommandParameter = verificationView };
-                SplitButtonBeamVerification.Items.Add(buttonBase);
+                RibbonMenuItem menuItem = new RibbonMenuItem() { CommandParameter = verificationView };
+                SplitButtonBeamVerification.Items.Add(menuItem);
             }
 
             // Unsubscribing keeps the menus from being filled again, since WPF can raise Loaded
@@ -107,7 +107,7 @@ namespace Calvarex.Drawer.Main
             if (viewModel == null)
                 return;
 
-            Annotation save = viewModel.ModelProject.Annotation;
+            Annotation savedAnnotation = viewModel.ModelProject.Annotation;
             // The project's annotation is temporarily replaced by the analysis annotation so the
             // details window shows the analysis.
             viewModel.ModelProject.Annotation = viewModel.Analysis.Annotation;
@@ -116,7 +116,7 @@ namespace Calvarex.Drawer.Main
             CalvaRex.Drawer.GuiComponents.AnalysisDetails.ShowInWindow(viewModel);
 
             // The project's own annotation is put back as soon as ShowInWindow returns.
-            viewModel.ModelProject.Annotation = save;
+            viewModel.ModelProject.Annotation = savedAnnotation;
         }
         #endregion
     }

@@ -71,7 +71,7 @@ namespace Calvarex.Drawer.Main
                 // A negative delta zooms in and a positive one zooms out. Both buttons use the
                 // same ZoomFactor step of 0.2.
                 return this.zoomInCommand ?? (this.zoomInCommand = new RelayCommand(_ =>
-                   ((HelixViewport3D)ViewPort).CameraController.Zoom(-ZoomFactor)))
+                   ViewPort.CameraController.Zoom(-ZoomFactor)))
                 ;
             }
         }
@@ -82,7 +82,7 @@ namespace Calvarex.Drawer.Main
             get
             {
                 return this.zoomOutCommand ?? (this.zoomOutCommand = new RelayCommand(_ =>
-                   ((HelixViewport3D)ViewPort).CameraController.Zoom(ZoomFactor)))
+                   ViewPort.CameraController.Zoom(ZoomFactor)))
                 ;
             }
         }
@@ -327,8 +327,8 @@ namespace Calvarex.Drawer.Main
         /// </summary>
         private void LookAt(Vector3D faceNormal, Vector3D faceUp)
         {
-            // ViewPort must be set and must be a HelixViewport3D, or this line throws.
-            var camera = ((HelixViewport3D)ViewPort).Camera;
+            // ViewPort must be set, or this line throws.
+            var camera = ViewPort.Camera;
             var lookTarget = camera.Position + camera.LookDirection;
             var length = camera.LookDirection.Length;
             // Direction names the side the camera views from, so the look direction is its
@@ -368,78 +368,78 @@ namespace Calvarex.Drawer.Main
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var drawerVM = values[1] as AnalysisFieldsVisibilityManager;
-            if (drawerVM == null) return false;
+            var fieldsVisibility = values[1] as AnalysisFieldsVisibilityManager;
+            if (fieldsVisibility == null) return false;
             if (values[0] is VerificationView)
                 switch ((VerificationView)values[0])
                 {
                     case VerificationView.Symbol2:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Combined);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Combined);
                     case VerificationView.Symbol3:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Flange);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Flange);
                     case VerificationView.XCombination:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.AmountX);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.AmountX);
                     case VerificationView.YCombination:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.AmountY);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.AmountY);
                     case VerificationView.ConsumedInstantaneous:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Instantaneous);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Instantaneous);
                     case VerificationView.ConsumedLongTerm:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.AmountZ);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.AmountZ);
                     case VerificationView.VerificationList:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Verification);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Verification);
                     case VerificationView.Unverified:
                         // Unverified reads the general ShowVerifications flag rather than a wall
                         // info entry.
-                        return drawerVM.ShowVerifications;
+                        return fieldsVisibility.ShowVerifications;
                 }
             if (values[0] is WallLoadsView)
                 switch ((WallLoadsView)values[0]) {
                     case (WallLoadsView.Unselected):
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Self);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Self);
                     case WallLoadsView.Avg:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.LoadAvg);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.LoadAvg);
                     case WallLoadsView.Max:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.LoadMax);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.LoadMax);
                     case WallLoadsView.Min:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.LoadMin);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.LoadMin);
                     case WallLoadsView.Sum:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.Load);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.Load);
                     case WallLoadsView.QvVer0:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.QvVer0);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.QvVer0);
                     case WallLoadsView.QvVer1:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.QvVer1);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.QvVer1);
                     case WallLoadsView.QvVerPercent:
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.QvVerPercent);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.QvVerPercent);
                 }
             if (values[0] is PillarLoadsView)
                 switch ((PillarLoadsView)values[0])
                 {
                     case (PillarLoadsView.Unselected):
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.PillarLoad); ;
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.PillarLoad);
                 }
             if (values[0] is PillarVerificationView)
                 switch ((PillarVerificationView)values[0])
                 {
                     case (PillarVerificationView.Vertical):
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.PillarCheck);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.PillarCheck);
                     case (PillarVerificationView.Buckling):
-                        return drawerVM.GetWallInfoVisibility(WallInfoName.PillarBuckling);
+                        return fieldsVisibility.GetWallInfoVisibility(WallInfoName.PillarBuckling);
                 }
             if (values[0] is BeamLoadsView)
                 switch ((BeamLoadsView)values[0])
                 {
                     case (BeamLoadsView.Unselected):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.self);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.self);
                     case (BeamLoadsView.Q):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.Q);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.Q);
                     case (BeamLoadsView.Qavg):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.Qavg);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.Qavg);
                     case BeamLoadsView.QvVer0:
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.QvVer0);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.QvVer0);
                     case BeamLoadsView.QvVer1:
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.QvVer1);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.QvVer1);
                     case BeamLoadsView.QvVerPercent:
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.QvVerPercent);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.QvVerPercent);
                     
 
 
@@ -448,46 +448,46 @@ namespace Calvarex.Drawer.Main
                 switch ((BeamVerificationView)values[0])
                 {
                     case (BeamVerificationView.Combination):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.CombinedBeam);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.CombinedBeam);
                     case (BeamVerificationView.Instantaneous):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.InstatneousBeam);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.InstatneousBeam);
                     case (BeamVerificationView.Longterm):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.LongTermDeflectionBeam);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.LongTermDeflectionBeam);
                     case (BeamVerificationView.Unverified):
-                        return drawerVM.GetBeamInfoVisibility(BeamInfoName.Verification);
+                        return fieldsVisibility.GetBeamInfoVisibility(BeamInfoName.Verification);
                 }
 
             if (values[0] is FloorLoadsView)
                 switch ((FloorLoadsView)values[0])
                 {
                     case (FloorLoadsView.Unselected):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Pressure);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Pressure);
                     case (FloorLoadsView.Q):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Q);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Q);
                     case (FloorLoadsView.Qavg):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Qavg);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Qavg);
                     // Max, Min, Avg and Sum all share the single Loads visibility entry.
                     case (FloorLoadsView.Max):
                     case (FloorLoadsView.Min):
                     case (FloorLoadsView.Avg):
                     case (FloorLoadsView.Sum):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Loads);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Loads);
                 }
             if (values[0] is FloorVerificationView)
                 switch ((FloorVerificationView)values[0])
                 {
                     case (FloorVerificationView.Combination):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Combined);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Combined);
                     case (FloorVerificationView.Instantaneous):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Instantaneous);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Instantaneous);
                     case (FloorVerificationView.Longterm):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.LongTermDeflection);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.LongTermDeflection);
                     case (FloorVerificationView.Shear):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Shear);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Shear);
                     case (FloorVerificationView.Vibration):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Vibration);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Vibration);
                     case (FloorVerificationView.Unverified):
-                        return drawerVM.GetFloorInfoVisibility(FloorInfoName.Verification);
+                        return fieldsVisibility.GetFloorInfoVisibility(FloorInfoName.Verification);
                 }
 
             return false;

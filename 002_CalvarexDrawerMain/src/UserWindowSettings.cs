@@ -183,33 +183,33 @@ namespace Calvarex.Drawer.Main
             // Row1 and Row2 map to rows 1 and 3, and Col1 and Col2 to columns 0 and 2. Saving uses
             // the same indices. Only the size is restored; the unit type stays as defined in the
             // grid.
-            var row2 = GetDoubleValue(Row1);
-            if (row2 != null)
+            var row1 = GetDoubleValue(Row1);
+            if (row1 != null)
             {
                 var row = window.MainContent.RowDefinitions[1];
-                row.Height = new GridLength(row2.Value, row.Height.GridUnitType);
+                row.Height = new GridLength(row1.Value, row.Height.GridUnitType);
             }
 
-            var row4 = GetDoubleValue(Row2);
-            if (row4 != null)
+            var row2 = GetDoubleValue(Row2);
+            if (row2 != null)
             {
                 var row = window.MainContent.RowDefinitions[3];
-                row.Height = new GridLength(row4.Value, row.Height.GridUnitType);
+                row.Height = new GridLength(row2.Value, row.Height.GridUnitType);
             }
 
             var col1 = GetDoubleValue(Col1);
             if (col1 != null)
             {
-                var row = window.MainContent.ColumnDefinitions[0];
-                row.Width = new GridLength(col1.Value, row.Width.GridUnitType);
+                var column = window.MainContent.ColumnDefinitions[0];
+                column.Width = new GridLength(col1.Value, column.Width.GridUnitType);
             }
 
 
-            var col3 = GetDoubleValue(Col2);
-            if (col3 != null)
+            var col2 = GetDoubleValue(Col2);
+            if (col2 != null)
             {
-                var row = window.MainContent.ColumnDefinitions[2];
-                row.Width = new GridLength(col3.Value, row.Width.GridUnitType);
+                var column = window.MainContent.ColumnDefinitions[2];
+                column.Width = new GridLength(col2.Value, column.Width.GridUnitType);
             }
         }
 

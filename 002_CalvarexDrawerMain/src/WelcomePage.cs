@@ -30,7 +30,7 @@ namespace Calvarex.Drawer.Main
 
 		private static bool isUpdateExpired;
 
-		private bool willNavigate;
+		private bool firstNavigationDone;
 
 		private Property<string> _MachineName;
 
@@ -105,11 +105,11 @@ namespace Calvarex.Drawer.Main
 		// Argomenti: object sender, NavigatingCancelEventArgs e
 		private void WebBrowser_Navigating(object sender, NavigatingCancelEventArgs e)
 		{
-			// Se non è il primo caricamento
-			if (!willNavigate)
+			// Se è il primo caricamento
+			if (!firstNavigationDone)
 			{
 				// Imposta il flag per i prossimi caricamenti di navigazione
-				willNavigate = true;
+				firstNavigationDone = true;
 				return;
 			}
 			// Cancella la navigazione
@@ -220,18 +220,18 @@ namespace Calvarex.Drawer.Main
 			{
 				// Componone il percorso del file
 				string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				string text = Path.Combine(directoryName, path);
+				string fullPath = Path.Combine(directoryName, path);
 				// Se il file esiste
-				if (File.Exists(text))
+				if (File.Exists(fullPath))
 				{
 					// Legge il file RTF e lo carica nella casella
-					using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read))
+					using (FileStream fileStream = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
 						box.Selection.Load(fileStream, DataFormats.Rtf);
 				}
 				else
 				{
 					// File non trovato
-					box.AppendText($"ERROR: File {text} not found!");
+					box.AppendText($"ERROR: File {fullPath} not found!");
 				}
 			}
 			catch (Exception ex)
