@@ -82,13 +82,3 @@ namespace CalvaRex.Drawer.ViewModel.CommandLine
         None
     }
 }
-
-namespace Calvarex.Drawer.ViewModel
-{
-    /// <summary>
-    /// Keeps this namespace, imported by the main program, in existence.
-    /// </summary>
-    internal static class NamespaceHolder
-    {
-    }
-}

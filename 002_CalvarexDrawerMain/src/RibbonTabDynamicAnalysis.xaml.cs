@@ -1,7 +1,4 @@
 using System.Windows;
-using Common;
-using CommonGUI;
-using DrawerView.Common;
 using Ionic.Zip;
 using CalvaRex.Drawer.ViewModel;
 

@@ -13,19 +13,15 @@ using Calvarex.Drawer.Main;
 using CalvaRex.Drawer.ViewModel;
 using CalvaRex.Common.Gui;
 using CalvaRex.Drawer.Model.Algorithm;
-using CalvaRex.Drawer.Model.Mapping;
 using CalvaRex.Drawer.View;
 using CalvaRex.Drawer.Localization.Properties;
-using Clr = CollisionReporting;
 using System.Linq;
 using ModelExport;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 using CalvaRex.Drawer.Model;
 using IfcViewer;
-using Common;
 using System.Diagnostics.CodeAnalysis;
 using CalvaRex.Drawer.GuiComponents;
-using CalvaRex.Drawer.Model.BuildingElemenents;
 using CalvaRex.Drawer.ViewModel.Reporting;
 
 namespace Calvarex.Drawer.Main
