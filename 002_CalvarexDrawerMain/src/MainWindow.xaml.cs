@@ -282,9 +282,9 @@ namespace Calvarex.Drawer.Main
                     }
 
                     DrawerViewModel project = (DrawerViewModel)this.DataContext;
-                    // Analysis runs only when the validation result, cast to int, is at most 2;
-                    // any higher result returns false without computing.
-                    if ((int)new OptimizerValidator { HorizontalAnalysis = DrawerViewModel.HorizontalAnalysis }.Validate(project.ModelProject) <= 2)
+                    // Analysis runs only when the validation result is at most Error; any higher
+                    // result returns false without computing.
+                    if (new OptimizerValidator { HorizontalAnalysis = DrawerViewModel.HorizontalAnalysis }.Validate(project.ModelProject) <= MessageType.Error)
                     {
                         // Returning false here leaves the caller to show the error view.
                         if (RibbonTabCompute.StopDueToAttenuation(project.ModelProject))
