@@ -18,8 +18,7 @@ namespace ModelExport
         public TractionConnectorDescriptor(TractionConnection connection)
         {
             // Only the traction header, the anchor label and the computed name and description go
-            // into the legend text. The shear header read here does not.
-            string anchorDxf = Strings.DxfShearAnchor;
+            // into the legend text.
             string tractionAnchorDxf = Strings.DxfTractionAnchor;
             string anchor = Strings.DxfAnchor;
             string tractionAnchorName;
