@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -23,8 +22,8 @@ namespace Calvarex.Drawer.Main
 {
 	// Classe: WelcomePage
 	// Eredita da: Window
-	// Implementa: INotifyPropertyChanged, IComponentConnector, IStyleConnector
-	public class WelcomePage : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	// Implementa: INotifyPropertyChanged
+	public partial class WelcomePage : Window, INotifyPropertyChanged
 	{
 		private Timer timer;
 
@@ -33,17 +32,6 @@ namespace Calvarex.Drawer.Main
 		private bool firstNavigationDone;
 
 		private Property<string> _MachineName;
-
-		internal WelcomePage welcomePage;
-		internal Grid SettingsPanel;
-		internal LanguageMenu languageMenu;
-		internal Grid AboutPanel;
-		internal RichTextBox LicenceBox;
-		internal RichTextBox CreditsBox;
-		internal Grid NewsPanel;
-		internal WebBrowser wb;
-
-		private bool _contentLoaded;
 
 		// Costruttore
 		public WelcomePage()
@@ -562,122 +550,6 @@ namespace Calvarex.Drawer.Main
 		{
 			// Apre il link site internet nel browser
 			Process.Start(CalvaRex.Drawer.Localization.Properties.Strings.DemoWndLink);
-		}
-
-		// Metodo: InitializeComponent
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/TorreVex;component/welcomepage.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		// Metodo genereto
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				welcomePage = (WelcomePage)target;
-				welcomePage.Loaded += Window_Loaded;
-				welcomePage.Closed += Window_Closed;
-				break;
-			case 3:
-				((Button)target).Click += NewProjectClick;
-				break;
-			case 4:
-				((Button)target).Click += NewEmptyProjectClick;
-				break;
-			case 5:
-				((Button)target).Click += OpenProjectClick;
-				break;
-			case 6:
-				((Button)target).Click += OpenHelpClick;
-				break;
-			case 7:
-				((Button)target).Click += SendFeedbackClick;
-				break;
-			case 8:
-				((Button)target).Click += OpenSettingsPanel;
-				break;
-			case 9:
-				((Button)target).Click += OpenAboutPanel;
-				break;
-			case 10:
-				((Button)target).Click += ExitClick;
-				break;
-			case 12:
-				SettingsPanel = (Grid)target;
-				break;
-			case 13:
-				languageMenu = (LanguageMenu)target;
-				break;
-			case 14:
-				((Button)target).Click += ReleaseLicenceClick;
-				break;
-			case 15:
-				((Button)target).Click += BackToNewsClick;
-				break;
-			case 16:
-				((Button)target).Click += ApplyClick;
-				break;
-			case 17:
-				AboutPanel = (Grid)target;
-				break;
-			case 18:
-				((Button)target).Click += UpdateNowClick;
-				break;
-			case 19:
-				LicenceBox = (RichTextBox)target;
-				break;
-			case 20:
-				CreditsBox = (RichTextBox)target;
-				break;
-			case 21:
-				((Button)target).Click += BackToNewsClick;
-				break;
-			case 22:
-				NewsPanel = (Grid)target;
-				break;
-			case 23:
-				((TextBlock)target).MouseLeftButtonDown += DemoInfoClick;
-				break;
-			case 24:
-				wb = (WebBrowser)target;
-				wb.Navigating += WebBrowser_Navigating;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
-		}
-
-		// Metodo genereto
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IStyleConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 2:
-				EventSetter eventSetter = new EventSetter();
-				eventSetter.Event = Hyperlink.RequestNavigateEvent;
-				eventSetter.Handler = new RequestNavigateEventHandler(TextBox_RequestNavigate);
-				((Style)target).Setters.Add(eventSetter);
-				break;
-			case 11:
-				((Button)target).Click += RecentClick;
-				break;
-			}
 		}
 	}
 }
